@@ -1,0 +1,11 @@
+namespace USEncoder
+{
+    public partial class ToSJIS
+    {
+        public ToSJIS()
+        {
+        }
+        private static ushort[] table;
+
+    }
+}

@@ -1,0 +1,6 @@
+using AssemblyCSharp;
+using UnityEngine;
+using UnityEngine.Events;
+
+public class PrivilegeEpisodeAdapter : EpisodeListAdapter {
+}

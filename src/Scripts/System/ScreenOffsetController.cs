@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ScreenOffsetController : MonoBehaviour {
+    private void Awake () {
+    }
+}

@@ -1,0 +1,7 @@
+namespace USEncoder
+{
+    public partial class ToUnicode
+    {
+        static ushort[] table;
+    }
+}
