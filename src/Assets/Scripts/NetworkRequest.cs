@@ -44,7 +44,7 @@ public class ModalLoadingSign : MonoBehaviour {
         StartCoroutine("UpdateIndicator");
     }
 
-    public static void Show(bool _FullScreen, int _SortOrder = 100) {
+    public static void Show(bool _FullScreen = false, int _SortOrder = 100) {
         if(m_This == null) return;
         if(_FullScreen) {
             m_BgImage.GetComponent<Image>().color = new Color(0f, 0f, 0f, 0.5f);
@@ -144,7 +144,7 @@ public class NetworkRequest : MonoBehaviour {
 	private static Queue<RequestDesc> m_ApiRequestDescs = new Queue<RequestDesc>(); //!< リクエストキュー
 	private static Queue<RequestDesc> m_RetryRequestDescs = new Queue<RequestDesc>(); //!< リクエストキュー
 	private static List<RequestDesc> m_ActiveRequestDescs = new List<RequestDesc>(); //!< アクティブリクエストキュー
-	private static List<float> m_AvarageElapsedTimes = new List<float> ();
+	private static Queue<float> m_AvarageElapsedTimes = new Queue<float> ();
 	private static float m_RetryWaitTime = 0.0f;								//!< リトライ中断時間
 	private static int m_MaxConnection = DEFAULT_CONNECTION;                    //!< 同時接続数
     private static int m_NetworkDisableCount = 0;

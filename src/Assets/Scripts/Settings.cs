@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
 using System.Text;
-using LitJsonEx;
 #if AND || IOS
 using Facebook.Unity;
 #endif

@@ -240,7 +240,7 @@ public class SideMenuFragment : MonoBehaviour {
 			}
 			else
 			{
-				this.TrsNoContent = LinkManager.instance.setContentView(transform.Find("view_side_menu/Panel"), string.Empty, 0f, false);
+				this.TrsNoContent = LinkManager.instance.setContentView(transform.Find("view_side_menu/Panel"), string.Empty, 0f);
 				GameObject prefabBacknumberButton = Resources.Load<GameObject>("prefab/view_magazine_reload");
 				Transform batrs = TrsNoContent.Find ("base/button");
 
@@ -701,7 +701,7 @@ public class SideMenuFragment : MonoBehaviour {
 		Settings settings;
 		if (_IsExecActivity)
 		{
-			settings = LinkManager.instance.execActivity(LinkManager.Scene.SETTING).GetComponent<Settings>();
+			settings = ((Transform)LinkManager.instance.execActivity(LinkManager.Scene.SETTING)).GetComponent<Settings>();
 		}
 		else
 		{

@@ -225,7 +225,7 @@ public class SideView : MonoBehaviour
 		// 雑誌を読むに移動 
 		else if (_Id == 21)
 		{
-			LinkManager.instance.LaunchViewerMagazine(this.m_MagazineId);
+			LinkManager.instance.LaunchViewerMagazine(this.m_MagazineId, false);
 		}
 	}
 }

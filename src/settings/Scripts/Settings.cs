@@ -381,7 +381,7 @@ public partial class Settings : MonoBehaviour
 	/// <param name="_FromName">遷移元コンポーネント</param>
 	/// <param name="_ToName">遷移先コンポーネント</param>
 	/// <param name="bBack">Swipe方向</param>
-	public void Transition(string _FromName, string _ToName, bool bBack, TransitionCallback _Callback = null)
+	public void Transition(string _FromName, string _ToName, bool bBack = false, TransitionCallback _Callback = null)
 	{
 		m_Transition = true;
 		m_PreviousPageName = _FromName;
@@ -421,7 +421,7 @@ public partial class Settings : MonoBehaviour
 	/// <summary>
 	/// ロード中の表示機構表示
 	/// </summary>
-	private void ShowLoadingSign(float _Duration, float x1, float y1, float x2, float y2)
+	private void ShowLoadingSign(float _Duration = 0f, float x1 = 0f, float y1 = 0f, float x2 = 0f, float y2 = 0f)
 	{
 		float _Height = 70.0f;
 

@@ -3,9 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
-using SimpleJSON;
 using CALLEVEL;
-using jp.ne.galravan.util;
 
 /// <summary>
 ///	コミュニティ一覧

@@ -280,7 +280,7 @@ public partial class Settings : MonoBehaviour
     }
   }
 
-  private void SendGoogleAnalyticsButtonEvent (int Id, bool IsExternalControl)
+  private void SendGoogleAnalyticsButtonEvent (int Id, bool IsExternalControl = false)
   {
     string AnalyticsScreenName = string.Empty;
     if (!IsExternalControl) {

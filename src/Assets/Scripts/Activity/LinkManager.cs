@@ -1668,7 +1668,7 @@ public class LinkManager : MonoBehaviour
     }
 
     // 他アクティビティを開く
-    public void SetOtherActivity( LinkManager.Scene scene, PushBackKeyCallback pushCallback, IsDisableBackKeyCallback disableCallback = null, int param5 = -1 )
+    public void SetOtherActivity( LinkManager.Scene scene, PushBackKeyCallback pushCallback = null, IsDisableBackKeyCallback disableCallback = null, int param5 = -1 )
     {
         mOldScene = mNowScene;
         mNowScene = scene;

@@ -3,6 +3,9 @@ using LitJson;
 
 public class ApiConnection
 {
+    public const string METHOD_GET = "GET";
+    public const string METHOD_POST = "POST";
+
     public enum RETRY_MODE
     {
         NO_RETRY_AND_GOTO_TOP,

@@ -96,6 +96,7 @@ public partial class Settings : MonoBehaviour
 		DATA_CLEAR					= 1400,			// データ削除
 		DATA_CLEAR_BACK_TO_TOP		= 1401,			// データ削除－TOPに戻る
 		DATA_CLEAR_START_INDEX		= 6000,			// データ削除で使用する開始インデックス(6000から9999まで)
+		DATA_CLEAR_ITEM				= 6000,			// データ削除－各データ（DATA_CLEAR_ITEM + データの番号）
 		DATA_CLEAR_SUM				= 1402,			// データ削除－合計サイズ確認
 
 		HELP						= 1500,			// ヘルプ
@@ -128,6 +129,12 @@ public partial class Settings : MonoBehaviour
 		public string Text;			// テキスト
 		public float Stride;		// 刻み
 		public int UserData;		// ポインタに渡す情報
+
+		// ボタンタイプ
+		public static class TYPE
+		{
+			public const int TEXT = 0, DEFAULT_LINK = 1, NOTIFY = 2, TOGGLE = 3, DISPTEXT = 4, UUID = 5, BRIGHT_SLIDER = 6, BUTTON = 7;
+		}
 
 		public ButtonDesc( BUTTON _Id, int _Type, string _Text, float _Stride, int _UserData = 0 )
 		{

@@ -6,6 +6,7 @@ using CALLEVEL;
 using LitJson;
 using UnityEngine;
 using UnityEngine.UI;
+using ProceduralImage = UnityEngine.UI.ProceduralImage;
 
 public class Lounge : MonoBehaviour
 {

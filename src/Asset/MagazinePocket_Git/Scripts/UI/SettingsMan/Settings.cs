@@ -532,7 +532,7 @@ public partial class Settings : MonoBehaviour {
 
         // ポイントのリロード
         LinkManager.instance.ReloadPoint(false);
-        PushButton( BUTTON.NOTIFY );
+        PushButton( (int)BUTTON.NOTIFY );
 
         m_ReceiveNoticeId = -1;
         m_ReceiveNoticePoint = 0;

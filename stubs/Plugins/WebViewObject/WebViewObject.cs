@@ -1,0 +1,44 @@
+// Stand-in for the unity-webview plugin's WebViewObject (no web view here): nothing is shown; it keeps the
+// URLs it was told to load (LoadedUrls, with a back/forward history) and reports each page finished at once.
+// WriteImageToGallary records the path in SavedImages (no device gallery here); EvaluateJS records the script.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class WebViewObject : MonoBehaviour
+{
+	public static readonly List<string> SavedImages = new List<string>();
+	public readonly List<string> LoadedUrls = new List<string>();
+	public readonly List<string> EvaluatedScripts = new List<string>();
+	public bool Visible { get; private set; }
+
+	Action<string> callback;
+	readonly List<string> history = new List<string>();
+	int current = -1;
+	bool pageFinished;
+
+	public void Init(Action<string> cb, bool httpError = false, bool webView = false) { callback = cb; }
+
+	public void LoadURL(string url)
+	{
+		LoadedUrls.Add(url);
+		history.RemoveRange(current + 1, history.Count - current - 1);
+		history.Add(url);
+		current = history.Count - 1;
+		pageFinished = true;
+	}
+
+	public bool IsPageFinished() { return pageFinished; }
+	public bool CanGoBack() { return current > 0; }
+	public bool CanGoForward() { return current < history.Count - 1; }
+	public void GoBack() { if (CanGoBack()) current--; }
+	public void GoForward() { if (CanGoForward()) current++; }
+
+	public void SetVisibility(bool visible) { Visible = visible; }
+	public void SetCenterPositionWithScale(Vector2 center, Vector2 scale) { }
+	public void SetHardwareAccelerated(bool accelerated) { }
+	public void SetApplicationPause(bool paused) { }
+	public void EvaluateJS(string js) { EvaluatedScripts.Add(js); }
+
+	public static void WriteImageToGallary(string path, byte[] image) { SavedImages.Add(path); }
+}

@@ -1,0 +1,114 @@
+// Stand-in for Unity's Object.Instantiate (engine not available here): copies a GameObject tree with its components
+// and their serialized fields, pointing references inside the tree at the copies, then wakes the active copies.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	internal static class Cloner
+	{
+		internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
+		{
+			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+			GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
+			if (srcRoot == null)
+			{
+				var copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
+				copy.name = original.name + "(Clone)";
+				return copy;
+			}
+			var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
+			var root = CopyTree(srcRoot, null, map);
+			root.name = srcRoot.name + "(Clone)";
+			foreach (var pair in map.ToArray())
+				if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, c.GetType(), map);
+			Engine.roots.Add(root);
+			if (parent != null)
+			{
+				if (worldPositionStays) root.transform.SetParent(parent, true);
+				else
+				{
+					var t = root.transform;
+					Vector3 p = t.localPosition; Quaternion r = t.localRotation; Vector3 s = t.localScale;
+					t.SetParent(parent, false);
+					t.localPosition = p; t.localRotation = r; t.localScale = s;
+				}
+			}
+			if (root.activeInHierarchy) Engine.Activate(root);
+			return (Object)map[original];
+		}
+
+		static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map)
+		{
+			var g = new GameObject(src.name, src.transform is RectTransform, src.activeSelf) { tag = src.tag, layer = src.layer };
+			map[src] = g;
+			map[src.transform] = g.transform;
+			g.transform.CopyFrom(src.transform);
+			g.transform.parentT = parent;
+			if (parent != null) parent.children.Add(g.transform);
+			foreach (var c in src.components)
+			{
+				if (c is Transform || c.destroyed) continue;
+				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+				g.AttachRaw(copy);
+				if (c is Behaviour b) ((Behaviour)copy).SetEnabledRaw(b.enabled);
+				map[c] = copy;
+			}
+			foreach (var ch in src.transform.children) CopyTree(ch.gameObject, g.transform, map);
+			return g;
+		}
+
+		// Unity copies what it serializes: public or [SerializeField] fields (all fields of the engine's own types).
+		static void CopyFields(object src, object dst, Type type, Dictionary<object, object> map)
+		{
+			for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Object) && t != typeof(object); t = t.BaseType)
+			{
+				bool engineType = t.Assembly == typeof(Object).Assembly;
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly && !engineType) continue;
+					if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!engineType && ((f.Attributes & FieldAttributes.NotSerialized) != 0 || !Serialized(f.FieldType))) continue;
+					f.SetValue(dst, CopyValue(f.GetValue(src), map));
+				}
+			}
+		}
+
+		static bool Serialized(Type t) =>
+			t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsArray
+			|| (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+			|| (t.IsClass && (t.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly);
+
+		static object CopyValue(object v, Dictionary<object, object> map)
+		{
+			if (v == null || v is string || v.GetType().IsPrimitive || v.GetType().IsEnum || v is Delegate) return v;
+			if (v is Object o) return map.TryGetValue(o, out var m) ? m : v;
+			if (map.TryGetValue(v, out var done)) return done;
+			var type = v.GetType();
+			if (v is Array a)
+			{
+				var copy = Array.CreateInstance(type.GetElementType(), a.Length);
+				map[v] = copy;
+				for (int i = 0; i < a.Length; i++) copy.SetValue(CopyValue(a.GetValue(i), map), i);
+				return copy;
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				var copy = (IList)Activator.CreateInstance(type);
+				map[v] = copy;
+				foreach (var e in (IList)v) copy.Add(CopyValue(e, map));
+				return copy;
+			}
+			if (type.IsValueType || type.Assembly == typeof(object).Assembly || !((type.Attributes & TypeAttributes.Serializable) != 0 || type.Assembly == typeof(Object).Assembly)) return v;
+			var clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
+			map[v] = clone;
+			for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					f.SetValue(clone, CopyValue(f.GetValue(v), map));
+			return clone;
+		}
+	}
+}

@@ -1,0 +1,178 @@
+// Stand-in for Unity's UnityEngine.MonoBehaviour, coroutines and yield instructions (engine not available here):
+// lifecycle messages found by name through reflection, coroutines stepped by the frame loop that EngineHost drives.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	public class MonoBehaviour : Behaviour
+	{
+		internal bool awoken, started, enableCalled;
+
+		public bool useGUILayout { get; set; } = true;
+		public static void print(object message) => Debug.Log(message);
+
+		// Awake (once) then OnEnable, when the behaviour becomes active and enabled.
+		internal void Activate()
+		{
+			if (!awoken) { awoken = true; Engine.Call(this, "Awake"); if (destroyed || !gameObject.activeInHierarchy) return; }
+			if (enabled && !enableCalled) { enableCalled = true; Engine.Call(this, "OnEnable"); }
+		}
+		internal void Deactivate(bool stopCoroutines)
+		{
+			if (stopCoroutines) StopAllCoroutines();
+			if (enableCalled) { enableCalled = false; Engine.Call(this, "OnDisable"); }
+		}
+
+		internal bool CallByName(string methodName, object value)
+		{
+			var m = Engine.FindMethod(GetType(), methodName, value != null);
+			if (m == null) return false;
+			try { m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null); }
+			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+			return true;
+		}
+
+		public Coroutine StartCoroutine(IEnumerator routine)
+		{
+			if (routine == null) throw new NullReferenceException("routine is null");
+			if (!gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				return null;
+			}
+			var c = new Coroutine(this, routine);
+			Engine.coroutines.Add(c);
+			c.Advance(false);
+			return c;
+		}
+		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+		public Coroutine StartCoroutine(string methodName, object value)
+		{
+			var m = Engine.FindMethod(GetType(), methodName, value != null);
+			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
+			var r = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
+			var c = StartCoroutine(r);
+			if (c != null) c.methodName = methodName;
+			return c;
+		}
+		public void StopCoroutine(IEnumerator routine) { foreach (var c in Engine.coroutines) if (c.owner == this && c.root == routine) c.done = true; }
+		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
+		public void StopCoroutine(string methodName) { foreach (var c in Engine.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true; }
+		public void StopAllCoroutines() { foreach (var c in Engine.coroutines) if (c.owner == this) c.done = true; }
+
+		public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
+		public void InvokeRepeating(string methodName, float time, float repeatRate) =>
+			Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
+		public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
+		public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
+		public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
+	}
+
+	public class YieldInstruction { }
+
+	public sealed class Coroutine : YieldInstruction
+	{
+		internal readonly MonoBehaviour owner;
+		internal readonly IEnumerator root;
+		internal string methodName;
+		internal bool done;
+		Coroutine waiter;
+		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+		object waitOn; int waitFrame; float waitUntil; internal bool endOfFrame;
+
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; root = routine; stack.Push(routine); }
+
+		bool Waiting()
+		{
+			switch (waitOn)
+			{
+				case null: return Time.frameCount <= waitFrame;
+				case WaitForSeconds _: return Time.time < waitUntil;
+				case WaitForSecondsRealtime _: return Time.realtimeSinceStartup < waitUntil;
+				case CustomYieldInstruction y: return y.keepWaiting;
+				case Coroutine c: return !c.done;
+				case AsyncOperation a: return !a.isDone;
+				default: return Time.frameCount <= waitFrame;
+			}
+		}
+
+		// Runs the coroutine on until its next yield that must wait; ends it when the routine finishes.
+		internal void Advance(bool check)
+		{
+			if (check && Waiting()) return;
+			endOfFrame = false;
+			while (!done)
+			{
+				if (owner == null || !owner.gameObject.activeInHierarchy) { done = true; return; }
+				var top = stack.Peek();
+				bool more;
+				try { more = top.MoveNext(); }
+				catch (Exception e) { done = true; Debug.LogException(e); return; }
+				if (!more)
+				{
+					stack.Pop();
+					if (stack.Count > 0) continue;
+					done = true;
+					if (waiter != null && !waiter.done) waiter.Advance(false);
+					return;
+				}
+				var y = top.Current;
+				waitOn = y; waitFrame = Time.frameCount;
+				switch (y)
+				{
+					case WaitForSecondsRealtime w: waitUntil = Time.realtimeSinceStartup + w.waitTime; return;
+					case CustomYieldInstruction _: return;
+					case Coroutine c: if (c.done) continue; c.waiter = this; return;
+					case IEnumerator e: stack.Push(e); continue;
+					case WaitForSeconds w: waitUntil = Time.time + w.seconds; return;
+					case WaitForEndOfFrame _: endOfFrame = true; return;
+					default: return;
+				}
+			}
+		}
+	}
+
+	public sealed class WaitForSeconds : YieldInstruction
+	{
+		internal readonly float seconds;
+		public WaitForSeconds(float seconds) { this.seconds = seconds; }
+	}
+	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+	public abstract class CustomYieldInstruction : IEnumerator
+	{
+		public abstract bool keepWaiting { get; }
+		public object Current => null;
+		public bool MoveNext() => keepWaiting;
+		public void Reset() { }
+	}
+	public sealed class WaitUntil : CustomYieldInstruction
+	{
+		readonly Func<bool> predicate;
+		public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
+		public override bool keepWaiting => !predicate();
+	}
+	public sealed class WaitWhile : CustomYieldInstruction
+	{
+		readonly Func<bool> predicate;
+		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
+		public override bool keepWaiting => predicate();
+	}
+	public class WaitForSecondsRealtime : CustomYieldInstruction
+	{
+		public float waitTime { get; set; }
+		public WaitForSecondsRealtime(float time) { waitTime = time; }
+		public override bool keepWaiting => false;
+	}
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; internal set; } = true;
+		public float progress => isDone ? 1f : 0f;
+		public bool allowSceneActivation { get; set; } = true;
+		public int priority { get; set; }
+	}
+}

@@ -1,0 +1,193 @@
+// Stand-in for Unity's UnityEngine.Transform and RectTransform (engine not available here):
+// the parent/child tree with sibling order and path Find, and positions, rotation, scale, anchors as plain values.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Transform : Component, IEnumerable
+	{
+		internal Transform parentT;
+		internal readonly List<Transform> children = new List<Transform>();
+
+		public Vector3 localPosition { get; set; }
+		public Quaternion localRotation { get; set; } = Quaternion.identity;
+		public Vector3 localScale { get; set; } = Vector3.one;
+
+		internal virtual void CopyFrom(Transform o) { localPosition = o.localPosition; localRotation = o.localRotation; localScale = o.localScale; }
+		// Takes the place of another transform in the tree (a RectTransform replacing a Transform).
+		internal void TakePlace(Transform o)
+		{
+			CopyFrom(o);
+			parentT = o.parentT;
+			if (parentT != null) parentT.children[parentT.children.IndexOf(o)] = this;
+			children.AddRange(o.children);
+			foreach (var c in children) c.parentT = this;
+		}
+
+		public Transform parent { get => parentT; set => SetParent(value, true); }
+		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
+		public int childCount => children.Count;
+		public Transform GetChild(int index) => children[index];
+		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
+		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
+
+		public void SetParent(Transform p) => SetParent(p, true);
+		public void SetParent(Transform p, bool worldPositionStays)
+		{
+			if (p == parentT) return;
+			Vector3 pos = position; Quaternion rot = rotation; Vector3 scale = lossyScale;
+			bool wasActive = gameObject.activeInHierarchy;
+			if (parentT != null) parentT.children.Remove(this); else Engine.roots.Remove(gameObject);
+			parentT = p;
+			if (p != null) p.children.Add(this); else Engine.roots.Add(gameObject);
+			if (worldPositionStays)
+			{
+				position = pos; rotation = rot;
+				var ps = p != null ? p.lossyScale : Vector3.one;
+				localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+			}
+			bool isActive = gameObject.activeInHierarchy;
+			if (wasActive && !isActive) { parentT = null; Engine.Deactivate(gameObject); parentT = p; }
+			else if (!wasActive && isActive) Engine.Activate(gameObject);
+		}
+		static float Div(float a, float b) => b == 0f ? a : a / b;
+
+		List<Transform> Siblings => parentT != null ? parentT.children : Engine.RootTransforms();
+		public int GetSiblingIndex() => Siblings.IndexOf(this);
+		public void SetSiblingIndex(int index)
+		{
+			if (parentT == null) { Engine.roots.Remove(gameObject); Engine.roots.Insert(Mathf.Clamp(index, 0, Engine.roots.Count), gameObject); return; }
+			parentT.children.Remove(this);
+			parentT.children.Insert(Mathf.Clamp(index, 0, parentT.children.Count), this);
+		}
+		public void SetAsFirstSibling() => SetSiblingIndex(0);
+		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+
+		public Transform Find(string path)
+		{
+			var t = this;
+			foreach (var part in path.Split('/'))
+			{
+				if (part.Length == 0) continue;
+				Transform next = null;
+				foreach (var c in t.children) if (c.gameObject.name == part) { next = c; break; }
+				if (next == null) return null;
+				t = next;
+			}
+			return t;
+		}
+		public Transform FindChild(string path) => Find(path);
+		public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
+
+		// Plain transform math: point = parent(rotation * (scale * p) + localPosition).
+		public Vector3 TransformPoint(Vector3 p)
+		{
+			var v = localRotation * Vector3.Scale(localScale, p) + localPosition;
+			return parentT != null ? parentT.TransformPoint(v) : v;
+		}
+		public Vector3 InverseTransformPoint(Vector3 p)
+		{
+			var v = parentT != null ? parentT.InverseTransformPoint(p) : p;
+			v = Quaternion.Inverse(localRotation) * (v - localPosition);
+			return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
+		}
+		public Vector3 TransformDirection(Vector3 d) => rotation * d;
+		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+		public Vector3 position
+		{
+			get => parentT != null ? parentT.TransformPoint(localPosition) : localPosition;
+			set => localPosition = parentT != null ? parentT.InverseTransformPoint(value) : value;
+		}
+		public Quaternion rotation
+		{
+			get => parentT != null ? parentT.rotation * localRotation : localRotation;
+			set => localRotation = parentT != null ? Quaternion.Inverse(parentT.rotation) * value : value;
+		}
+		public Matrix4x4 localToWorldMatrix
+		{
+			get
+			{
+				Vector3 o = position;
+				Vector4 Axis(Vector3 e) => (Vector4)(TransformPoint(e) - o);
+				var c3 = (Vector4)o; c3.w = 1f;
+				return new Matrix4x4(Axis(Vector3.right), Axis(Vector3.up), Axis(Vector3.forward), c3);
+			}
+		}
+		public Vector3 lossyScale => parentT != null ? Vector3.Scale(parentT.lossyScale, localScale) : localScale;
+		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
+		public Vector3 right => rotation * Vector3.right;
+		public Vector3 up => rotation * Vector3.up;
+		public Vector3 forward => rotation * Vector3.forward;
+		public void Translate(Vector3 t) => localPosition += localRotation * t;
+		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
+		public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
+		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
+		public void LookAt(Transform target) { }
+	}
+
+	public class RectTransform : Transform
+	{
+		public enum Axis { Horizontal = 0, Vertical = 1 }
+		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
+
+		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
+
+		internal override void CopyFrom(Transform o)
+		{
+			base.CopyFrom(o);
+			if (o is RectTransform r) { anchorMin = r.anchorMin; anchorMax = r.anchorMax; sizeDelta = r.sizeDelta; pivot = r.pivot; }
+		}
+
+		// Kept plain: the anchored position is the local position.
+		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
+		public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
+
+		Vector2 ParentSize => parentT is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
+		public Rect rect
+		{
+			get
+			{
+				var ps = ParentSize;
+				var size = sizeDelta + Vector2.Scale(anchorMax - anchorMin, ps);
+				return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
+			}
+		}
+		public Vector2 offsetMin
+		{
+			get => anchoredPosition - Vector2.Scale(sizeDelta, pivot);
+			set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); }
+		}
+		public Vector2 offsetMax
+		{
+			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
+			set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
+		}
+		public void SetSizeWithCurrentAnchors(Axis axis, float size)
+		{
+			var ps = ParentSize;
+			var s = sizeDelta;
+			if (axis == Axis.Horizontal) s.x = size - (anchorMax.x - anchorMin.x) * ps.x;
+			else s.y = size - (anchorMax.y - anchorMin.y) * ps.y;
+			sizeDelta = s;
+		}
+		public void GetWorldCorners(Vector3[] corners)
+		{
+			var r = rect;
+			corners[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0));
+			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0));
+			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
+			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0));
+		}
+		public void GetLocalCorners(Vector3[] corners)
+		{
+			var r = rect;
+			corners[0] = new Vector3(r.xMin, r.yMin, 0); corners[1] = new Vector3(r.xMin, r.yMax, 0);
+			corners[2] = new Vector3(r.xMax, r.yMax, 0); corners[3] = new Vector3(r.xMax, r.yMin, 0);
+		}
+	}
+}

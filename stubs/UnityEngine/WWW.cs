@@ -1,0 +1,91 @@
+// Stand-in for Unity's WWW and WWWForm (engine not available here): real HTTP through one shared HttpClient.
+// The setting UNITY_WWW_BASE (e.g. http://127.0.0.1:8765) replaces scheme and host of every URL, keeping path and query.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using System.Web;
+
+namespace UnityEngine
+{
+	public class WWW : CustomYieldInstruction, IDisposable
+	{
+		static readonly HttpClient client = new HttpClient();
+		readonly Task<(byte[] body, string error)> request;
+		Texture2D tex;
+
+		public WWW(string url) : this(url, null, null) { }
+		public WWW(string url, WWWForm form) : this(url, form?.data, form?.headers) { }
+		WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		{
+			this.url = url;
+			var msg = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, Redirect(url));
+			if (postData != null)
+			{
+				msg.Content = new ByteArrayContent(postData);
+				msg.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
+			}
+			if (headers != null)
+				foreach (var h in headers.Where(h => h.Key != "Content-Type")) msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
+			request = Send(msg);
+		}
+
+		static string Redirect(string url)
+		{
+			var baseUrl = Environment.GetEnvironmentVariable("UNITY_WWW_BASE");
+			int scheme = url.IndexOf("://", StringComparison.Ordinal);
+			if (string.IsNullOrEmpty(baseUrl) || scheme < 0) return url;
+			int path = url.IndexOfAny(new[] { '/', '?' }, scheme + 3);
+			return baseUrl.TrimEnd('/') + (path < 0 ? "/" : (url[path] == '?' ? "/" : "") + url.Substring(path));
+		}
+
+		static async Task<(byte[], string)> Send(HttpRequestMessage msg)
+		{
+			try
+			{
+				using (var res = await client.SendAsync(msg).ConfigureAwait(false))
+				{
+					var body = await res.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+					int code = (int)res.StatusCode;
+					return (body, code >= 200 && code < 300 ? null : code + " " + res.ReasonPhrase);
+				}
+			}
+			catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException)
+			{
+				return (new byte[0], "Cannot connect to destination host");
+			}
+		}
+
+		public string url { get; }
+		public bool isDone => request.IsCompleted;
+		public override bool keepWaiting => !isDone;
+		public float progress => isDone ? 1f : 0f;
+		public byte[] bytes => isDone ? request.Result.body : new byte[0];
+		public string text => isDone ? Encoding.UTF8.GetString(request.Result.body) : "";
+		public string error => isDone ? request.Result.error : null;
+		public Texture2D texture
+		{
+			get
+			{
+				if (tex == null) { tex = new Texture2D(2, 2); tex.LoadImage(bytes); }
+				return tex;
+			}
+		}
+		public Texture2D textureNonReadable => texture;
+		public void Dispose() { }
+
+		public static string EscapeURL(string s) => HttpUtility.UrlEncode(s, Encoding.UTF8);
+		public static string UnEscapeURL(string s) => HttpUtility.UrlDecode(s, Encoding.UTF8);
+	}
+
+	public class WWWForm
+	{
+		readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
+		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
+		internal byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value))));
+		internal Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
+	}
+}
