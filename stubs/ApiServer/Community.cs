@@ -93,7 +93,8 @@ namespace ApiServerStandIn
 				var list = events.Where(e => r.Int("category") == 0 || I(e, "category") == r.Int("category"));
 				return new JsonObject {
 					["events"] = Arr(list.Skip(r.Int("offset")).Take(r.Fields["limit"] == null ? 20 : r.Int("limit")).Select(e => EventItem(r.User, e))),
-					["categories"] = Arr(cats.Select(c => new JsonObject { ["name"] = S(c, "name"), ["num"] = events.Count(e => I(e, "category") == I(c, "id")) })) };
+					["categories"] = Arr(cats.Prepend(new JsonObject { ["id"] = 0, ["name"] = "すべて" }).Select(c => new JsonObject { ["name"] = S(c, "name"),
+						["num"] = events.Count(e => I(c, "id") == 0 || I(e, "category") == I(c, "id")) })) };
 			});
 			Get("lounge/event", r => {
 				var e = Event(r.Int("event_id"));

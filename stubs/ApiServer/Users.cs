@@ -28,6 +28,8 @@ namespace ApiServerStandIn
 		readonly Dictionary<int, User> users = new Dictionary<int, User>();
 		readonly Dictionary<string, string> accounts = new Dictionary<string, string>();
 		readonly List<string> logs = new List<string>();
+		/// <summary>The log posts received (log/review, log/trace, noah/*), for tests.</summary>
+		public IReadOnlyList<string> Logs => logs;
 		int nextUserId = 1000;
 
 		static int I(JsonNode n, string key) => n?[key] == null ? 0 : (int)n[key];

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application, PlayerPrefs, Screen, Input, SystemInfo, Handheld and settings (engine not available here):
+// Stand-in for Unity's Application, PlayerPrefs, Screen, Input and settings (engine not available here):
 // answers from this machine; PlayerPrefs live in a file under persistentDataPath; Quit and OpenURL are recorded for the host.
 using System;
 using System.Collections.Generic;
@@ -8,12 +8,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13 }
+	public enum RuntimePlatform { Android = 11 }
 	public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 	public enum ScreenOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, AutoRotation = 5 }
 	public enum DeviceOrientation { Unknown = 0, Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, LandscapeRight = 4, FaceUp = 5, FaceDown = 6 }
 	public enum TouchPhase { Began = 0, Moved = 1, Stationary = 2, Ended = 3, Canceled = 4 }
-	public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Menu = 319, Mouse0 = 323 }
+	public enum KeyCode { None = 0, Escape = 27 }
 
 	public static class Application
 	{
@@ -43,8 +43,6 @@ namespace UnityEngine
 		public static string version => Environment.GetEnvironmentVariable("UNITY_APP_VERSION") ?? "1.0.0";
 		public static bool genuine => false;
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool isMobilePlatform => true;
-		public static bool isEditor => false;
 	}
 
 	// Kept as "key<TAB>kind<TAB>value" lines in a file under persistentDataPath, loaded on first use.
@@ -80,33 +78,28 @@ namespace UnityEngine
 		public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
 		public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
 		public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-		public static bool HasKey(string key) => Values.ContainsKey(key);
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static void DeleteAll() { Values.Clear(); Save(); }
 	}
 
 	public static class Screen
 	{
-		public static int width { get; set; } = 1080;
-		public static int height { get; set; } = 1920;
+		public static int width => 1080;
+		public static int height => 1920;
 		public static float dpi => 480f;
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
 		public static bool autorotateToPortrait { get; set; } = true;
 		public static bool autorotateToPortraitUpsideDown { get; set; } = true;
 		public static bool autorotateToLandscapeLeft { get; set; } = true;
 		public static bool autorotateToLandscapeRight { get; set; } = true;
-		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+		public static int sleepTimeout { get; set; } = -2;
 	}
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public static class QualitySettings { public static int vSyncCount { get; set; } = 1; }
 
 	public struct Touch
 	{
-		public int fingerId { get; set; }
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public TouchPhase phase { get; set; }
+		public Vector2 position { get; }
+		public TouchPhase phase { get; }
 	}
 
 	// No touch screen or mouse here; keys are pressed by the host (EngineHost.PressKey) for the next frame.
@@ -114,18 +107,13 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> pending = new HashSet<KeyCode>(), down = new HashSet<KeyCode>();
 		public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => false;
-		public static bool GetKey(KeyCode key) => down.Contains(key);
 		public static bool GetMouseButton(int button) => false;
-		public static bool GetMouseButtonDown(int button) => false;
 		public static bool GetMouseButtonUp(int button) => false;
-		public static Vector3 mousePosition => Vector3.zero;
 		public static void ResetInputAxes() => down.Clear();
 		public static DeviceOrientation deviceOrientation => DeviceOrientation.Portrait;
 		public static bool multiTouchEnabled { get; set; } = true;
 		public static int touchCount => 0;
 		public static Touch[] touches => new Touch[0];
-		public static Touch GetTouch(int index) => touches[index];
 	}
 
 	public class TouchScreenKeyboard

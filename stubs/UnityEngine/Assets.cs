@@ -8,28 +8,22 @@ using System.Linq;
 namespace UnityEngine
 {
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7 }
-	public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
-	public enum TextureWrapMode { Repeat = 0, Clamp = 1 }
 
 	public class Texture : Object
 	{
 		internal int w, h;
-		public virtual int width { get => w; set => w = value; }
-		public virtual int height { get => h; set => h = value; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
+		public int width => w;
+		public int height => h;
 	}
 
 	public class Texture2D : Texture
 	{
 		byte[] data;
-		public TextureFormat format { get; }
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; }
+		public Texture2D(int width, int height) { w = width; h = height; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
 
 		// Keeps the bytes and reads the picture size from a PNG or JPEG header.
-		public bool LoadImage(byte[] bytes) => LoadImage(bytes, false);
-		public bool LoadImage(byte[] bytes, bool markNonReadable)
+		public bool LoadImage(byte[] bytes)
 		{
 			if (bytes == null || bytes.Length < 24) return false;
 			if (bytes[0] == 0x89 && bytes[1] == 'P' && bytes[2] == 'N' && bytes[3] == 'G')
@@ -56,7 +50,6 @@ namespace UnityEngine
 			return true;
 		}
 		static int BigEndian(byte[] b, int i) => (b[i] << 24) | (b[i + 1] << 16) | (b[i + 2] << 8) | b[i + 3];
-		public byte[] EncodeToPNG() => data;
 	}
 
 	public class Sprite : Object
@@ -65,11 +58,8 @@ namespace UnityEngine
 		public Rect rect => texture != null ? new Rect(0, 0, texture.width, texture.height) : Rect.zero;
 	}
 
-	public class Material : Object { }
-
 	public class Font : Object
 	{
-		public Font() { }
 		public Font(string name) { this.name = name; }
 	}
 
@@ -78,15 +68,18 @@ namespace UnityEngine
 		public byte[] bytes { get; }
 		public string text => System.Text.Encoding.UTF8.GetString(bytes);
 		internal TextAsset(string name, byte[] bytes) { this.name = name; this.bytes = bytes; }
-		public override string ToString() => text;
 	}
 
 	public static class Resources
 	{
 		internal static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 
-		// Stand-in-only (tests): a prefab that Resources.Load(path) returns.
-		public static void Register(string path, Object prefab) => registered[path] = prefab;
+		// Stand-in-only (tests): a prefab that Resources.Load(path) returns. Like an asset, it leaves the scene.
+		public static void Register(string path, Object prefab)
+		{
+			registered[path] = prefab;
+			if ((prefab as GameObject ?? (prefab as Component)?.gameObject) is GameObject g) Engine.roots.Remove(g);
+		}
 
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
@@ -129,7 +122,6 @@ namespace UnityEngine
 		}
 
 		public static Object GetBuiltinResource(Type type, string path) => type == typeof(Font) ? new Font(Path.GetFileNameWithoutExtension(path)) : null;
-		public static T GetBuiltinResource<T>(string path) where T : Object => (T)GetBuiltinResource(typeof(T), path);
 		public static void UnloadAsset(Object assetToUnload) { }
 		public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 	}

@@ -10,13 +10,15 @@ namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
+		static readonly MethodInfo memberwiseClone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
+
+		internal static Object Clone(Object original)
 		{
 			if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcRoot = original as GameObject ?? (original as Component)?.gameObject;
 			if (srcRoot == null)
 			{
-				var copy = (Object)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(original, null);
+				var copy = (Object)memberwiseClone.Invoke(original, null);
 				copy.name = original.name + "(Clone)";
 				return copy;
 			}
@@ -26,24 +28,13 @@ namespace UnityEngine
 			foreach (var pair in map.ToArray())
 				if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, c.GetType(), map);
 			Engine.roots.Add(root);
-			if (parent != null)
-			{
-				if (worldPositionStays) root.transform.SetParent(parent, true);
-				else
-				{
-					var t = root.transform;
-					Vector3 p = t.localPosition; Quaternion r = t.localRotation; Vector3 s = t.localScale;
-					t.SetParent(parent, false);
-					t.localPosition = p; t.localRotation = r; t.localScale = s;
-				}
-			}
 			if (root.activeInHierarchy) Engine.Activate(root);
 			return (Object)map[original];
 		}
 
 		static GameObject CopyTree(GameObject src, Transform parent, Dictionary<object, object> map)
 		{
-			var g = new GameObject(src.name, src.transform is RectTransform, src.activeSelf) { tag = src.tag, layer = src.layer };
+			var g = new GameObject(src.name, src.transform is RectTransform, src.activeSelf);
 			map[src] = g;
 			map[src.transform] = g.transform;
 			g.transform.CopyFrom(src.transform);
@@ -71,7 +62,7 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly && !engineType) continue;
 					if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-					if (!engineType && ((f.Attributes & FieldAttributes.NotSerialized) != 0 || !Serialized(f.FieldType))) continue;
+					if (!engineType && (f.IsDefined(typeof(NonSerializedAttribute), false) || !Serialized(f.FieldType))) continue;
 					f.SetValue(dst, CopyValue(f.GetValue(src), map));
 				}
 			}
@@ -80,7 +71,7 @@ namespace UnityEngine
 		static bool Serialized(Type t) =>
 			t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || t.IsArray
 			|| (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-			|| (t.IsClass && (t.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly);
+			|| (t.IsClass && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly);
 
 		static object CopyValue(object v, Dictionary<object, object> map)
 		{
@@ -102,8 +93,8 @@ namespace UnityEngine
 				foreach (var e in (IList)v) copy.Add(CopyValue(e, map));
 				return copy;
 			}
-			if (type.IsValueType || type.Assembly == typeof(object).Assembly || !((type.Attributes & TypeAttributes.Serializable) != 0 || type.Assembly == typeof(Object).Assembly)) return v;
-			var clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(v, null);
+			if (type.IsValueType || type.Assembly == typeof(object).Assembly || !(type.IsDefined(typeof(SerializableAttribute), false) || type.Assembly == typeof(Object).Assembly)) return v;
+			var clone = memberwiseClone.Invoke(v, null);
 			map[v] = clone;
 			for (var t = type; t != null && t != typeof(object); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

@@ -26,13 +26,14 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (var g in Engine.roots.ToArray()) Engine.DestroyNow(g);
-			Engine.roots.Clear(); Engine.pendingDestroy.Clear(); Engine.coroutines.Clear(); Engine.invokes.Clear();
+			Engine.roots.Clear(); Engine.pendingDestroy.Clear(); Engine.coroutines.Clear();
 			Time.time = Time.deltaTime = Time.realtimeSinceStartup = 0f; Time.frameCount = 0;
 			Resources.registered.Clear();
 			Input.pending.Clear(); Input.down.Clear();
 			PlayerPrefs.values = null;
 			Application.OpenedUrls.Clear();
 			Application.ClearLogHandlers();
+			AndroidJavaObject.DeviceState.Clear();
 			QuitRequested = false;
 		}
 	}
@@ -42,8 +43,6 @@ namespace UnityEngine
 		internal static readonly List<GameObject> roots = new List<GameObject>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal static readonly List<KeyValuePair<Object, float>> pendingDestroy = new List<KeyValuePair<Object, float>>();
-		internal class Invocation { public MonoBehaviour owner; public string method; public float at, repeat; }
-		internal static readonly List<Invocation> invokes = new List<Invocation>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 
 		internal static IEnumerable<GameObject> Subtree(GameObject g)
@@ -99,7 +98,6 @@ namespace UnityEngine
 		static void EndBehaviour(MonoBehaviour mb)
 		{
 			mb.StopAllCoroutines();
-			invokes.RemoveAll(i => i.owner == mb);
 			if (mb.awoken && !mb.destroyed) Call(mb, "OnDestroy");
 			mb.destroyed = true;
 		}
@@ -145,12 +143,6 @@ namespace UnityEngine
 					if (!mb.started && mb.isActiveAndEnabled && !mb.destroyed) { mb.started = true; Call(mb, "Start"); }
 			}
 			RunMessage("Update");
-			foreach (var inv in invokes.ToArray())
-			{
-				if (inv.at > Time.time || !invokes.Contains(inv)) continue;
-				if (inv.repeat >= 0f) inv.at += Math.Max(inv.repeat, dt); else invokes.Remove(inv);
-				if (inv.owner != null) inv.owner.CallByName(inv.method, null);
-			}
 			foreach (var c in coroutines.ToArray()) if (!c.done && !c.endOfFrame) c.Advance(true);
 			RunMessage("LateUpdate");
 			foreach (var p in pendingDestroy.ToArray())
@@ -169,11 +161,9 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; internal set; }
-		public static float unscaledDeltaTime => deltaTime;
 		public static float unscaledTime => time;
 		public static float realtimeSinceStartup { get; internal set; }
 		public static int frameCount { get; internal set; }
-		public static float timeScale { get; set; } = 1f;
 	}
 
 	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
@@ -186,16 +176,8 @@ namespace UnityEngine
 			Application.RaiseLog(text, stack ?? "", type);
 		}
 		public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null", null);
-		public static void Log(object message, Object context) => Log(message);
 		public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null", null);
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", null);
-		public static void LogError(object message, Object context) => LogError(message);
-		public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-		public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
-		public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 		public static void LogException(Exception exception) => Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace);
-		public static void LogException(Exception exception, Object context) => LogException(exception);
-		public static bool isDebugBuild => false;
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 		internal bool awoken, started, enableCalled;
 
 		public bool useGUILayout { get; set; } = true;
-		public static void print(object message) => Debug.Log(message);
 
 		// Awake (once) then OnEnable, when the behaviour becomes active and enabled.
 		internal void Activate()
@@ -62,13 +61,6 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
 		public void StopCoroutine(string methodName) { foreach (var c in Engine.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true; }
 		public void StopAllCoroutines() { foreach (var c in Engine.coroutines) if (c.owner == this) c.done = true; }
-
-		public void Invoke(string methodName, float time) => InvokeRepeating(methodName, time, -1f);
-		public void InvokeRepeating(string methodName, float time, float repeatRate) =>
-			Engine.invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
-		public void CancelInvoke() => Engine.invokes.RemoveAll(i => i.owner == this);
-		public void CancelInvoke(string methodName) => Engine.invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-		public bool IsInvoking(string methodName) => Engine.invokes.Exists(i => i.owner == this && i.method == methodName);
 	}
 
 	public class YieldInstruction { }
@@ -91,7 +83,6 @@ namespace UnityEngine
 			{
 				case null: return Time.frameCount <= waitFrame;
 				case WaitForSeconds _: return Time.time < waitUntil;
-				case WaitForSecondsRealtime _: return Time.realtimeSinceStartup < waitUntil;
 				case CustomYieldInstruction y: return y.keepWaiting;
 				case Coroutine c: return !c.done;
 				case AsyncOperation a: return !a.isDone;
@@ -123,7 +114,6 @@ namespace UnityEngine
 				waitOn = y; waitFrame = Time.frameCount;
 				switch (y)
 				{
-					case WaitForSecondsRealtime w: waitUntil = Time.realtimeSinceStartup + w.waitTime; return;
 					case CustomYieldInstruction _: return;
 					case Coroutine c: if (c.done) continue; c.waiter = this; return;
 					case IEnumerator e: stack.Push(e); continue;
@@ -141,7 +131,6 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
@@ -162,17 +151,8 @@ namespace UnityEngine
 		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting => predicate();
 	}
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		public float waitTime { get; set; }
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
-		public override bool keepWaiting => false;
-	}
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; } = true;
-		public float progress => isDone ? 1f : 0f;
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
 	}
 }

@@ -4,14 +4,9 @@ using System;
 
 namespace UnityEngine
 {
-	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
 	public sealed class Canvas : Behaviour
 	{
 		public int sortingOrder { get; set; }
-		public bool overrideSorting { get; set; }
-		public RenderMode renderMode { get; set; }
-		public float scaleFactor { get; set; } = 1f;
 		public static void ForceUpdateCanvases() { }
 	}
 

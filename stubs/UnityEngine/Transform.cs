@@ -26,11 +26,9 @@ namespace UnityEngine
 		}
 
 		public Transform parent { get => parentT; set => SetParent(value, true); }
-		public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
 		public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-		public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
 
 		public void SetParent(Transform p) => SetParent(p, true);
 		public void SetParent(Transform p, bool worldPositionStays)
@@ -78,7 +76,6 @@ namespace UnityEngine
 			return t;
 		}
 		public Transform FindChild(string path) => Find(path);
-		public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
 		// Plain transform math: point = parent(rotation * (scale * p) + localPosition).
 		public Vector3 TransformPoint(Vector3 p)
@@ -92,8 +89,6 @@ namespace UnityEngine
 			v = Quaternion.Inverse(localRotation) * (v - localPosition);
 			return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
 		}
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 		public Vector3 position
 		{
 			get => parentT != null ? parentT.TransformPoint(localPosition) : localPosition;
@@ -114,24 +109,12 @@ namespace UnityEngine
 				return new Matrix4x4(Axis(Vector3.right), Axis(Vector3.up), Axis(Vector3.forward), c3);
 			}
 		}
-		public Vector3 lossyScale => parentT != null ? Vector3.Scale(parentT.lossyScale, localScale) : localScale;
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+		internal Vector3 lossyScale => parentT != null ? Vector3.Scale(parentT.lossyScale, localScale) : localScale;
 		public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
-		public Vector3 right => rotation * Vector3.right;
-		public Vector3 up => rotation * Vector3.up;
-		public Vector3 forward => rotation * Vector3.forward;
-		public void Translate(Vector3 t) => localPosition += localRotation * t;
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-		public void Rotate(Vector3 euler) => localRotation = localRotation * Quaternion.Euler(euler);
-		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-		public void LookAt(Transform target) { }
 	}
 
 	public class RectTransform : Transform
 	{
-		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
@@ -145,7 +128,6 @@ namespace UnityEngine
 
 		// Kept plain: the anchored position is the local position.
 		public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		public Vector3 anchoredPosition3D { get => localPosition; set => localPosition = value; }
 
 		Vector2 ParentSize => parentT is RectTransform p ? p.rect.size : new Vector2(Screen.width, Screen.height);
 		public Rect rect
@@ -167,14 +149,6 @@ namespace UnityEngine
 			get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot);
 			set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); }
 		}
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			var ps = ParentSize;
-			var s = sizeDelta;
-			if (axis == Axis.Horizontal) s.x = size - (anchorMax.x - anchorMin.x) * ps.x;
-			else s.y = size - (anchorMax.y - anchorMin.y) * ps.y;
-			sizeDelta = s;
-		}
 		public void GetWorldCorners(Vector3[] corners)
 		{
 			var r = rect;
@@ -182,12 +156,6 @@ namespace UnityEngine
 			corners[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0));
 			corners[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0));
 			corners[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0));
-		}
-		public void GetLocalCorners(Vector3[] corners)
-		{
-			var r = rect;
-			corners[0] = new Vector3(r.xMin, r.yMin, 0); corners[1] = new Vector3(r.xMin, r.yMax, 0);
-			corners[2] = new Vector3(r.xMax, r.yMax, 0); corners[3] = new Vector3(r.xMax, r.yMin, 0);
 		}
 	}
 }

@@ -16,28 +16,31 @@ namespace UnityEngine
 		readonly Task<(byte[] body, string error)> request;
 		Texture2D tex;
 
-		public WWW(string url) : this(url, null, null) { }
-		public WWW(string url, WWWForm form) : this(url, form?.data, form?.headers) { }
-		WWW(string url, byte[] postData, Dictionary<string, string> headers)
+		public WWW(string url) : this(url, (byte[])null) { }
+		public WWW(string url, WWWForm form) : this(url, form.data) { }
+		WWW(string url, byte[] postData)
 		{
 			this.url = url;
-			var msg = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, Redirect(url));
+			if (!Uri.TryCreate(Redirect(url), UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
+			{
+				request = Task.FromResult((new byte[0], "Malformed URL"));
+				return;
+			}
+			var msg = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, uri);
 			if (postData != null)
 			{
 				msg.Content = new ByteArrayContent(postData);
 				msg.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 			}
-			if (headers != null)
-				foreach (var h in headers.Where(h => h.Key != "Content-Type")) msg.Headers.TryAddWithoutValidation(h.Key, h.Value);
 			request = Send(msg);
 		}
 
 		static string Redirect(string url)
 		{
 			var baseUrl = Environment.GetEnvironmentVariable("UNITY_WWW_BASE");
+			if (string.IsNullOrEmpty(baseUrl)) return url;
 			int scheme = url.IndexOf("://", StringComparison.Ordinal);
-			if (string.IsNullOrEmpty(baseUrl) || scheme < 0) return url;
-			int path = url.IndexOfAny(new[] { '/', '?' }, scheme + 3);
+			int path = url.IndexOfAny(new[] { '/', '?' }, scheme < 0 ? 0 : scheme + 3);
 			return baseUrl.TrimEnd('/') + (path < 0 ? "/" : (url[path] == '?' ? "/" : "") + url.Substring(path));
 		}
 
@@ -86,6 +89,5 @@ namespace UnityEngine
 		public void AddField(string fieldName, string value) => fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
 		public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 		internal byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => WWW.EscapeURL(f.Key) + "=" + WWW.EscapeURL(f.Value))));
-		internal Dictionary<string, string> headers => new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
 	}
 }

@@ -115,7 +115,7 @@ public class GaltaZa : MonoBehaviour
         {
             if (this.system != null)
             {
-                this.system.Abort();
+                this.system.Join();
                 this.system = null;
             }
             if (this.listSize != null)

@@ -1,0 +1,274 @@
+// Job 19: Settings (the eight partial files are one class), opened as SideMenuFragment does it:
+// PrefabUtil.FindOrCreate<Settings>("prefab/Settings", SettingsOffset) on a test-registered prefab tree.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>Test-made scene parts shared by the job 19-21 tests.</summary>
+static class J12
+{
+	static GameObject holder;
+
+	/// <summary>A prefab from "path:Components" lines (T Text, I Image, B Button, F InputField, G Toggle, R RawImage),
+	/// kept under an inactive holder so that it never wakes; registered under its Resources path.</summary>
+	public static GameObject Prefab(string path, string rootComps, params string[] nodes)
+	{
+		if (holder == null) { holder = new GameObject("__prefabs"); holder.SetActive(false); }
+		var root = new GameObject(Path.GetFileName(path));
+		root.AddComponent<RectTransform>();
+		root.transform.SetParent(holder.transform, false);
+		foreach (string line in nodes) {
+			string[] p = line.Split(':');
+			Transform t = root.transform;
+			foreach (string name in p[0].Split('/')) {
+				Transform c = t.Find(name);
+				if (c == null) { c = new GameObject(name).AddComponent<RectTransform>(); c.SetParent(t, false); }
+				t = c;
+			}
+			if (p.Length > 1) Comps(t.gameObject, p[1]);
+		}
+		Comps(root, rootComps);
+		Resources.Register(path, root);
+		return root;
+	}
+
+	static void Comps(GameObject g, string letters)
+	{
+		foreach (char k in letters) {
+			switch (k) {
+				case 'T': g.AddComponent<Text>(); break;
+				case 'I': g.AddComponent<Image>(); break;
+				case 'B': g.AddComponent<Image>(); g.AddComponent<Button>(); break;
+				case 'F': g.AddComponent<InputField>(); break;
+				case 'G': g.AddComponent<Toggle>(); break;
+				case 'R': g.AddComponent<RawImage>(); break;
+			}
+		}
+	}
+
+	/// <summary>The user's point balance as the API stand-in answers it.</summary>
+	public static int Points(TestApp app, int userId = 1)
+	{
+		using var http = new System.Net.Http.HttpClient();
+		string json = http.GetStringAsync(app.Api.BaseUrl + "/v1/account/point?user_id=" + userId).Result;
+		return (int)LitJson.JsonMapper.ToObject(json)["data"]["point"];
+	}
+
+	/// <summary>The scene objects the app's managers sit on: Main Camera (GaltaZa), System (LinkManager, GAManager), GAv3, canvases.</summary>
+	public static void Scene(int userId = 1)
+	{
+		UserManager.setUserID(userId);
+		PlayerPrefs.SetString("uuid", "demo-uuid");
+		TestApp.Add<GoogleAnalyticsV3>("GAv3");
+		TestApp.Add<Camera>("Main Camera");
+		TestApp.Add<GaltaZa>("Main Camera");
+		TestApp.Add<CALLEVEL.GAManager>("System");
+		TestApp.Add<LinkManager>("System");
+		var canvas = TestApp.Node("Main Camera/SettingsCanvas");
+		canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
+		canvas.AddComponent<Canvas>();
+		TestApp.Node("Main Camera/SettingsCanvas/SettingsOffset").AddComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
+		TestApp.Node("Main Camera/Canvas/Top").AddComponent<RectTransform>();
+	}
+}
+
+public class Job19SettingsTests
+{
+	static readonly string[] Pages = { "TopPage", "NotifyPage", "NotifyInfo", "SubscriptionPage", "SubscriptionAbout", "PaymentPage", "PointInfoPage",
+		"RegistrationPage", "RegistrationLogin", "RegistrationForgetPassword", "RegistrationPrivacyPolicy", "RegistrationChangeMailAddress",
+		"RegistrationChangePassword", "ProfilePage", "PushNotificationPage", "DataClearPage", "HelpPage", "TermOfServicePage", "PrivacyPolicyPage",
+		"TradingLawPage", "SettlementLowPage", "AboutPage" };
+
+	static Settings Open()
+	{
+		J12.Scene();
+		J12.Prefab("prefab/LoadingSign", "", "Indicator:I", "Text:T", "InfoText:T");
+		J12.Prefab("prefab/SettingsPageButton", "B", "Text:T", "Image:I");
+		J12.Prefab("prefab/SettingsToggle", "G");
+		J12.Prefab("prefab/Carousel", "I").AddComponent<Carousel>();
+		var nodes = Pages.Select(p => "Mask/" + p + "/ScrollView/Content").Concat(new[] {
+			"Mask/HeaderLine:I", "Dialog", "Dialog/BgImage:I", "Dialog/CancelButton:B", "Dialog/OkButton:B", "Dialog/TitleText:T", "Dialog/ContentText:T", "WebViewObject",
+			"Mask/NotifyInfo/ScrollView/Content/InfoTitleText:T", "Mask/NotifyInfo/ScrollView/Content/InfoContentText:T", "Mask/NotifyInfo/ScrollView/Content/InfoButton:B",
+			"Mask/RegistrationPage/InfoText:T", "Mask/RegistrationPage/MailAddressText:T", "Mask/RegistrationPage/MailAddressInputField:F",
+			"Mask/RegistrationPage/MailAddressInputField/IconImage:I", "Mask/RegistrationPage/PasswordText:T", "Mask/RegistrationPage/Password1InputField:F",
+			"Mask/RegistrationPage/Password1InputField/IconImage:I", "Mask/RegistrationPage/Password2InputField:F", "Mask/RegistrationPage/RegistButton:B",
+			"Mask/RegistrationPage/PrivacyPolicyButton:B", "Mask/RegistrationPage/LoginButton:B", "Mask/RegistrationPage/DevicesText:T",
+			"Mask/RegistrationPage/Device1Button/Text:T", "Mask/RegistrationPage/Device2Button/Text:T", "Mask/RegistrationPage/Device3Button/Text:T",
+			"Mask/RegistrationPage/LogoutButton:B", "Mask/RegistrationPage/ResignButton:B", "Mask/RegistrationPage/CaptionText:T",
+			"Mask/RegistrationLogin/MailAddressInputField:F", "Mask/RegistrationLogin/Password1InputField:F",
+			"Mask/ProfilePage/GenderButton/Text:T", "Mask/ProfilePage/BornButton/Text:T", "Mask/ProfilePage/PrefectureButton/Text:T", "Mask/ProfilePage/JobButton/Text:T",
+			"Mask/ProfilePage/NicknameInputField:F", "Mask/ProfilePage/NicknameInputField/Placeholder:T", "Mask/ProfilePage/TouchArea", "Mask/ProfilePage/NextButton:B",
+			"Mask/PushNotificationPage/FromManegimentPanel/Toggle:G", "Mask/PushNotificationPage/UpdateInformationPanel/Toggle:G",
+			"Mask/DataClearPage/SumButton/SizeText:T",
+		}).ToArray();
+		var prefab = J12.Prefab("prefab/Settings", "", nodes);
+		prefab.transform.Find("Dialog").gameObject.AddComponent<Dialog>();
+		prefab.AddComponent<Settings>();
+		var settings = PrefabUtil.FindOrCreate<Settings>("prefab/Settings", GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform);
+		Assert.True(TestApp.Run(() => settings.IsSetupedTop(), 600), "the top page was not set up");
+		settings.gameObject.SetActive(true);
+		return settings;
+	}
+
+	static Transform Page(Settings s, string path) => s.transform.Find("Mask/" + path);
+	static bool Idle(Settings s) => typeof(Settings).GetField("m_ProcessCoroutine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s) == null;
+
+	static void Push(Settings s, Settings.BUTTON id) => Push(s, (int)id);
+	static void Push(Settings s, int id)
+	{
+		Assert.True(TestApp.Run(() => Idle(s), 600), "settings still busy");
+		TestApp.Run(() => false, 30);   // let the page slide end
+		s.PushButton(id);
+	}
+
+	static string DialogText(Settings s) => s.m_Dialog.activeSelf ? s.m_Dialog.transform.Find("ContentText").GetComponent<Text>().text : null;
+	static void WaitDialog(Settings s, string content)
+	{
+		Assert.True(TestApp.Run(() => DialogText(s) == content, 600), "no dialog: " + content + " (got " + DialogText(s) + ")");
+	}
+	static void Ok(Settings s) => s.m_Dialog.GetComponent<Dialog>().PushOk();
+
+	[Fact]
+	public void MenuShowsUnreadNoticesAndANoticePrivilegeIsClaimedOnce()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		var content = Page(s, "TopPage/ScrollView/Content");
+		Assert.Equal("運営からのお知らせ", content.Find("Button_1/Text").GetComponent<Text>().text);
+		Assert.Equal("3", content.Find("Button_1/RedCircle/NotifyCountText").GetComponent<Text>().text);
+		Assert.Equal("DEMO-UUID", content.Find("Button_3/Text_UUID").GetComponent<Text>().text);
+		Assert.Equal("ユーザー登録", content.Find("Button_11/Text").GetComponent<Text>().text);
+
+		content.Find("Button_1").GetComponent<Button>().onClick.Invoke();   // the listener the top page wired
+		Assert.True(TestApp.Run(() => Page(s, "NotifyPage/ScrollView/Content/Button_2") != null, 600));
+		Assert.Equal("ログインボーナスのお知らせ", Page(s, "NotifyPage/ScrollView/Content/Button_0/Text").GetComponent<Text>().text);
+
+		Push(s, 3000);
+		Assert.True(TestApp.Run(() => Page(s, "NotifyInfo/ScrollView/Content/InfoButton").gameObject.activeSelf, 600));
+		Assert.Equal("いつもご利用ありがとうございます。30ポイントをプレゼントします。", Page(s, "NotifyInfo/ScrollView/Content/InfoContentText").GetComponent<Text>().text);
+		Push(s, Settings.BUTTON.NOTIFY_RECEIVE);
+		WaitDialog(s, "ポイントを受け取りました");
+		Ok(s);
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		Assert.Equal(570, J12.Points(app));
+	}
+
+	[Theory]
+	[InlineData("reader.example", "password123", "password123", "メールアドレスが正しく入力されていません")]
+	[InlineData("new@example.invalid", "short", "short", "パスワードに8〜32文字の値を入力してください")]
+	[InlineData("new@example.invalid", "password123", "", "確認のためもう一度パスワードを入力してください")]
+	[InlineData("new@example.invalid", "password123", "password124", "パスワードが一致しませんでした。もう一度パスワードを入力してください")]
+	[InlineData("new@example.invalid", "password123", "password123", "確認メールを送信しました。メールを開いて表示されたURLをクリックしてください")]
+	public void RegistrationChecksItsEntriesBeforeRegistering(string mail, string pass1, string pass2, string message)
+	{
+		using var app = new TestApp();
+		var s = Open();
+		Push(s, Settings.BUTTON.REGISTRATION);
+		Assert.True(TestApp.Run(() => Idle(s) && Page(s, "RegistrationPage/RegistButton").gameObject.activeSelf, 600));
+		Page(s, "RegistrationPage/MailAddressInputField").GetComponent<InputField>().text = mail;
+		Page(s, "RegistrationPage/Password1InputField").GetComponent<InputField>().text = pass1;
+		Page(s, "RegistrationPage/Password2InputField").GetComponent<InputField>().text = pass2;
+		Push(s, Settings.BUTTON.REGISTRATION_REGIST);
+		WaitDialog(s, message);
+	}
+
+	[Fact]
+	public void LoginThenLogoutOfThisDevice()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		Push(s, Settings.BUTTON.REGISTRATION);
+		Push(s, Settings.BUTTON.REGISTRATION_LOGIN);
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		Page(s, "RegistrationLogin/MailAddressInputField").GetComponent<InputField>().text = "reader@example.invalid";
+		Page(s, "RegistrationLogin/Password1InputField").GetComponent<InputField>().text = "password123";
+		Push(s, Settings.BUTTON.REGISTRATION_LOGIN2);
+		WaitDialog(s, "ログインに成功しました");
+		Ok(s);
+		var regButton = Page(s, "TopPage/ScrollView/Content/Button_11/Text").GetComponent<Text>();
+		Assert.True(TestApp.Run(() => Idle(s) && regButton.text == "ユーザー情報", 600));
+		Assert.True(UserManager.isLoggedIn());
+
+		Push(s, Settings.BUTTON.REGISTRATION);
+		Assert.True(TestApp.Run(() => Idle(s) && Page(s, "RegistrationPage/LogoutButton").gameObject.activeSelf, 600));
+		Assert.Equal("現在の端末", Page(s, "RegistrationPage/Device1Button/Text").GetComponent<Text>().text);
+		Assert.Equal("reader@example.invalid", Page(s, "RegistrationPage/MailAddressInputField").GetComponent<InputField>().text);
+		Push(s, Settings.BUTTON.REGISTRATION_LOGOUT1);
+		Assert.True(TestApp.Run(() => DialogText(s) != null, 100));
+		Ok(s);
+		WaitDialog(s, "ログアウトに成功しました。");
+		Ok(s);
+		Assert.True(TestApp.Run(() => Idle(s) && regButton.text == "ユーザー登録", 600));
+		Assert.False(UserManager.isLoggedIn());
+	}
+
+	[Fact]
+	public void ProfileIsCheckedSavedAndReadBack()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		Push(s, Settings.BUTTON.PROFILE);
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		Assert.Equal("デモ読者", Page(s, "ProfilePage/NicknameInputField").GetComponent<InputField>().text);
+		Push(s, Settings.BUTTON.PROFILE_SAVE);
+		WaitDialog(s, "性別を選択してください");
+		Ok(s);
+		foreach (var b in new[] { Settings.BUTTON.PROFILE_GENDER, Settings.BUTTON.PROFILE_BORN, Settings.BUTTON.PROFILE_PREFECTURE, Settings.BUTTON.PROFILE_JOB }) {
+			Push(s, b);
+			Push(s, Settings.BUTTON.PROFILE_DECIDE);
+		}
+		Push(s, Settings.BUTTON.PROFILE_SAVE);
+		WaitDialog(s, "プロフィールを登録しました");
+		Ok(s);
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+
+		Push(s, Settings.BUTTON.PROFILE);
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		Assert.Equal(new[] { "男性", "1990", "東京", "社会人・公務員" },
+			new[] { "GenderButton", "BornButton", "PrefectureButton", "JobButton" }.Select(b => Page(s, "ProfilePage/" + b + "/Text").GetComponent<Text>().text));
+	}
+
+	[Fact]
+	public void PushNotificationTogglesAreSavedAndReadBack()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		Push(s, Settings.BUTTON.PUSH_NOTIFICATION);
+		var notice = Page(s, "PushNotificationPage/FromManegimentPanel/Toggle").GetComponent<Toggle>();
+		var version = Page(s, "PushNotificationPage/UpdateInformationPanel/Toggle").GetComponent<Toggle>();
+		Assert.True(TestApp.Run(() => Idle(s) && notice.isOn && version.isOn, 600));
+		notice.isOn = false;
+		s.PushNotificationOnValueChangedFromManegement(false);   // what the toggle's event calls in the prefab
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		notice.isOn = true;   // a stale screen value: the page reloads what the server kept
+		Push(s, Settings.BUTTON.PUSH_NOTIFICATION_BACK_TO_TOP);
+		Push(s, Settings.BUTTON.PUSH_NOTIFICATION);
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		Assert.False(notice.isOn);
+		Assert.True(version.isOn);
+	}
+
+	[Fact]
+	public void DataClearMeasuresAndDeletesAMagazinesCache()
+	{
+		using var app = new TestApp();
+		string dir = Path.Combine(FileCacheUtil.getCachePath(), "102");
+		Directory.CreateDirectory(dir);
+		File.WriteAllBytes(Path.Combine(dir, "page1.jpg"), new byte[1024 * 1024]);
+		var s = Open();
+		Push(s, Settings.BUTTON.DATA_CLEAR);
+		var size = Page(s, "DataClearPage/SumButton/SizeText").GetComponent<Text>();
+		Assert.True(TestApp.Run(() => Idle(s) && size.text == "1.00MB", 600), "size " + size.text);
+		Assert.Equal("2024年 11号", Page(s, "DataClearPage/ScrollView/Content/Button_0/Text").GetComponent<Text>().text);
+		Push(s, 6000);
+		Assert.True(TestApp.Run(() => DialogText(s) != null, 100));
+		Ok(s);
+		WaitDialog(s, "対象のデータを削除しました");
+		Ok(s);
+		Assert.True(TestApp.Run(() => Idle(s) && size.text == "0.00MB", 600));
+		Assert.False(Directory.Exists(dir));
+	}
+}
