@@ -15,9 +15,17 @@ using Xunit;
 /// and the app's static state put back as a fresh start has it.</summary>
 public static class MainScene
 {
+	/// <summary>Errors and exceptions the app logged (each of which makes GaltaZa quit the app).</summary>
+	public static readonly List<string> Errors = new List<string>();
+	public static string Log => string.Join("\n", Errors);
+
 	public static void Build()
 	{
 		ResetStatics();
+		Errors.Clear();
+		Application.logMessageReceived += (text, stack, type) => {
+			if (type == LogType.Error || type == LogType.Exception) Errors.Add(text + "\n" + stack);
+		};
 		Node("/GAv3").AddComponent<GoogleAnalyticsV3>();
 		var cam = Node("/Main Camera");
 		cam.AddComponent<Camera>();
@@ -50,6 +58,11 @@ public static class MainScene
 		Node("/Main Camera/Canvas/Top/ModalLoadingSign/BgImage").AddComponent<Image>();
 		Node("/Main Camera/Canvas/Top/ModalLoadingSign/PanelImage");
 		sign.AddComponent<ModalLoadingSign>();
+
+		// the side menu, made and closed (its own set-up is job 5's; a closed menu is inactive)
+		var menu = Node("/Main Camera/Canvas/Top/activity_sidemenu");
+		menu.SetActive(false);
+		menu.AddComponent<SideMenuFragment>();
 
 		var system = Node("/System");
 		system.AddComponent<LinkManager>();
@@ -84,7 +97,7 @@ public static class MainScene
 		TestApp.Run(() => !DOTweenBusy(), 60);
 		EngineHost.Step();
 	}
-	static bool DOTweenBusy() => DG.Tweening.DOTween.IsTweening(Find("../../..").GetComponent<RectTransform>());
+	static bool DOTweenBusy() => DG.Tweening.DOTween.IsTweening(GameObject.Find("/Main Camera/Canvas/Top").transform.Find("SystemDialog/Border").GetComponent<RectTransform>());
 	static Transform Find(string rel) => GameObject.Find("/Main Camera/Canvas/Top").transform.Find("SystemDialog/Border/Body/ScrollView/ScrollContent/" + rel);
 
 	// ---- static state a fresh start has ----
@@ -155,11 +168,149 @@ public class Job02NetworkTests
 		MainScene.Build();
 		Demo();
 		using (var con = new AccountPointConnection("test")) {
-			Assert.True(TestApp.Run(() => !con.keepWaiting, 600));
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);
 			Assert.False(con.IsError());
 			Assert.Equal(540, con.res.point);
 			Assert.Equal(500, con.res.paidPoint);
 		}
-		Assert.False(EngineHost.QuitRequested);
+		Assert.True(MainScene.Errors.Count == 0, string.Join("\n", MainScene.Errors));
+	}
+
+	[Fact]
+	public void RequestsCarryUserHashPlatformAndVersion()
+	{
+		using var app = new TestApp();
+		MainScene.Build();
+		UserManager.setUserID(7);
+		var get = NetworkRequest.Api.Request(NetworkRequest.SCHEME.HTTPS, NetworkRequest.METHOD.GET, NetworkRequest.RESULT.JSON, "api.service.example/v1/user", new Dictionary<string, string> { { "a", "b c" } });
+		Assert.True(TestApp.Run(() => get.m_Disposed, 600));
+		Assert.Contains("a=b+c", get.m_ReuqestedUrl);
+		Assert.Contains("user_id=7", get.m_ReuqestedUrl);
+		Assert.Contains("platform=" + Util.GetPlatform(), get.m_ReuqestedUrl);
+		Assert.Contains("version=" + Util.getVersionName(), get.m_ReuqestedUrl);
+		Assert.DoesNotContain("hash=", get.m_ReuqestedUrl);		// no hash key yet: not signed
+
+		UserManager.setHashKey("key-1");
+		var post = NetworkRequest.Api.Request(NetworkRequest.SCHEME.HTTPS, NetworkRequest.METHOD.POST, NetworkRequest.RESULT.JSON, "api.service.example/v1/user/regid", new Dictionary<string, string> { { "regid", "r" } });
+		Assert.True(TestApp.Run(() => post.m_Disposed, 600));
+		Assert.Equal("7", post.m_Params["user_id"]);
+		Assert.Matches("^[0-9a-f]{64}$", post.m_Params["hash"]);
+		Assert.False(post.m_Params.ContainsKey("hash_key"));	// the key itself is not sent
+		Assert.Equal(Util.getVersionName(), post.m_Params["version"]);
+	}
+
+	// An error answer (user/hash_key for an unknown device) fills the connection's error fields, then acts by its mode.
+	[Theory]
+	[InlineData(ApiConnection.RETRY_MODE.NO_RETRY_AND_GOTO_TOP, true, true)]
+	[InlineData(ApiConnection.RETRY_MODE.NO_RETRY_AND_SHOW_DIALOG, true, false)]
+	[InlineData(ApiConnection.RETRY_MODE.NO_RETRY_AND_THRU, false, false)]
+	public void ErrorAnswerActsByRetryMode(ApiConnection.RETRY_MODE mode, bool dialog, bool toTop)
+	{
+		using var app = new TestApp();
+		MainScene.Build();
+		Resources.Register("prefab/activity_main", new GameObject("activity_main", typeof(RectTransform), typeof(Canvas)));
+		Resources.Register("prefab/activity_campaign", new GameObject("activity_campaign", typeof(RectTransform), typeof(Canvas)));
+		LinkManager.instance.execActivity(LinkManager.Scene.CAMPAIGN);
+		using (var con = new ApiConnectionBase("user/hash_key", "POST", new Dictionary<string, string> { { "uuid", "nobody" } }, "", mode)) {
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);
+			Assert.True(con.IsError());
+			Assert.Equal(404, con.GetErrorCode());
+			Assert.Equal("データが見つかりません", con.GetErrorTitle());
+			Assert.Equal("ユーザーが見つかりませんでした", con.GetErrorMessage());
+		}
+		TestApp.Run(() => false, 30);
+		Assert.Equal(dialog, MainScene.DialogShown);
+		if (dialog) {
+			Assert.Equal("データが見つかりません\n\nユーザーが見つかりませんでした\n[エラーコード:404]", MainScene.DialogText());
+			MainScene.Press("DialogOk", "Button");
+			Assert.False(MainScene.DialogShown);
+		}
+		var top = GameObject.Find("/Main Camera/Canvas/Top").transform;
+		Assert.Equal(toTop, top.Find("activity_main") != null);
+		Assert.Equal(toTop, top.Find("activity_campaign") == null);
+		Assert.Equal(toTop ? LinkManager.Scene.MAGAZINE : LinkManager.Scene.CAMPAIGN, LinkManager.instance.getNowScene());
+	}
+
+	[Fact]
+	public void RetryModeSendsAgainUntilAnswered()
+	{
+		using var app = new TestApp();
+		MainScene.Build();
+		PlayerPrefs.SetString("uuid", "later-device");
+		using (var con = new UserHashKeyRetry()) {
+			Assert.False(TestApp.Run(() => !con.keepWaiting, 120), MainScene.Log);	// errors, sent again, no dialog
+			Assert.False(MainScene.DialogShown);
+			using (var reg = new UserRegisterConnection()) {		// the device becomes known to the server
+				Assert.True(TestApp.Run(() => !reg.keepWaiting && !con.keepWaiting, 600), MainScene.Log);
+			}
+			Assert.Matches("^[0-9a-f]{32}$", con.GetJsonData().GetString("hash_key"));
+		}
+	}
+
+	[Fact]
+	public void NoServerEndsInAnErrorDialog()
+	{
+		using var app = new TestApp();
+		MainScene.Build();
+		app.Api.Dispose();
+		using (var con = new UserConnection()) {
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);
+			Assert.True(con.IsError());
+			Assert.Null(con.res);
+		}
+		Assert.True(MainScene.DialogShown);
+		Assert.EndsWith("[エラーコード:0]", MainScene.DialogText());
+	}
+
+	sealed class UserHashKeyRetry : ApiConnectionBase
+	{
+		public UserHashKeyRetry() { ApiRequest("user/hash_key", "POST", new Dictionary<string, string> { { "uuid", UserManager.getUUID() } }, "", ApiConnection.RETRY_MODE.RETRY); }
+	}
+
+	// A PHP notice before the JSON ("<br />...</html>" or "...</pre>{"): the JSON after it is read.
+	[Fact]
+	public void HtmlPrefixedAnswerIsReadAfterTheMarkup()
+	{
+		using var app = new TestApp();
+		MainScene.Build();
+		using var raw = new RawServer(n => n == 1
+			? "<br />\n<b>Notice</b>: x<br />\n</html>{\"status\":\"success\",\"data\":{\"point\":12}}"
+			: "<pre class='xdebug'>warning</pre>{\"status\":\"error\",\"response_code\":503,\"error_title\":\"T\",\"error_message\":\"M\"}");
+		using (var con = new AccountPointConnection()) {
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);
+			Assert.False(con.IsError());
+			Assert.Equal(12, con.res.point);
+		}
+		using (var con = new UserConnection()) {		// an error after markup: its code and dialog
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);
+			Assert.Equal(503, con.GetErrorCode());
+			Assert.Equal("M", con.GetErrorMessage());
+		}
+		Assert.Equal("T\n\nM\n[エラーコード:503]", MainScene.DialogText());
+		MainScene.Press("DialogOk", "Button");
+		using (var con = new ApiConnectionBase("user", "GET", null, "", ApiConnection.RETRY_MODE.NO_RETRY_AND_SHOW_DIALOG)) {
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);		// direct call: an error page is an error, no dialog
+			Assert.True(con.IsError());
+			Assert.Equal(0, con.GetErrorCode());
+		}
+		Assert.False(MainScene.DialogShown);
+	}
+
+	[Fact]
+	public void UnansweredRequestTimesOutIntoItsDialogAndOkSendsAgain()
+	{
+		using var app = new TestApp();
+		MainScene.Build();
+		using var raw = new RawServer(n => n == 1 ? null : "{\"status\":\"success\",\"data\":{\"point\":3}}");
+		using (var con = new AccountPointConnection()) {
+			Assert.False(EngineHost.RunUntil(() => MainScene.DialogShown, 20, 1f));	// 20 s: still waiting
+			Assert.True(EngineHost.RunUntil(() => MainScene.DialogShown, 100, 1f), MainScene.Log);
+			Assert.Equal("通信エラーが発生しました\n\nしばらく経ってからお試し頂くか\nアプリを再起動してください。\n[エラーコード:-100]", MainScene.DialogText());
+			Assert.True(con.keepWaiting);
+			MainScene.Press("DialogOk", "Button");
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), MainScene.Log);
+			Assert.Equal(2, raw.Requests);
+			Assert.Equal(3, con.res.point);
+		}
 	}
 }

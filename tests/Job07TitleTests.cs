@@ -26,10 +26,9 @@ public static class Stage
 		Constant.Static.RtrsCanvasTop = top;
 		TestApp.Add<GAManager>("System");
 		TestApp.Add<TutorialManager>("System");
-		Application.logMessageReceived += (l, st, t) => Console.WriteLine("LOG " + t + " " + l + "\n" + st); //DBG
 		holder = new GameObject("TestPrefabs");
 		holder.SetActive(false);
-		Prefab("prefab/view_content_base", "base/text:Text");
+		Prefab("prefab/view_content_base", "base/text:Text", "base/button");
 		return TestApp.Add<LinkManager>("System");
 	}
 
@@ -41,7 +40,7 @@ public static class Stage
 		return rt;
 	}
 
-	/// <summary>A prefab under a Resources path; each part is "child/path:Type,Type" ("" or ":Type" for the root).</summary>
+	/// <summary>A prefab under a Resources path; each part is "child/path:Type,Type" ("" or ":Type" for the root, "path!" starts inactive).</summary>
 	public static GameObject Prefab(string path, params string[] parts)
 	{
 		var root = new GameObject(path.Split('/').Last(), typeof(RectTransform));
@@ -51,12 +50,13 @@ public static class Stage
 			var bits = part.Split(':');
 			var node = root.transform;
 			if (bits[0] != "")
-				foreach (var name in bits[0].Split('/'))
+				foreach (var name in bits[0].TrimEnd('!').Split('/'))
 				{
 					var next = node.Find(name);
 					if (next == null) { next = new GameObject(name, typeof(RectTransform)).transform; next.SetParent(node, false); }
 					node = next;
 				}
+			if (bits[0].EndsWith("!")) node.gameObject.SetActive(false);
 			if (bits.Length > 1)
 				foreach (var t in bits[1].Split(','))
 					if (node.gameObject.GetComponent(TypeOf(t)) == null) node.gameObject.AddComponent(TypeOf(t));
@@ -76,6 +76,13 @@ public static class Stage
 		http.GetStringAsync(app.Api.BaseUrl + "/v1/" + pathAndQuery + (pathAndQuery.Contains('?') ? "&" : "?") + "user_id=" + userId).Wait();
 	}
 
+	public static void Post(TestApp app, string path, string form, int userId = 1)
+	{
+		using var http = new System.Net.Http.HttpClient();
+		var body = new System.Net.Http.StringContent(form + "&user_id=" + userId, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+		http.PostAsync(app.Api.BaseUrl + "/v1/" + path, body).Result.EnsureSuccessStatusCode();
+	}
+
 	public static void Size(GameObject prefab, float w, float h) => prefab.GetComponent<RectTransform>().sizeDelta = new Vector2(w, h);
 
 	/// <summary>An object under Canvas/Top by path.</summary>
@@ -93,6 +100,20 @@ public static class Stage
 	/// <summary>The viewer prefab LaunchViewer creates (kept inactive: the viewer's own run is job 13's).</summary>
 	public static void ViewerPrefab() => Prefab("prefab/activity_viewer", ":ViewerActivity").SetActive(false);
 
+	/// <summary>An activity prefab with the toolbar (title item shiftItem) and Panel/activity_container/ScrollView/ScrollContent.</summary>
+	public static GameObject Activity(string path, string component, string shiftItem, params string[] more)
+	{
+		const string l = "Panel/toolbar/view_main_titlelayout/";
+		return Prefab(path, new[] { ":" + component + ",Canvas", l + "view_episode_titlelayout_backlayout:Button", l + "view_main_titlelayout_right_layout:Button,Image,Point",
+			l + "view_main_titlelayout_right_layout/Text:Text", l + "view_main_titlelayout_title_magazine", l + "view_main_titlelayout_title_campaign!",
+			l + shiftItem + "!", l + shiftItem + "/Text:Text", "Panel/activity_container/ScrollView:ScrollRectExt",
+			"Panel/activity_container/ScrollView/ScrollContent:VisibleController" }.Concat(more).ToArray());
+	}
+
+	/// <summary>The ViewCell children of an activity's scroll content, once each has its filled cell.</summary>
+	public static List<Transform> Cells(Transform content, string cell) =>
+		content.Cast<Transform>().Where(t => t.GetComponent<ViewCell>() != null && t.gameObject.activeSelf && t.Find(cell) != null).ToList();
+
 	/// <summary>The episode cell prefabs EpisodeListAdapter fills.</summary>
 	public static void EpisodeCells()
 	{
@@ -105,7 +126,7 @@ public static class Stage
 
 public class Job07TitleTests
 {
-	static void TitlePrefabs()
+	public static void TitlePrefabs()
 	{
 		const string c = "view_title/ScrollView/ScrollContent";
 		Stage.Prefab("prefab/activity_title", ":TitleActivity,Image,Button,Canvas", "view_title/Header/Left:Button", "view_title/Header/Right:Button",
@@ -213,18 +234,5 @@ public class Job07TitleTests
 		var a = Open(1, 2);
 		Assert.Equal(new[] { "1話目を試し読みする", "第2話 星の海" }, Titles(a));
 		Assert.NotNull(a.transform.Find("view_title/ScrollView/ScrollContent/view_content_footer/base/button/view_backnumber_button1/Button"));
-	}
-
-	[Fact]
-	public void AnUnknownTitleLeavesAnEmptyPage()
-	{
-		using var app = new TestApp();
-		Stage.Open();
-		TitlePrefabs();
-		LinkManager.instance.mParam = new Dictionary<string, int> { { "title_id", 99 }, { "connection_type", 1 } };
-		var a = ((Transform)LinkManager.instance.execActivity(LinkManager.Scene.STORE_EPISODE, 19)).GetComponent<TitleActivity>();
-		var view = a.transform.Find("view_title/ScrollView");
-		Assert.True(TestApp.Run(() => view.Find("view_content_base") != null, 300));
-		Assert.Empty(Cells(a));
 	}
 }

@@ -56,7 +56,6 @@ public static class LoungeStage
 	public static void Build()
 	{
 		holder = null;
-		Application.logMessageReceived += (t, st, ty) => File.AppendAllText("/tmp/t11/log.txt", ty + " " + t + "\n" + st + "\n"); // TEMP
 		foreach (var f in new[] { "isOpen", "currentOrder" }) typeof(SystemDialog).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, f == "isOpen" ? false : 0);
 		new GameObject("GAv3").AddComponent<GoogleAnalyticsV3>();
 		var cam = new GameObject("Main Camera", typeof(Camera));
@@ -74,6 +73,7 @@ public static class LoungeStage
 			"Border/Body/ScrollView/ScrollContent/DialogConfirm/Layout/Title=LayoutElement", "Border/Body/ScrollView/ScrollContent/DialogConfirm/Layout/Title/Text=Text",
 			"Border/Body/ScrollView/ScrollContent/DialogConfirm/Layout/ButtonGroup/ButtonNo=Button", "Border/Body/ScrollView/ScrollContent/DialogConfirm/Layout/ButtonGroup/ButtonYes=Button");
 		dialog.SetActive(false);
+		Prefab("prefab/activity_sidemenu"); // a place holder: the side menu is not part of these jobs
 		Prefab("prefab/view_content_base", "base/text=Text", "=ViewCell");
 		Prefab("prefab/view_community_list", "ScrollView=ScrollRectExt", "ScrollView/ScrollContent=VisibleController", "RefreshSign=Image",
 			"searchbox/searchview/innerview/InputField=InputField", "searchbox/searchview/innerview/InputField/Text=Text");
@@ -95,11 +95,10 @@ public static class LoungeStage
 		var b = GameObject.Find(DialogPath + (button == "Button" ? "DialogOk/Layout/Button" : "DialogConfirm/Layout/ButtonGroup/" + button));
 		Assert.True(b != null, "no dialog button " + button);
 		Tap(b.transform);
-		Wait(0.6f);
 	}
 
-	/// <summary>Taps a button once the double-click guard (0.4 s) has passed.</summary>
-	public static void Tap(Transform button) { Wait(0.5f); button.GetComponent<Button>().onClick.Invoke(); }
+	/// <summary>Taps a button once the double-click guard (0.4 s) has passed, and lets a dialog it opens finish showing.</summary>
+	public static void Tap(Transform button) { Wait(0.5f); button.GetComponent<Button>().onClick.Invoke(); Wait(0.3f); }
 
 	/// <summary>Lets simulated time pass.</summary>
 	public static void Wait(float seconds) { float end = Time.time + seconds; TestApp.Run(() => Time.time >= end, 600); }
@@ -205,5 +204,48 @@ public class Job17LoungeTests
 		Assert.True(TestApp.Run(() => Names().Count == 2, 600), "category list: " + Names().Count);
 		Assert.Equal(new[] { "作者サイン会", "読者アンケート" }, Names());
 		Directory.Delete(dir, true);
+	}
+
+	[Fact]
+	public void EventFollowsItsFlowAndPrivilegePointsAreClaimedOnce()
+	{
+		using var app = new TestApp();
+		LoungePrefabs();
+		UserManager.setUserID(1); // the demo user: 540 points
+		OpenLounge(4);
+		var lounge = Lounge.GetComponent<Lounge>();
+
+		// flow 2: privilege points, then the event's page
+		TapItem("作者サイン会");
+		Assert.Equal("20ポイントを受け取りますか？", LoungeStage.DialogText("Confirm"));
+		LoungeStage.Press("ButtonYes");
+		Assert.True(TestApp.Run(() => PageLoaded() != null && Text(Lounge, "PointButton/Text") == "560", 900), "claimed: " + Text(Lounge, "PointButton/Text"));
+		Assert.StartsWith("https://example.invalid/event/1?user_id=1&", PageLoaded());
+		lounge.HideWeb();
+		Assert.True(TestApp.Run(() => Names().Count == 4 && !ModalLoadingSign.m_IsShow, 600));
+		LoungeStage.Wait(0.2f);
+		Assert.False(Items.Find("Item_0/BadgeImage/PointText").gameObject.activeSelf); // no "+20p" any more
+		// claimed once: the second tap opens the page without asking
+		TapItem("作者サイン会");
+		Assert.Null(LoungeStage.DialogText("Confirm"));
+		Assert.True(TestApp.Run(() => PageLoaded() != null, 900));
+		lounge.HideWeb();
+		LoungeStage.Wait(0.5f);
+
+		// flow 3: exchange points for the event
+		TapItem("限定壁紙");
+		Assert.Equal("50ポイントで交換しますか？\n所持ポイント: 560", LoungeStage.DialogText("Confirm"));
+		LoungeStage.Press("ButtonYes");
+		Assert.True(TestApp.Run(() => PageLoaded() != null && Text(Lounge, "PointButton/Text") == "510", 900), "exchanged: " + Text(Lounge, "PointButton/Text"));
+		lounge.HideWeb();
+		LoungeStage.Wait(0.5f);
+
+		// flow 4: a user short of points is sent to the point shop
+		UserManager.setUserID(2);
+		TapItem("限定壁紙");
+		Assert.StartsWith("ポイントが不足しています。", LoungeStage.DialogText("Confirm"));
+		LoungeStage.Press("ButtonYes");
+		Assert.NotNull(Top.Find("activity_PointPayment"));
+		Assert.Equal(LinkManager.Scene.POINT_PURCHASE, LinkManager.instance.getNowScene());
 	}
 }

@@ -158,10 +158,10 @@ public class Job19SettingsTests
 
 	[Theory]
 	[InlineData("reader.example", "password123", "password123", "メールアドレスが正しく入力されていません")]
-	[InlineData("new@example.invalid", "short", "short", "パスワードに8〜32文字の値を入力してください")]
-	[InlineData("new@example.invalid", "password123", "", "確認のためもう一度パスワードを入力してください")]
-	[InlineData("new@example.invalid", "password123", "password124", "パスワードが一致しませんでした。もう一度パスワードを入力してください")]
-	[InlineData("new@example.invalid", "password123", "password123", "確認メールを送信しました。メールを開いて表示されたURLをクリックしてください")]
+	[InlineData("new@example.jp", "short", "short", "パスワードに8〜32文字の値を入力してください")]
+	[InlineData("new@example.jp", "password123", "", "確認のためもう一度パスワードを入力してください")]
+	[InlineData("new@example.jp", "password123", "password124", "パスワードが一致しませんでした。もう一度パスワードを入力してください")]
+	[InlineData("new@example.jp", "password123", "password123", "確認メールを送信しました。メールを開いて表示されたURLをクリックしてください")]
 	public void RegistrationChecksItsEntriesBeforeRegistering(string mail, string pass1, string pass2, string message)
 	{
 		using var app = new TestApp();
@@ -180,10 +180,18 @@ public class Job19SettingsTests
 	{
 		using var app = new TestApp();
 		var s = Open();
+		Push(s, Settings.BUTTON.REGISTRATION);   // an account registered here (the app's mail check refuses the stand-in's ".invalid" one)
+		Assert.True(TestApp.Run(() => Idle(s), 600));
+		Page(s, "RegistrationPage/MailAddressInputField").GetComponent<InputField>().text = "reader@example.jp";
+		Page(s, "RegistrationPage/Password1InputField").GetComponent<InputField>().text = "password123";
+		Page(s, "RegistrationPage/Password2InputField").GetComponent<InputField>().text = "password123";
+		Push(s, Settings.BUTTON.REGISTRATION_REGIST);
+		WaitDialog(s, "確認メールを送信しました。メールを開いて表示されたURLをクリックしてください");
+		Ok(s);
 		Push(s, Settings.BUTTON.REGISTRATION);
 		Push(s, Settings.BUTTON.REGISTRATION_LOGIN);
 		Assert.True(TestApp.Run(() => Idle(s), 600));
-		Page(s, "RegistrationLogin/MailAddressInputField").GetComponent<InputField>().text = "reader@example.invalid";
+		Page(s, "RegistrationLogin/MailAddressInputField").GetComponent<InputField>().text = "reader@example.jp";
 		Page(s, "RegistrationLogin/Password1InputField").GetComponent<InputField>().text = "password123";
 		Push(s, Settings.BUTTON.REGISTRATION_LOGIN2);
 		WaitDialog(s, "ログインに成功しました");
@@ -195,7 +203,7 @@ public class Job19SettingsTests
 		Push(s, Settings.BUTTON.REGISTRATION);
 		Assert.True(TestApp.Run(() => Idle(s) && Page(s, "RegistrationPage/LogoutButton").gameObject.activeSelf, 600));
 		Assert.Equal("現在の端末", Page(s, "RegistrationPage/Device1Button/Text").GetComponent<Text>().text);
-		Assert.Equal("reader@example.invalid", Page(s, "RegistrationPage/MailAddressInputField").GetComponent<InputField>().text);
+		Assert.Equal("reader@example.jp", Page(s, "RegistrationPage/MailAddressInputField").GetComponent<InputField>().text);
 		Push(s, Settings.BUTTON.REGISTRATION_LOGOUT1);
 		Assert.True(TestApp.Run(() => DialogText(s) != null, 100));
 		Ok(s);
@@ -255,6 +263,7 @@ public class Job19SettingsTests
 	public void DataClearMeasuresAndDeletesAMagazinesCache()
 	{
 		using var app = new TestApp();
+		if (Directory.Exists(FileCacheUtil.getCachePath())) Directory.Delete(FileCacheUtil.getCachePath(), true);   // only this magazine cached
 		string dir = Path.Combine(FileCacheUtil.getCachePath(), "102");
 		Directory.CreateDirectory(dir);
 		File.WriteAllBytes(Path.Combine(dir, "page1.jpg"), new byte[1024 * 1024]);

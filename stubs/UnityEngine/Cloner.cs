@@ -1,5 +1,6 @@
-// Stand-in for Unity's Object.Instantiate (engine not available here): copies a GameObject tree with its components
-// and their serialized fields, pointing references inside the tree at the copies, then wakes the active copies.
+// Stand-in for Unity's serialization of components (engine not available here): Instantiate copies a GameObject tree
+// with its components and their serialized fields, pointing references inside the tree at the copies, then wakes the
+// active copies; a new component gets Unity's serialized defaults ("" strings, empty arrays/lists, [Serializable] objects).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,12 +45,34 @@ namespace UnityEngine
 			{
 				if (c is Transform || c.destroyed) continue;
 				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
+				FillDefaults(copy);
 				g.AttachRaw(copy);
 				if (c is Behaviour b) ((Behaviour)copy).SetEnabledRaw(b.enabled);
 				map[c] = copy;
 			}
 			foreach (var ch in src.transform.children) CopyTree(ch.gameObject, g.transform, map);
 			return g;
+		}
+
+		// Unity's serializer leaves no serialized string, array, list or [Serializable] object field null.
+		internal static void FillDefaults(object o, int depth = 0)
+		{
+			if (depth > 7) return;
+			for (var t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly && t != typeof(object); t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					var ft = f.FieldType;
+					if (f.GetValue(o) != null || !Serialized(ft) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft)) continue;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (!ft.IsAbstract && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+					{
+						var v = Activator.CreateInstance(ft, true);
+						f.SetValue(o, v);
+						if (!ft.IsGenericType) FillDefaults(v, depth + 1);
+					}
+				}
 		}
 
 		// Unity copies what it serializes: public or [SerializeField] fields (all fields of the engine's own types).
@@ -66,6 +89,21 @@ namespace UnityEngine
 					f.SetValue(dst, CopyValue(f.GetValue(src), map));
 				}
 			}
+		}
+
+		// As Unity's serializer does for a new component: a null serialized field of a [Serializable] class, list,
+		// array or string type gets an empty value.
+		internal static void FillSerialized(object c)
+		{
+			for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					var ft = f.FieldType;
+					if (f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+					if (ft.IsValueType || ft.IsAbstract || (ft.IsArray && ft.GetArrayRank() != 1) || typeof(Object).IsAssignableFrom(ft) || !Serialized(ft) || f.GetValue(c) != null) continue;
+					if (ft.IsClass && !ft.IsArray && ft != typeof(string) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+					f.SetValue(c, ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true));
+				}
 		}
 
 		static bool Serialized(Type t) =>

@@ -154,6 +154,7 @@ namespace UnityEngine
 			foreach (var req in type.GetCustomAttributes<RequireComponent>(true))
 				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
+			Cloner.FillSerialized(c);
 			AttachRaw(c);
 			if (c is MonoBehaviour mb && activeInHierarchy) mb.Activate();
 			return c;

@@ -12,6 +12,8 @@ namespace LitJson
 		public static JsonData ToObject(string json)
 		{
 			if (json == null) throw new ArgumentNullException("json");
+			// No text at all (a request that got no answer): an empty value, which the scripts' error paths read with defaults.
+			if (json.Trim().Length == 0) return new JsonData();
 			int pos = 0;
 			JsonData data = ReadValue(json, ref pos);
 			SkipSpace(json, ref pos);

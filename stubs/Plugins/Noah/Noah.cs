@@ -1,5 +1,6 @@
 // Stand-in for the Noah ad/offer SDK (NoahUnity; ad service not available here): records every call in
 // Noah.Calls and answers "not connected": no Noah id, no offers, no rewards, no banner shown, no callbacks.
+// Test-only: AllowNextConnection(noahId, rewards) makes the next Connect succeed (Close ends it).
 // NewJSON.JsonDecode is the SDK's JSON reader for its callback messages (Hashtable/ArrayList/values).
 using System;
 using System.Collections;
@@ -43,6 +44,11 @@ namespace NoahUnity
 
 		static void Record(string call) { Calls.Add(call); }
 
+		string allowedId, noahId;
+		int allowedRewards, rewards;
+
+		public static void AllowNextConnection(string noahId, int rewards = 0) { Instance.allowedId = noahId; Instance.allowedRewards = rewards; }
+
 		public static ResultState ConvertResultState(int code)
 		{
 			return code == (int)ResultState.Success ? ResultState.Success : ResultState.Failure;
@@ -50,19 +56,23 @@ namespace NoahUnity
 
 		public void SetDebugMode(bool debug) { Record("SetDebugMode " + debug); }
 		public void SetSSLConnectFlag(bool ssl) { Record("SetSSLConnectFlag " + ssl); }
-		public void Connect(string appId, string spotKey, string resultTag, object handler) { Record("Connect " + appId); }
+		public void Connect(string appId, string spotKey, string resultTag, object handler)
+		{
+			Record("Connect " + appId);
+			noahId = allowedId; rewards = allowedRewards; allowedId = null;
+		}
 		public void Commit(string resultTag, object handler) { Record("Commit " + resultTag); }
-		public bool IsConnecting() { return false; }
-		public string GetNoahID() { return string.Empty; }
+		public bool IsConnecting() { return noahId != null; }
+		public string GetNoahID() { return noahId ?? string.Empty; }
 		public bool GetOfferFlag() { return false; }
-		public int GetRewardNum() { return 0; }
+		public int GetRewardNum() { return rewards; }
 		public void SetGUID(string guid, object handler) { Record("SetGUID " + guid); }
 		public void Suspend() { Record("Suspend"); }
 		public void Resume() { Record("Resume"); }
-		public void Close() { Record("Close"); }
+		public void Close() { Record("Close"); noahId = null; rewards = 0; }
 		public void SetBannerEffect(BannerEffect effect) { Record("SetBannerEffect " + effect); }
 		public void SetRewardEffect(RewardEffect effect) { Record("SetRewardEffect " + effect); }
-		public void ShowRewardView() { Record("ShowRewardView"); }
+		public void ShowRewardView() { Record("ShowRewardView"); rewards = 0; }
 		public void ShowBannerView(BannerSize size, float x, float y, object handler) { Record("ShowBannerView " + size); }
 		public void CloseBanner() { Record("CloseBanner"); }
 		public void Offer(string userId, Orientation orientation, object handler) { Record("Offer " + userId); }

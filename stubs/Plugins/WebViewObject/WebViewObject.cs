@@ -1,6 +1,7 @@
 // Stand-in for the unity-webview plugin's WebViewObject (no web view here): nothing is shown; it keeps the
 // URLs it was told to load (LoadedUrls, with a back/forward history) and reports each page finished at once.
 // WriteImageToGallary records the path in SavedImages (no device gallery here); EvaluateJS records the script.
+// Test-only: NeverFinishes (set on a test-made view) makes its pages never finish, as a page that hangs.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,6 +12,7 @@ public class WebViewObject : MonoBehaviour
 	public readonly List<string> LoadedUrls = new List<string>();
 	public readonly List<string> EvaluatedScripts = new List<string>();
 	public bool Visible { get; private set; }
+	public bool NeverFinishes;
 
 	Action<string> callback;
 	readonly List<string> history = new List<string>();
@@ -25,7 +27,7 @@ public class WebViewObject : MonoBehaviour
 		history.RemoveRange(current + 1, history.Count - current - 1);
 		history.Add(url);
 		current = history.Count - 1;
-		pageFinished = true;
+		pageFinished = !NeverFinishes;
 	}
 
 	public bool IsPageFinished() { return pageFinished; }

@@ -10,7 +10,7 @@ namespace USEncoder
 {
 	public static class ToEncoding
 	{
-		// replace: a character (byte) that Shift_JIS cannot hold (read) becomes '?'; otherwise it is an ArgumentException.
+		// skip: a character (byte) that Shift_JIS cannot hold (read) is left out; otherwise it is an ArgumentException.
 		public static byte[] ToSJIS(string text, bool replace) { return global::USEncoder.ToSJIS.Convert(text, replace); }
 		public static string ToUnicode(byte[] bytes, bool replace) { return global::USEncoder.ToUnicode.Convert(bytes, replace); }
 
@@ -80,7 +80,7 @@ namespace USEncoder
 				if (code == 0 && c != 0)
 				{
 					if (!replace) throw new ArgumentException("character U+" + ((int)c).ToString("X4") + " at " + i + " has no Shift_JIS code");
-					code = '?';
+					continue;
 				}
 				if (code > 0xFF) bytes.Add((byte)(code >> 8));
 				bytes.Add((byte)code);
@@ -123,8 +123,7 @@ namespace USEncoder
 				int b = bytes[i];
 				if (b >= 0x81 && i + 1 < bytes.Length && t[b << 8 | bytes[i + 1]] != 0) sb.Append((char)t[b << 8 | bytes[++i]]);
 				else if (b == 0 || t[b] != 0) sb.Append((char)t[b]);
-				else if (replace) sb.Append('?');
-				else throw new ArgumentException("byte 0x" + b.ToString("X2") + " at " + i + " is not Shift_JIS");
+				else if (!replace) throw new ArgumentException("byte 0x" + b.ToString("X2") + " at " + i + " is not Shift_JIS");
 			}
 			return sb.ToString();
 		}

@@ -1,0 +1,90 @@
+// Job 21: ReviewRequester on the System object (as in the scene): its Awake counts the launch, showDialogRequestReview
+// asks through SystemDialog once the launches reach the threshold, and the answer goes to log/review.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class Job21ReviewRequestTests
+{
+	const string Format = "yyyy-MM-dd HH:mm:ss";
+
+	static void Saved(DateTime last, int daily, int weekly, string version = null)
+	{
+		UserManager.setReviewRequesterLastLaunchDate(last.ToString(Format));
+		UserManager.setReviewRequesterDailyLaunchCount(daily);
+		UserManager.setReviewRequesterWeeklyLaunchCount(weekly);
+		UserManager.setReviewRequesterLastLaunchVersion(version ?? Util.getVersionName());
+	}
+
+	static Transform Dialog() => GameObject.Find("Main Camera/Canvas/Top").transform.Find("SystemDialog/Border/Body/ScrollView/ScrollContent/Dialog3Button");
+
+	static void Launch()
+	{
+		J12.Scene();
+		var body = "Main Camera/Canvas/Top/SystemDialog/Border/Body/ScrollView/ScrollContent/Dialog3Button/Layout/";
+		TestApp.Add<SystemDialog>("Main Camera/Canvas/Top/SystemDialog");
+		TestApp.Add<LayoutElement>(body + "Title");
+		TestApp.Add<Text>(body + "Title/Text");
+		for (int i = 1; i <= 3; i++) {
+			TestApp.Add<Button>(body + "Button" + i);
+			TestApp.Add<Text>(body + "Button" + i + "/Image/Text");
+		}
+		foreach (var n in new[] { "", "Border", "Border/Body", "Border/Body/ScrollView/ScrollContent/Dialog3Button" })
+			TestApp.Add<RectTransform>(("Main Camera/Canvas/Top/SystemDialog/" + n).TrimEnd('/'));
+		var menu = TestApp.Node("Main Camera/Canvas/Top/activity_sidemenu");   // the closed side menu (asleep)
+		menu.SetActive(false);
+		menu.AddComponent<SideMenuFragment>();
+		TestApp.Add<ScrollRectExt>("Main Camera/Canvas/Top/SystemDialog/Border/Body/ScrollView");
+		Dialog().gameObject.SetActive(false);
+		TestApp.Add<ReviewRequester>("System");
+	}
+
+	[Fact]
+	public void AskedOnTheThirdDayAndNotAgainOnceAnswered()
+	{
+		using var app = new TestApp();
+		Saved(DateTime.Today.AddDays(-1).AddHours(12), 2, 1);
+		Launch();
+		ReviewRequester.showDialogRequestReview();
+		Assert.True(Dialog().gameObject.activeSelf);
+		Assert.Contains("レビューのお願い", Dialog().Find("Layout/Title/Text").GetComponent<Text>().text);
+		Assert.Equal("今後表示しない", Dialog().Find("Layout/Button3/Image/Text").GetComponent<Text>().text);
+
+		Dialog().Find("Layout/Button3").GetComponent<Button>().onClick.Invoke();
+		Assert.True(TestApp.Run(() => app.Api.Logs.Any(l => l.StartsWith("log/review") && l.Contains("button=3")), 600));
+		Assert.True(UserManager.getReviewRequesterReviewed());
+		Assert.False(ReviewRequester.shouldRequestReview());
+	}
+
+	[Fact]
+	public void LaterResetsTheCountsSoTheDialogWaits()
+	{
+		using var app = new TestApp();
+		Saved(DateTime.Now.AddDays(-7), 1, 2);
+		Launch();
+		Assert.True(ReviewRequester.shouldRequestReview());   // third week
+		ReviewRequester.showDialogRequestReview();
+		Dialog().Find("Layout/Button2").GetComponent<Button>().onClick.Invoke();
+		Assert.True(TestApp.Run(() => app.Api.Logs.Any(l => l.StartsWith("log/review") && l.Contains("button=2")), 600));
+		Assert.False(UserManager.getReviewRequesterReviewed());
+		Assert.False(ReviewRequester.shouldRequestReview());
+	}
+
+	// How one launch counts: days back of the last launch (-1: none), the saved counts, the same version or not.
+	[Theory]
+	[InlineData(-1, 0, 0, true, 1, 1)]      // first launch
+	[InlineData(0, 2, 2, true, 2, 2)]       // again the same day
+	[InlineData(7, 2, 1, true, 1, 2)]       // a week ago: the daily run is broken, one more week
+	[InlineData(20, 2, 2, true, 1, 1)]      // weeks ago: both start again
+	[InlineData(0, 2, 2, false, 1, 1)]      // a new version starts again
+	public void LaunchesAreCountedByDayAndWeek(int daysBack, int daily, int weekly, bool sameVersion, int expectDaily, int expectWeekly)
+	{
+		using var app = new TestApp();
+		if (daysBack >= 0) Saved(DateTime.Now.AddDays(-daysBack).AddMinutes(daysBack == 0 ? -1 : 0), daily, weekly, sameVersion ? null : "0.0.1");
+		Launch();
+		Assert.Equal(expectDaily, UserManager.getReviewRequesterDailyLaunchCount());
+		Assert.Equal(expectWeekly, UserManager.getReviewRequesterWeeklyLaunchCount());
+	}
+}
