@@ -31,6 +31,8 @@ public static class MainScene
 		cam.AddComponent<Camera>();
 		cam.AddComponent<GaltaZa>();
 		Node("/Main Camera/Canvas").AddComponent<Canvas>();
+		Node("/Main Camera/Canvas").AddComponent<CanvasScaler>();
+		Node("/Main Camera/Canvas").AddComponent<CanvasScalerController>();
 		Node("/Main Camera/Canvas/Top");
 		Constant.Static.RtrsCanvas = Node("/Main Camera/Canvas").GetComponent<RectTransform>();
 		Constant.Static.RtrsCanvasTop = Node("/Main Camera/Canvas/Top").GetComponent<RectTransform>();
@@ -69,7 +71,54 @@ public static class MainScene
 		system.AddComponent<TutorialManager>();
 		system.AddComponent<CALLEVEL.GAManager>();
 		system.AddComponent<PopupManager>();
+		system.AddComponent<IAPManager>();
 	}
+
+	/// <summary>Registers a test-made prefab for Resources.Load(path): a tree built while inactive (so that no
+	/// script wakes in the prefab itself), then marked active as a saved prefab is.</summary>
+	public static GameObject Prefab(string path, Action<GameObject> build)
+	{
+		var root = new GameObject(path.Substring(path.LastIndexOf('/') + 1));
+		root.AddComponent<RectTransform>();
+		root.SetActive(false);
+		build(root);
+		Resources.Register(path, root);
+		typeof(GameObject).GetField("active", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(root, true);
+		return root;
+	}
+
+	/// <summary>A child at a path under a prefab or object, made where missing, each with a RectTransform.</summary>
+	public static GameObject Child(GameObject root, string path)
+	{
+		Transform t = root.transform;
+		foreach (string name in path.Split('/')) {
+			Transform found = t.Find(name);
+			if (found == null) {
+				var go = new GameObject(name);
+				go.AddComponent<RectTransform>();
+				go.transform.SetParent(t, false);
+				found = go.transform;
+			}
+			t = found;
+		}
+		return t.gameObject;
+	}
+
+	/// <summary>An activity prefab with only its Canvas: the scene change is what is looked at, not the activity's own job.</summary>
+	public static void PlainActivity(string name) => Prefab("prefab/" + name, g => g.AddComponent<Canvas>());
+
+	/// <summary>prefab/activity_main with the objects MainActivity.Awake looks up and its MainActivity disabled
+	/// (the main screen's own loading is job 3's test).</summary>
+	public static void IdleMainActivity() => Prefab("prefab/activity_main", g => {
+		g.AddComponent<Canvas>();
+		Child(g, "Panel/toolbar");
+		Child(g, "Panel/tab/TabL");
+		Child(g, "Panel/tab/TabR");
+		Child(g, "Panel/tabs_weekly").AddComponent<Image>();
+		Child(g, "Panel/tabs_monthly").AddComponent<Image>();
+		Child(g, "WebViewPage/WebViewObject");
+		g.AddComponent<MainActivity>().enabled = false;
+	});
 
 	/// <summary>The object at a rooted path ("/A/B"), made where missing, each with a RectTransform.</summary>
 	public static GameObject Node(string path)
@@ -113,6 +162,7 @@ public static class MainScene
 		Set(typeof(ModalLoadingSign), "m_ShowCount", 0); ModalLoadingSign.m_IsShow = false;
 		Set(typeof(ApiConnectionBase), "isInitQA", false);
 		SplashActivity.openUrl = string.Empty;
+		GoogleAnalyticsV3.Hits.Clear();
 	}
 	static object Get(Type t, string name) => t.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 	public static void Set(Type t, string name, object value) => t.GetField(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);

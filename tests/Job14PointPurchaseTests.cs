@@ -71,6 +71,7 @@ public static class PurchaseStage
 			m + "MagazineAboutPoint/Button=Button", m + "MagazineAboutRule/Button=Button", m + "SubscriptionButton/Text=Text", m + "SubscriptionButton/Image=Button",
 			m + "MagazineSeparator" }.Concat(EpisodeDialog.Select(s => l + s)).Concat(EpisodeDialog.Select(s => m + s)).Append("=ModalDialog").ToArray());
 		modal.transform.Find(m + "SubscriptionButton/Text").GetComponent<Text>().text = "月額¥---";
+		foreach (Transform d in Modal) d.gameObject.SetActive(false);
 		modal.SetActive(false);
 		Tree("activity_main", Constant.Static.RtrsCanvasTop, "view_main_titlelayout/view_main_titlelayout_right_layout=Image,Point",
 			"view_main_titlelayout/view_main_titlelayout_right_layout/Text=Text");
@@ -86,7 +87,7 @@ public static class PurchaseStage
 	public static Transform Shown(string kind)
 	{
 		var d = Modal.Find(kind);
-		return d.gameObject.activeInHierarchy && Modal.parent.parent.parent.localScale.x == 1f ? d.Find("Layout") : null;
+		return d.gameObject.activeInHierarchy && Modal.parent.parent.parent.localScale.x == 1f ? d.Find("Layout") ?? d : null;
 	}
 
 	public static string Text(Transform t, string path) => t.Find(path).GetComponent<Text>().text;
@@ -97,7 +98,7 @@ public static class PurchaseStage
 	/// <summary>Waits until the system dialog of a kind shows text starting so, and returns it.</summary>
 	public static string Await(string kind, string start, int frames = 600)
 	{
-		Assert.True(TestApp.Run(() => LoungeStage.DialogText(kind)?.StartsWith(start) == true, frames), "dialog " + kind + ": " + LoungeStage.DialogText(kind));
+		Assert.True(TestApp.Run(() => LoungeStage.DialogText(kind)?.StartsWith(start) == true, frames), "dialog " + kind + ": " + LoungeStage.DialogText(kind) + " / " + LoungeStage.DialogText(kind == "Ok" ? "Confirm" : "Ok"));
 		LoungeStage.Wait(0.3f);
 		return LoungeStage.DialogText(kind);
 	}
@@ -133,7 +134,10 @@ public class Job14PointPurchaseTests
 		LoungeStage.Press("Button");
 		Assert.Equal("購入手続きが完了しました。\nすぐに読みますか？", PurchaseStage.Await("Confirm", "購入手続き"));
 		Assert.Null(PurchaseStage.Shown("DialogPurchaseEpisode2"));
-		//VIEWER
+		ViewerStage.Build();
+		LoungeStage.Press("ButtonYes");
+		Assert.True(TestApp.Run(() => ViewerStage.Page() == 0 && ViewerStage.Idle(), 900), "the bought episode did not open");
+		Assert.Equal((102, 1302, 0), ViewerStage.Bookmark());
 	}
 
 	[Fact]

@@ -82,9 +82,19 @@ public class Job19SettingsTests
 		"RegistrationChangePassword", "ProfilePage", "PushNotificationPage", "DataClearPage", "HelpPage", "TermOfServicePage", "PrivacyPolicyPage",
 		"TradingLawPage", "SettlementLowPage", "AboutPage" };
 
-	static Settings Open()
+	internal static Settings Open(params string[] more)
 	{
 		J12.Scene();
+		SettingsPrefab(more);
+		var settings = PrefabUtil.FindOrCreate<Settings>("prefab/Settings", GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform);
+		Assert.True(TestApp.Run(() => settings.IsSetupedTop(), 600), "the top page was not set up");
+		settings.gameObject.SetActive(true);
+		return settings;
+	}
+
+	/// <summary>Registers prefab/Settings and the prefabs it loads (for any scene that opens the settings).</summary>
+	internal static void SettingsPrefab(params string[] more)
+	{
 		J12.Prefab("prefab/LoadingSign", "", "Indicator:I", "Text:T", "InfoText:T");
 		J12.Prefab("prefab/SettingsPageButton", "B", "Text:T", "Image:I");
 		J12.Prefab("prefab/SettingsToggle", "G");
@@ -103,33 +113,29 @@ public class Job19SettingsTests
 			"Mask/ProfilePage/NicknameInputField:F", "Mask/ProfilePage/NicknameInputField/Placeholder:T", "Mask/ProfilePage/TouchArea", "Mask/ProfilePage/NextButton:B",
 			"Mask/PushNotificationPage/FromManegimentPanel/Toggle:G", "Mask/PushNotificationPage/UpdateInformationPanel/Toggle:G",
 			"Mask/DataClearPage/SumButton/SizeText:T",
-		}).ToArray();
+		}).Concat(more).ToArray();
 		var prefab = J12.Prefab("prefab/Settings", "", nodes);
 		prefab.transform.Find("Dialog").gameObject.AddComponent<Dialog>();
 		prefab.AddComponent<Settings>();
-		var settings = PrefabUtil.FindOrCreate<Settings>("prefab/Settings", GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform);
-		Assert.True(TestApp.Run(() => settings.IsSetupedTop(), 600), "the top page was not set up");
-		settings.gameObject.SetActive(true);
-		return settings;
 	}
 
-	static Transform Page(Settings s, string path) => s.transform.Find("Mask/" + path);
-	static bool Idle(Settings s) => typeof(Settings).GetField("m_ProcessCoroutine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s) == null;
+	internal static Transform Page(Settings s, string path) => s.transform.Find("Mask/" + path);
+	internal static bool Idle(Settings s) => typeof(Settings).GetField("m_ProcessCoroutine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(s) == null;
 
-	static void Push(Settings s, Settings.BUTTON id) => Push(s, (int)id);
-	static void Push(Settings s, int id)
+	internal static void Push(Settings s, Settings.BUTTON id) => Push(s, (int)id);
+	internal static void Push(Settings s, int id)
 	{
 		Assert.True(TestApp.Run(() => Idle(s), 600), "settings still busy");
 		TestApp.Run(() => false, 30);   // let the page slide end
 		s.PushButton(id);
 	}
 
-	static string DialogText(Settings s) => s.m_Dialog.activeSelf ? s.m_Dialog.transform.Find("ContentText").GetComponent<Text>().text : null;
-	static void WaitDialog(Settings s, string content)
+	internal static string DialogText(Settings s) => s.m_Dialog.activeSelf ? s.m_Dialog.transform.Find("ContentText").GetComponent<Text>().text : null;
+	internal static void WaitDialog(Settings s, string content)
 	{
 		Assert.True(TestApp.Run(() => DialogText(s) == content, 600), "no dialog: " + content + " (got " + DialogText(s) + ")");
 	}
-	static void Ok(Settings s) => s.m_Dialog.GetComponent<Dialog>().PushOk();
+	internal static void Ok(Settings s) => s.m_Dialog.GetComponent<Dialog>().PushOk();
 
 	[Fact]
 	public void MenuShowsUnreadNoticesAndANoticePrivilegeIsClaimedOnce()

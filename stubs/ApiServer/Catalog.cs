@@ -63,14 +63,14 @@ namespace ApiServerStandIn
 			Get("magazine/all", r => new JsonObject { ["magazines"] = Arr(magazines.Select((m, i) => new JsonObject {
 				["id"] = I(m, "id"), ["type"] = I(m, "type"), ["index"] = i, ["year"] = I(m, "year"), ["issue"] = S(m, "issue"),
 				["release_date"] = S(m, "release_date"), ["is_available"] = r.User.Magazines.Contains(I(m, "id")) ? 1 : 0,
-				["shows_separator"] = i > 0 && I(magazines[i - 1], "type") != I(m, "type") ? 1 : 0,
+				["shows_separator"] = I(m, "shows_separator"),
 				["episodes"] = Arr(EpsOfMag(m).Select(e => {
 					var t = Title(I(e, "title_id"));
 					return new JsonObject {
 						["id"] = I(e, "id"), ["index"] = I(e, "index"), ["magazine_index"] = MagIndex(e), ["name"] = S(e, "name"), ["is_new"] = Newest(m) ? 1 : 0,
 						["start_time"] = S(e, "start_time"), ["is_available"] = Available(r.User, e) ? 1 : 0, ["point"] = Gain(r.User, e),
 						["title"] = new JsonObject { ["name"] = S(t, "name"), ["short_introduction"] = S(t, "short_introduction"),
-							["v2_thumbnail_image_url"] = Img("thumb_" + I(t, "id")), ["v2_greyscale_thumbnail_image_url"] = Img("thumb_grey_" + I(t, "id")) } };
+							["v2_thumbnail_image_url"] = e["start_time"] == null ? Img("thumb_" + I(t, "id")) : "", ["v2_greyscale_thumbnail_image_url"] = Img("thumb_grey_" + I(t, "id")) } };
 				})),
 				["events"] = Arr((m["events"]?.AsArray() ?? new JsonArray()).Select((id, k) => {
 					var ev = events.First(x => I(x, "id") == (int)id);

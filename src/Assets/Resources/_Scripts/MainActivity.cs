@@ -831,6 +831,10 @@ public class MainActivity : MonoBehaviour
 				{
 					obj.GetComponent<ViewCell>().ExecVisibleAction(isActive);
 				}
+				else
+				{
+					obj.SetActive(true);
+				}
 			}
 		);
 

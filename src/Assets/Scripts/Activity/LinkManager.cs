@@ -741,7 +741,7 @@ public class LinkManager : MonoBehaviour
             string[] qs = qurty.Split (new char[]{'&'});
             for (int i=0, len=qs.Length; i<len; i++) {
                 string[] q = qs [i].Split(new char[]{'='});
-                mQuery.Add (q [0], q [1]);
+                mQuery [q [0]] = q.Length > 1 ? q [1] : string.Empty;
             }
         }
         

@@ -1,0 +1,86 @@
+// Job 1, start-up: SplashActivity from the step after its genuine check (Application.genuine stays false, so
+// Start itself quits): user registration or hash key update, user info, version, GCM id, launchMain, and a
+// deep link that came in during the splash, on the API stand-in.
+using System.Collections;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+public class Job01StartUpTests
+{
+	// The Main scene with the splash in it; Start is marked as already run (its own double-start guard), so the
+	// test starts the code's step after the genuine check: ExecCoroutine("userRegister", userRegister()).
+	static SplashActivity Splash()
+	{
+		MainScene.Build();
+		MainScene.IdleMainActivity();
+		MainScene.PlainActivity("activity_campaign");
+		var splash = MainScene.Node("/Main Camera/Canvas/Top/activity_splash").AddComponent<SplashActivity>();
+		typeof(SplashActivity).GetField("isStarted", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(splash, true);
+		return splash;
+	}
+
+	static void Begin(SplashActivity splash)
+	{
+		var exec = typeof(SplashActivity).GetMethod("ExecCoroutine", BindingFlags.Instance | BindingFlags.NonPublic);
+		var job = (IEnumerator)typeof(SplashActivity).GetMethod("userRegister", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(splash, null);
+		exec.Invoke(splash, new object[] { "userRegister", job });
+	}
+
+	[Fact]
+	public void NewUserIsRegisteredAndTheMainScreenOpens()
+	{
+		using var app = new TestApp();
+		var splash = Splash();
+		Assert.Equal(LinkManager.Scene.SPLASH, LinkManager.instance.getNowScene());
+		Begin(splash);
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), MainScene.Log);
+		Assert.True(UserManager.getUserID() > 1000);			// the id the server gave
+		Assert.Matches("^[0-9a-f]{32}$", UserManager.getHashKey());
+		Assert.False(string.IsNullOrEmpty(UserManager.getUUID()));
+		Assert.True(SplashActivity.isEnableUrlScheme);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+		Assert.NotNull(GameObject.Find("/Main Camera/Canvas/Top/activity_main"));
+		Assert.Contains(GoogleAnalyticsV3.Hits, h => h.StartsWith("screen name=001_apptop"));
+		Assert.False(ModalLoadingSign.m_IsShow);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	[Fact]
+	public void KnownUserGetsANewHashKeyAndAPendingLinkOpensAfterTheSplash()
+	{
+		using var app = new TestApp();
+		PlayerPrefs.SetString("uuid", "demo-uuid");
+		UserManager.setUserID(1);
+		UserManager.setHashKey("demo-hash-key");
+		UserManager.setGCMRegistrationID("reg-1");			// sent with user/regid before launchMain
+		var splash = Splash();
+		LinkManager.instance.onOpenURL("magazinepocket://campaign");	// arrives during the splash: kept
+		Assert.Equal("magazinepocket://campaign", SplashActivity.openUrl);
+		Begin(splash);
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), MainScene.Log);
+		Assert.Equal(1, UserManager.getUserID());
+		Assert.NotEqual("demo-hash-key", UserManager.getHashKey());
+		Assert.Equal(LinkManager.Scene.CAMPAIGN, LinkManager.instance.getNowScene());
+		Assert.NotNull(GameObject.Find("/Main Camera/Canvas/Top/activity_campaign"));
+		Assert.Equal("", SplashActivity.openUrl);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	[Fact]
+	public void ApiErrorShowsTheDialogAndOkRetries()
+	{
+		using var app = new TestApp();
+		PlayerPrefs.SetString("uuid", "unknown-device");		// a known install the server has no record of
+		UserManager.setUserID(-5);
+		var splash = Splash();
+		Begin(splash);
+		Assert.True(TestApp.Run(() => MainScene.DialogShown, 600), MainScene.Log);
+		Assert.Equal("データが見つかりません\n\nユーザーが見つかりませんでした\n[エラーコード:404]", MainScene.DialogText());
+		Assert.False(SplashActivity.isEnableUrlScheme);
+		UserManager.setUserID(0);						// (the next try registers it)
+		MainScene.Press("DialogOk", "Button");
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), MainScene.Log);
+		Assert.True(UserManager.getUserID() > 1000);
+	}
+}

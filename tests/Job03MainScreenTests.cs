@@ -1,0 +1,270 @@
+// Job 3: the main magazine screen (MainActivity + MagazineAdapter + Carousel + Checkbox) from LinkManager.execActivity(MAGAZINE):
+// magazine/all tabs and issue buttons, default issue, episode cells with date separators, event banners, tap, pull to
+// refresh, first-run tutorial, storage warning, magazine/image_list. Also holds MainScreen, the activity_main tree and
+// the prefabs it loads (for any test that needs the main screen running).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The main screen as the Main scene holds it: prefab/activity_main with the objects MainActivity looks up and the
+/// prefabs it loads (check boxes, carousels, scroll views, episode cells, separators), on MainScene.</summary>
+public static class MainScreen
+{
+	/// <summary>MainScene.Build, the main screen's prefabs, MainActivity's static state as a fresh start has it.</summary>
+	public static void Build()
+	{
+		MainScene.Build();
+		Constant.Static.RtrsCanvas.sizeDelta = new Vector2(1080, 1920);
+		MainScene.Node("/Main Camera/Canvas/Top/DebugInfo");
+		MainScene.Node("/Main Camera/SettingsCanvas").GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
+		string d3 = "/Main Camera/Canvas/Top/SystemDialog/Border/Body/ScrollView/ScrollContent/Dialog3Button/Layout/";
+		MainScene.Node(d3 + "Title").AddComponent<LayoutElement>();
+		MainScene.Node(d3 + "Title/Text").AddComponent<Text>();
+		foreach (string b in new[] { "Button1", "Button2", "Button3" }) { MainScene.Node(d3 + b).AddComponent<Button>(); MainScene.Node(d3 + b + "/Image/Text").AddComponent<Text>(); }
+		MainScene.Node(d3.Substring(0, d3.Length - 8)).SetActive(false);
+		foreach (var (name, value) in new (string, object)[] { ("m_MagazineConnectRes", null), ("m_SelectTabNo", 1), ("m_SelectMagazineNo", new int[2]),
+			("m_ShowStrageCheckPopup", false), ("m_ShowStrageCheckMBytes", 0f), ("m_MagazinImageList", string.Empty) })
+			MainScene.Set(typeof(MainActivity), name, value);
+		UserManager.setTutorialViewed(true);
+		PopupManager.instance.InformationRequested = PopupManager.instance.NoticeRequested = true;	// the popups are job 4's
+
+		MainScene.Prefab("prefab/activity_main", g => {
+			g.AddComponent<Canvas>();
+			const string l = "Panel/toolbar/view_main_titlelayout/";
+			MainScene.Child(g, l + "view_episode_titlelayout_backlayout").AddComponent<Button>();
+			var right = MainScene.Child(g, l + "view_main_titlelayout_right_layout");
+			right.AddComponent<Button>(); right.AddComponent<Image>(); right.AddComponent<Point>();
+			MainScene.Child(right, "Text").AddComponent<Text>();
+			MainScene.Child(g, "Panel/tab/TabL").AddComponent<Button>();
+			MainScene.Child(g, "Panel/tab/TabR").AddComponent<Button>();
+			foreach (string t in new[] { "Panel/tabs_weekly", "Panel/tabs_monthly" }) {
+				MainScene.Child(g, t).AddComponent<Image>();
+				MainScene.Child(g, t).GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 130);
+			}
+			MainScene.Child(g, "WebViewPage/WebViewObject");
+			g.AddComponent<MainActivity>();
+		});
+		MainScene.Prefab("prefab/view_checkbox1", g => {
+			g.AddComponent<Image>();
+			MainScene.Child(g, "Button").AddComponent<Button>();
+			foreach (string s in new[] { "On", "Off" }) { MainScene.Child(g, "Button/" + s + "/Label").AddComponent<Text>(); MainScene.Child(g, "Button/" + s + "/BG1").AddComponent<Image>(); }
+			MainScene.Child(g, "Button/Off/BG1").AddComponent<UniformModifier>();
+			MainScene.Child(g, "Button/On/Border");
+			MainScene.Child(g, "Button/On/Check");
+		});
+		MainScene.Prefab("prefab/Carousel", g => g.AddComponent<Carousel>().gameObject.AddComponent<Image>());
+		MainScene.Prefab("prefab/ProceduralCircle", g => { });
+		MainScene.Prefab("prefab/MagazineScrollView", g => {
+			g.AddComponent<ScrollRectExt>();
+			MainScene.Child(g, "ScrollContent").AddComponent<VisibleController>();
+			MainScene.Child(g, "RefreshSign").AddComponent<Image>();
+		});
+		Size(MainScene.Prefab("prefab/view_magazine_episode_empty", g => { g.AddComponent<ViewCell>(); g.AddComponent<Button>(); }), 540, 600);
+		Size(MainScene.Prefab("prefab/view_magazine_episode", g => {
+			g.AddComponent<Button>();
+			const string t = "thumbnail/view_magazine_episode_";
+			MainScene.Child(g, "thumbnail").AddComponent<RawImage>();
+			MainScene.Child(g, t + "title").AddComponent<Text>();
+			MainScene.Child(g, t + "subtitle").AddComponent<Text>();
+			MainScene.Child(g, t + "new_image");
+			MainScene.Child(g, t + "update_date_base/Text").AddComponent<Text>();
+		}), 540, 600);
+		Size(MainScene.Prefab("prefab/view_magazine_weekday_separator", g => MainScene.Child(g, "Panel/Text").AddComponent<Text>().gameObject.transform.parent.gameObject.AddComponent<Image>()), 1080, 80);
+		var viewer = new GameObject("activity_viewer", typeof(RectTransform));
+		viewer.SetActive(false);
+		viewer.AddComponent<ViewerActivity>();
+		Resources.Register("prefab/activity_viewer", viewer);
+	}
+
+	static void Size(GameObject g, float w, float h) => g.GetComponent<RectTransform>().sizeDelta = new Vector2(w, h);
+
+	/// <summary>The main screen as the splash hands over (execActivity(MAGAZINE)), run until its load is done.</summary>
+	public static MainActivity Open(int maxFrames = 600)
+	{
+		var main = ((Transform)LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE, -1, null)).GetComponent<MainActivity>();
+		Assert.True(TestApp.Run(() => Loaded(main), maxFrames), "main screen did not load\n" + MainScene.Log);
+		return main;
+	}
+
+	public static bool Loaded(MainActivity main) => main.transform.Find("Panel/MagazineCarousel_1") != null && main.IsFinishProcessing() && !ModalLoadingSign.m_IsShow;
+
+	/// <summary>The issue buttons of a tab ("Panel/tabs_weekly"), by name, and which one is shown as selected (its Off state).</summary>
+	public static string[] Buttons(MainActivity main, string tab) => main.transform.Find("Panel/" + tab).Cast<Transform>().Select(t => t.name).ToArray();
+	public static string Selected(MainActivity main, string tab) =>
+		main.transform.Find("Panel/" + tab).Cast<Transform>().Single(t => t.Find("Button/Off").gameObject.activeSelf).name;
+
+	/// <summary>The scroll content of a tab's issue (issue index as the buttons count: 0 = first button).</summary>
+	public static Transform Content(MainActivity main, int tab, int issue)
+	{
+		var carousel = main.transform.Find("Panel/MagazineCarousel_" + tab);
+		return carousel.Find("instance_ScrollView_" + tab + "_" + (carousel.GetComponent<Carousel>().getObjectCount() - 1 - issue) + "/ScrollContent");
+	}
+
+	/// <summary>What the content shows top to bottom: a separator's text, an episode cell's title, "banner".</summary>
+	public static string[] Cells(Transform content) => content.Cast<Transform>().Where(t => t.gameObject.activeSelf)
+		.OrderByDescending(t => ((RectTransform)t).anchoredPosition.y).ThenBy(t => ((RectTransform)t).anchoredPosition.x)
+		.Select(t => t.name == "MagazineTopCarouselMask" ? "banner" : t.Find("Panel/Text") != null ? t.Find("Panel/Text").GetComponent<Text>().text
+			: t.Find("view_magazine_episode/thumbnail/view_magazine_episode_subtitle")?.GetComponent<Text>().text ?? "(empty)").ToArray();
+}
+
+public class Job03MainScreenTests
+{
+	static void Demo(bool subscriber)
+	{
+		UserManager.setUserID(1);
+		UserManager.setHashKey("demo-hash-key");
+		UserManager.setIsSubscriber(subscriber);
+	}
+
+	static Transform Cell(Transform content, string subtitle) =>
+		content.Cast<Transform>().First(t => t.Find("view_magazine_episode/thumbnail/view_magazine_episode_subtitle")?.GetComponent<Text>().text == subtitle);
+
+	static Transform Shown(MainActivity main)
+	{
+		var content = MainScreen.Content(main, 1, 0);
+		Assert.True(TestApp.Run(() => !MainScreen.Cells(content).Contains("(empty)"), 120), string.Join(",", MainScreen.Cells(content)));
+		return content;
+	}
+
+	[Fact]
+	public void MagazineAllGivesTabsIssueButtonsAndTheIssuesCells()
+	{
+		using var app = new TestApp();
+		MainScreen.Build();
+		Demo(true);
+		var main = MainScreen.Open();
+		Assert.Equal(new[] { "check_103_12,13", "check_102_11", "check_101_10" }, MainScreen.Buttons(main, "tabs_weekly"));
+		Assert.Equal(new[] { "check_202_4", "check_201_3" }, MainScreen.Buttons(main, "tabs_monthly"));
+		Assert.Equal("12,13号", main.transform.Find("Panel/tabs_weekly/check_103_12,13/Button/Off/Label").GetComponent<Text>().text);
+		Assert.Equal("check_103_12,13", MainScreen.Selected(main, "tabs_weekly"));
+		// the event banners first, then the episode with a colour thumbnail, then by the day each turns free
+		var content = Shown(main);
+		Assert.Equal(new[] { "banner", "第3話 地区予選", "3月19日（火）更新", "第3話 文化祭前夜", "3月20日（水）更新", "第3話 決闘" }, MainScreen.Cells(content));
+		Assert.Equal(2, content.Find("MagazineTopCarouselMask/MagazineTopCarousel").GetComponent<Carousel>().getObjectCount());
+		Assert.Equal("3/19から無料", Cell(content, "第3話 文化祭前夜").Find("view_magazine_episode/thumbnail/view_magazine_episode_update_date_base/Text").GetComponent<Text>().text);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	[Fact]
+	public void TapOnAvailableEpisodeOpensTheViewerAndOnUnavailableThePurchasePath()
+	{
+		using var app = new TestApp();
+		MainScreen.Build();
+		Demo(true);
+		var main = MainScreen.Open();
+		var content = Shown(main);
+		Point.setPoint(0);
+		Stage.Tap(Cell(content, "第3話 決闘").Find("view_magazine_episode"));		// 30p, not bought
+		Assert.True(TestApp.Run(() => Point.getPoint() == 540, 300), "the purchase check did not ask the balance");
+		Assert.Null(Constant.Static.RtrsCanvasTop.Find("activity_viewer"));
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+
+		Stage.Tap(Cell(content, "第3話 地区予選").Find("view_magazine_episode"));	// free
+		Console.WriteLine("DBG " + LinkManager.instance.getNowScene() + " " + main.IsScrollMoving() + " " + MainScene.Log);
+		Assert.NotNull(Constant.Static.RtrsCanvasTop.Find("activity_viewer"));
+		Assert.Equal(LinkManager.Scene.VIEWER, LinkManager.instance.getNowScene());
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	// A pull down of the shown issue past 200 reloads magazine/all; a shorter one does not.
+	[Theory]
+	[InlineData(150f, false)]
+	[InlineData(250f, true)]
+	public void PullPastTheThresholdReloads(float pull, bool reloads)
+	{
+		using var app = new TestApp();
+		MainScreen.Build();
+		Demo(true);
+		var main = MainScreen.Open();
+		var content = Shown(main);
+		var old = content.GetChild(1).gameObject;
+		var trigger = content.parent.GetComponent<EventTrigger>();
+		trigger.OnBeginDrag(new PointerEventData(null) { position = new Vector2(500, 1000) });
+		trigger.OnDrag(new PointerEventData(null) { position = new Vector2(500, 1000 - pull) });
+		trigger.OnEndDrag(new PointerEventData(null) { position = new Vector2(500, 1000 - pull) });
+		Assert.Equal(reloads, !main.IsFinishProcessing());
+		TestApp.Run(() => MainScreen.Loaded(main) && old == null, 300);
+		Assert.Equal(reloads, old == null);
+		Assert.True(MainScreen.Loaded(main));
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	// The default issue: a subscriber's is the newest of each tab, anyone else's the weekly 4th and the monthly 3rd
+	// (here a catalogue with one more issue of each). Only a subscriber with auto-download gets the image_list.
+	[Theory]
+	[InlineData(true, "check_103_12,13", "check_202_4")]
+	[InlineData(false, "check_100_9", "check_200_2")]
+	public void DefaultIssueDependsOnSubscriptionAndSoDoesTheDownloadList(bool subscriber, string weekly, string monthly)
+	{
+		using var app = new TestApp();
+		using var api = MoreIssues();
+		MainScreen.Build();
+		Demo(subscriber);
+		var main = MainScreen.Open();
+		Assert.Equal(weekly, MainScreen.Selected(main, "tabs_weekly"));
+		Stage.Tap(main.transform.Find("Panel/tab/TabR"));
+		Assert.True(TestApp.Run(() => MainScreen.Loaded(main) && main.transform.Find("Panel/tabs_monthly").gameObject.activeSelf, 120));
+		Assert.Equal(monthly, MainScreen.Selected(main, "tabs_monthly"));
+		string list = (string)typeof(MainActivity).GetField("m_MagazinImageList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+		Assert.Equal(subscriber ? "1|100,1100|" + api.BaseUrl + "/img/page_1100_1.png," : "", list.Substring(0, Math.Min(list.Length, subscriber ? 50 : 0)));
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	/// <summary>The API stand-in on a copy of its data with one older weekly (100, one free episode) and monthly (200) issue.</summary>
+	static ApiServerStandIn.ApiServer MoreIssues()
+	{
+		string src = Path.Combine(AppContext.BaseDirectory, "Data"), dir = Path.Combine(Path.GetTempPath(), "MagazinePocketTests", "moreissues");
+		Directory.CreateDirectory(dir);
+		foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(dir, Path.GetFileName(f)), true);
+		var cat = JsonNode.Parse(File.ReadAllText(Path.Combine(src, "catalog.json")));
+		cat["magazines"].AsArray().Add(JsonNode.Parse("{\"id\":100,\"type\":1,\"year\":2024,\"issue\":\"9\",\"release_date\":\"2024-02-26\",\"point\":200}"));
+		cat["magazines"].AsArray().Add(JsonNode.Parse("{\"id\":200,\"type\":2,\"year\":2024,\"issue\":\"2\",\"release_date\":\"2024-02-05\",\"point\":300}"));
+		cat["episodes"].AsArray().Add(JsonNode.Parse("{\"id\":1100,\"title_id\":1,\"magazine_id\":100,\"index\":0,\"name\":\"序章\",\"point\":0,\"gain_point\":0,\"pages\":2}"));
+		File.WriteAllText(Path.Combine(dir, "catalog.json"), cat.ToJsonString());
+		var api = ApiServerStandIn.ApiServer.Start(0, dir);
+		Environment.SetEnvironmentVariable("UNITY_WWW_BASE", api.BaseUrl);
+		return api;
+	}
+
+	[Fact]
+	public void FirstRunShowsTheTutorialCarouselAndNoPopups()
+	{
+		using var app = new TestApp();
+		MainScreen.Build();
+		UserManager.setTutorialViewed(false);
+		MainScene.Prefab("prefab/TutorialSelect", g => { });
+		MainScene.Prefab("prefab/TutorialFirstPage", g => { });
+		Demo(false);
+		var main = MainScreen.Open();
+		var offset = GameObject.Find("SettingsOffset").transform;
+		var tutorial = offset.Find("TotorialCarousel").GetComponent<Carousel>();
+		Assert.Equal(5, tutorial.getObjectCount());
+		Assert.NotNull(offset.Find("TotorialCarousel/TutorialSelect"));
+		Assert.NotNull(offset.Find("TutorialFirstPage"));
+		Assert.True(PopupManager.instance.InformationRequested && PopupManager.instance.NoticeRequested);
+	}
+
+	// A large store of saved pages: the warning with its size; "later" asks again 600 MB on.
+	[Fact]
+	public void StorageWarningOffersToDeleteAndLaterWaitsFor600MBMore()
+	{
+		using var app = new TestApp();
+		MainScreen.Build();
+		Demo(true);
+		MainActivity.m_ShowStrageCheckPopup = true;
+		MainActivity.m_ShowStrageCheckMBytes = 1300f;
+		var main = MainScreen.Open();
+		Assert.True(MainScene.DialogShown);
+		Assert.StartsWith("現在の保存容量1300.00MB\n保存データ容量が大きくなっています。", MainScene.DialogText("Dialog3Button"));
+		MainScene.Press("Dialog3Button", "Button2");
+		Assert.True(TestApp.Run(() => UserManager.getCheckStrageSize() == 1800, 120));
+		Assert.False(MainActivity.m_ShowStrageCheckPopup);
+	}
+}

@@ -1,0 +1,140 @@
+// Job 4, popups on the main screen: PopupManager.showPopup as MainActivity's first load calls it, on the Main scene
+// (MainScene) with the ModalDialog tree: the information popup, then the unread notice count, then the viewer bookmark.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.ProceduralImage;
+using Xunit;
+
+public class Job04PopupTests
+{
+	const string Modal = "/Main Camera/Canvas/Top/ModalDialog";
+	const string Content = Modal + "/Border/Body/ScrollView/ScrollContent/";
+
+	/// <summary>The magazine top after the splash, with the modal dialog the Main scene holds (its popup and bookmark views).</summary>
+	static void AtMagazineTop()
+	{
+		MainScene.Build();
+		MainScene.IdleMainActivity();
+		N(Modal + "/Border/Body", typeof(ProceduralImage));
+		N(Modal + "/Border/Body/ScrollView", typeof(Image), typeof(ScrollRectExt), typeof(Mask));
+		N(Modal + "/Border/Body/DefaultCloseButton", typeof(Button));
+		N(Modal + "/Border/Body/DefaultCloseButton/Image", typeof(Image));
+		N(Content + "DialogPopupView/View/Image", typeof(RawImage));
+		N(Content + "DialogPopupView/View/Comment", typeof(Text));
+		N(Content + "DialogPopupView/Button", typeof(Button));
+		N(Content + "DialogPopupView/Button/Text", typeof(Text));
+		N(Content + "DialogViewerBookmarker/Button", typeof(Button));
+		foreach (string d in new[] { "DialogPopupView", "DialogViewerBookmarker" }) N(Content + d).SetActive(false);
+		N(Modal, typeof(ModalDialog)).SetActive(false);
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
+	}
+
+	static GameObject N(string path, params Type[] types)
+	{
+		var go = MainScene.Node(path);
+		foreach (var t in types) go.AddComponent(t);
+		return go;
+	}
+
+	static string Shown()
+	{
+		if (MainScene.DialogShown) return "notice:" + MainScene.DialogText("DialogConfirm");
+		var m = GameObject.Find(Modal);
+		if (m == null) return null;
+		foreach (string d in new[] { "DialogPopupView", "DialogViewerBookmarker" })
+			if (GameObject.Find(Content + d) != null) return d;
+		return null;
+	}
+
+	static void Tap(string path) => LoungeStage.Tap(GameObject.Find(path).transform);
+
+	[Fact]
+	public void InformationThenNoticeThenBookmarkEachOnce()
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		UserManager.setUserID(1);
+		ViewerBookmarker.instance.mark(101, 1001, 5);
+		PopupManager.instance.showPopup();		// as MainActivity's first load calls it
+		Assert.True(TestApp.Run(() => Shown() != null, 600), MainScene.Log);
+		Assert.Equal("DialogPopupView", Shown());
+		Assert.Equal("新しい機能が追加されました。", GameObject.Find(Content + "DialogPopupView/View/Comment").GetComponent<Text>().text);
+		Assert.Equal("OK", GameObject.Find(Content + "DialogPopupView/Button/Text").GetComponent<Text>().text);
+		Tap(Modal + "/Border/Body/DefaultCloseButton");
+
+		Assert.True(TestApp.Run(() => Shown() != "DialogPopupView" && Shown() != null, 600), MainScene.Log);
+		Assert.Equal("notice:<size=100>ログインボーナスのお知らせ</size>\n\n未読のお知らせが3件あります。\nすぐに確認しますか？", Shown());
+		LoungeStage.Wait(0.5f);
+		MainScene.Press("DialogConfirm", "ButtonGroup/ButtonNo");
+
+		Assert.True(TestApp.Run(() => Shown() == "DialogViewerBookmarker", 600), Shown() + MainScene.Log);
+		Tap(Modal + "/Border/Body/DefaultCloseButton");
+		Assert.True(TestApp.Run(() => Shown() == null, 600));
+		Assert.False(ViewerBookmarker.instance.isShowDialogViewerBookmark());
+
+		PopupManager.instance.showPopup();		// the next load of the top: nothing more
+		TestApp.Run(() => false, 120);
+		Assert.Null(Shown());
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	// How the top was opened: the app's launch asks for every popup again; a deep link to the newest or free issue
+	// leaves the information and the notice count out (the bookmark is still asked).
+	[Theory]
+	[InlineData(LinkManager.Scene.MAGAZINE_LAUNCH, "DialogPopupView")]
+	[InlineData(LinkManager.Scene.MAGAZINE_NEW, "DialogViewerBookmarker")]
+	public void HowTheTopIsOpenedDecidesWhichPopupsAreAsked(LinkManager.Scene scene, string first)
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		ViewerBookmarker.instance.mark(101, 1001, 5);
+		PopupManager.instance.InformationRequested = PopupManager.instance.NoticeRequested = true;	// shown before
+		LinkManager.instance.execActivity(scene);
+		PopupManager.instance.showPopup();
+		Assert.True(TestApp.Run(() => Shown() != null, 600), MainScene.Log);
+		Assert.Equal(first, Shown());
+	}
+
+	// A popup with nothing to say is skipped: no information (no id) and no unread notice go straight on to the next.
+	[Theory]
+	[InlineData(2, true, "notice:<size=100>T</size>\n\n未読のお知らせが2件あります。\nすぐに確認しますか？")]
+	[InlineData(0, true, "DialogViewerBookmarker")]
+	[InlineData(0, false, null)]
+	public void EmptyPopupsAreSkipped(int unread, bool bookmark, string first)
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		using var raw = new RawServer(n => n == 1 ? "{\"status\":\"success\",\"data\":{\"information\":{}}}"
+			: "{\"status\":\"success\",\"data\":{\"notice\":{\"title\":\"T\",\"number\":" + unread + "}}}");
+		if (bookmark) ViewerBookmarker.instance.mark(101, 1001, 5);
+		PopupManager.instance.showPopup();
+		TestApp.Run(() => raw.Requests >= 2 && Shown() != null, 300);
+		Assert.Equal(2, raw.Requests);
+		Assert.Equal(first, Shown());
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	// Popups wait for the magazine top: asked elsewhere (or over the top's web page) nothing is asked or kept as done.
+	[Fact]
+	public void PopupsWaitForTheMagazineTop()
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		using var raw = new RawServer(n => "{\"status\":\"success\",\"data\":{\"information\":{},\"notice\":{\"title\":\"T\",\"number\":1}}}");
+		MainScene.PlainActivity("activity_campaign");
+		LinkManager.instance.execActivity(LinkManager.Scene.CAMPAIGN);
+		PopupManager.instance.showPopup();
+		MainActivity.m_ShowWebView = true;
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
+		PopupManager.instance.showPopup();
+		TestApp.Run(() => false, 60);
+		Assert.Equal(0, raw.Requests);
+		Assert.False(PopupManager.instance.InformationRequested);
+
+		MainActivity.m_ShowWebView = false;
+		PopupManager.instance.showPopup();
+		Assert.True(TestApp.Run(() => Shown() != null, 300), MainScene.Log);
+		Assert.StartsWith("notice:", Shown());
+	}
+}

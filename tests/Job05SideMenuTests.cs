@@ -1,0 +1,123 @@
+// Job 5, side menu: SideMenuFragment opened as the main screen's toolbar button does it (MainActivity.OnButtonMenu →
+// SideMenuFragment.Instance, made from prefab/activity_sidemenu), SideMenuAdapter's rows from magazine/menu,
+// the weekly/monthly tabs, a magazine row → the main screen, the bottom buttons → their scenes.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class Job05SideMenuTests
+{
+	static Transform Top => Constant.Static.RtrsCanvasTop;
+	static Transform Menu => Top.Find("activity_sidemenu");
+	static Transform Rows => Menu.Find("view_side_menu/Panel/ScrollView/ScrollContent");
+	static List<string> Issues() => Enumerable.Range(0, Rows.childCount).Select(i => Rows.GetChild(i)).Where(r => r.gameObject.activeSelf)
+		.Select(r => r.Find("Base/Issue").GetComponent<Text>().text).ToList();
+
+	/// <summary>The magazine top with the side menu's prefabs (and the settings it makes on waking), then the menu opened from the toolbar.</summary>
+	static SideMenuFragment OpenMenu()
+	{
+		MainScene.Build();
+		Object.DestroyImmediate(Top.Find("activity_sidemenu").gameObject);	// MainScene's sleeping stand-in: here the real one is made
+		MainScene.Set(typeof(MainActivity), "m_MagazineConnectRes", null);
+		MainScene.IdleMainActivity();
+		Job19SettingsTests.SettingsPrefab();
+		MainScene.Prefab("prefab/activity_sidemenu", g => {
+			g.AddComponent<Canvas>(); g.AddComponent<Image>(); g.AddComponent<Button>();
+			MainScene.Child(g, "view_side_menu/view_side_menu_header/TabL").AddComponent<Button>();
+			MainScene.Child(g, "view_side_menu/view_side_menu_header/TabR").AddComponent<Button>();
+			MainScene.Child(g, "view_side_menu/Panel/ScrollView/ScrollContent");
+			for (int i = 1; i <= 10; i++) MainScene.Child(g, "view_side_menu/bottom/MenuBtn" + i.ToString("00")).AddComponent<Button>();
+			MainScene.Child(g, "view_side_menu/bottom/MenuBtn02/Image").AddComponent<Image>();
+			g.transform.Find("view_side_menu").GetComponent<RectTransform>().anchoredPosition = new Vector2(-900, 0);
+			g.AddComponent<SideMenuFragment>();
+		});
+		MainScene.Prefab("prefab/view_side_menu_magazine_row", g => {
+			g.AddComponent<Image>(); g.AddComponent<Button>();
+			g.GetComponent<RectTransform>().sizeDelta = new Vector2(900, 300);
+			MainScene.Child(g, "Base").AddComponent<Image>();
+			MainScene.Child(g, "Base/Thumbnail").AddComponent<RawImage>();
+			foreach (string t in new[] { "Date", "Issue" }) MainScene.Child(g, "Base/" + t).AddComponent<Text>();
+			foreach (string b in new[] { "New", "BadgeFree", "BadgeBookshelf" }) MainScene.Child(g, "Base/" + b).SetActive(false);
+		});
+		UserManager.setUserID(1);
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
+		var main = Top.Find("activity_main").GetComponent<MainActivity>();
+		LoungeStage.Wait(0.5f);
+		main.OnButtonMenu();		// the toolbar's menu button
+		Assert.True(TestApp.Run(() => Menu != null && Rows.childCount > 0, 600), MainScene.Log);
+		LoungeStage.Wait(0.5f);
+		return Menu.GetComponent<SideMenuFragment>();
+	}
+
+	static void Tap(Transform t) => LoungeStage.Tap(t);
+	static Transform Row(string issue) => Enumerable.Range(0, Rows.childCount).Select(i => Rows.GetChild(i)).First(r => r.gameObject.activeSelf && r.Find("Base/Issue").GetComponent<Text>().text == issue);
+	static object MainStatic(string name) => typeof(MainActivity).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+
+	[Fact]
+	public void ToolbarOpensTheMenuAndARowOpensItsMagazine()
+	{
+		using var app = new TestApp();
+		var menu = OpenMenu();
+		Assert.True(menu.isMenuOpen);
+		Assert.Equal(LinkManager.Scene.MAGAZINE_SIDE_MENU, LinkManager.instance.getNowScene());
+		Assert.Equal(new[] { "2024年 12,13合併号", "2024年 11号", "2024年 10号" }, Issues());		// the weekly tab, newest first
+
+		Tap(Row("2024年 11号"));
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+		Assert.Equal(1, MainStatic("m_SelectTabNo"));
+		Assert.Equal(new[] { 1, 0 }, (int[])MainStatic("m_SelectMagazineNo"));		// the second weekly issue
+		Assert.True(Top.Find("activity_main/Panel/tabs_weekly").gameObject.activeSelf);
+		Assert.Contains("event category=010_menu_go action=zassi label=102", GoogleAnalyticsV3.Hits);
+		Assert.True(TestApp.Run(() => !menu.gameObject.activeSelf, 120));
+		Assert.False(menu.isMenuOpen);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	// Each tab lists only its own magazines; a row of the monthly tab opens that issue of the monthly tab.
+	[Fact]
+	public void TabsFilterTheRows()
+	{
+		using var app = new TestApp();
+		var menu = OpenMenu();
+		var header = Menu.Find("view_side_menu/view_side_menu_header");
+		Tap(header.Find("TabR"));
+		Assert.Equal(new[] { "2024年 4月号", "2024年 3月号" }, Issues());
+		Tap(header.Find("TabL"));
+		Assert.Equal(new[] { "2024年 12,13合併号", "2024年 11号", "2024年 10号" }, Issues());
+		Tap(header.Find("TabR"));
+		Tap(Row("2024年 3月号"));
+		Assert.Equal(2, MainStatic("m_SelectTabNo"));
+		Assert.Equal(1, ((int[])MainStatic("m_SelectMagazineNo"))[1]);
+		Assert.True(Top.Find("activity_main/Panel/tabs_monthly").gameObject.activeSelf);
+		Assert.Contains("event category=010_menu_go action=zassi label=201", GoogleAnalyticsV3.Hits);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	[Theory]
+	[InlineData(1, LinkManager.Scene.CAMPAIGN, "activity_campaign")]
+	[InlineData(2, LinkManager.Scene.BACK_NUMBER3, "activity_backnumber")]
+	[InlineData(3, LinkManager.Scene.SETTING_SUBSCRIPTION, "Settings")]
+	[InlineData(4, LinkManager.Scene.PRIVILEGE_EPISODE, "activity_privilegeepisode")]
+	[InlineData(5, LinkManager.Scene.FIRST_EPISODE, "activity_firstepisode")]
+	[InlineData(6, LinkManager.Scene.BOOKSHELF_MAGAZINE, "activity_bookshelf")]
+	[InlineData(7, LinkManager.Scene.BACK_NUMBER2, "activity_backnumber")]
+	[InlineData(8, LinkManager.Scene.LOUNGE, "activity_Lounge")]
+	[InlineData(9, LinkManager.Scene.POINT_PURCHASE, "activity_PointPayment")]
+	[InlineData(10, LinkManager.Scene.SETTING, "Settings")]
+	public void EachBottomButtonOpensItsScene(int no, LinkManager.Scene scene, string activity)
+	{
+		using var app = new TestApp();
+		foreach (string a in new[] { "activity_campaign", "activity_backnumber", "activity_privilegeepisode", "activity_firstepisode",
+			"activity_bookshelf", "activity_Lounge", "activity_PointPayment" })
+			MainScene.PlainActivity(a);
+		var menu = OpenMenu();
+		Tap(Menu.Find("view_side_menu/bottom/MenuBtn" + no.ToString("00")));
+		TestApp.Run(() => LinkManager.instance.getNowScene() == scene, 600);
+		Assert.Equal(scene, LinkManager.instance.getNowScene());
+		var shown = activity == "Settings" ? GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset/Settings") : GameObject.Find("/Main Camera/Canvas/Top/" + activity);
+		Assert.True(shown != null, activity + " not shown");
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+}

@@ -1,0 +1,103 @@
+// Job 6, deep links and navigation: LinkManager.onOpenURL / launchActivity (magazinepocket:// URLs to scenes and
+// parameters), the scene stack and the back key (through GaltaZa), other schemes, a malformed query.
+// The target activities are plain prefabs here: each activity's own work is its own job's test.
+using UnityEngine;
+using Xunit;
+
+public class Job06DeepLinkTests
+{
+	// The app after the splash: the magazine top is showing and URL schemes are taken.
+	static void AtMagazineTop()
+	{
+		MainScene.Build();
+		MainScene.IdleMainActivity();
+		foreach (string a in new[] { "activity_campaign", "activity_firstepisode", "activity_privilegeepisode", "activity_Lounge",
+			"activity_backnumber", "activity_bookshelf", "activity_PointPayment", "activity_title" })
+			MainScene.PlainActivity(a);
+		SplashActivity.isEnableUrlScheme = true;
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+	}
+
+	static bool Shown(string activity) => GameObject.Find("/Main Camera/Canvas/Top/" + activity) != null;
+
+	[Theory]
+	[InlineData("magazinepocket://campaign", LinkManager.Scene.CAMPAIGN, "activity_campaign", null, 0)]
+	[InlineData("magazinepocket://first_episode", LinkManager.Scene.FIRST_EPISODE, "activity_firstepisode", null, 0)]
+	[InlineData("magazinepocket://privilege_episode", LinkManager.Scene.PRIVILEGE_EPISODE, "activity_privilegeepisode", null, 0)]
+	[InlineData("magazinepocket://lounge/community?community_id=4", LinkManager.Scene.LOUNGE_COMMUNITY, "activity_Lounge", "community_id", 4)]
+	[InlineData("magazinepocket://lounge/community", LinkManager.Scene.LOUNGE_COMMUNITY, "activity_Lounge", "community_id", 0)]
+	[InlineData("magazinepocket://lounge/event?event_id=12", LinkManager.Scene.LOUNGE_EVENT, "activity_Lounge", "event_id", 12)]
+	[InlineData("magazinepocket://back_number/magazine", LinkManager.Scene.BACK_NUMBER2, "activity_backnumber", null, 0)]
+	[InlineData("magazinepocket://store/title?order=recommend", LinkManager.Scene.BACK_NUMBER3, "activity_backnumber", null, 0)]
+	[InlineData("magazinepocket://store/title", LinkManager.Scene.BACK_NUMBER1, "activity_backnumber", null, 0)]
+	[InlineData("magazinepocket://bookshelf/magazine", LinkManager.Scene.BOOKSHELF_MAGAZINE, "activity_bookshelf", null, 0)]
+	[InlineData("magazinepocket://bookshelf/episode?title_id=3", LinkManager.Scene.BOOKSHELF_EPISODE, "activity_title", "title_id", 3)]
+	[InlineData("magazinepocket://store/episode?title_id=5", LinkManager.Scene.STORE_EPISODE, "activity_title", "connection_type", 1)]
+	[InlineData("magazinepocket://point_purchase", LinkManager.Scene.POINT_PURCHASE, "activity_PointPayment", null, 0)]
+	public void LinkOpensItsSceneWithItsParameters(string url, LinkManager.Scene scene, string activity, string param, int value)
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		LinkManager.instance.onOpenURL(url);
+		Assert.Equal(scene, LinkManager.instance.getNowScene());
+		Assert.True(Shown(activity));
+		if (param != null) Assert.Equal(value, LinkManager.instance.getParam(param));
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	[Fact]
+	public void BackKeyWalksBackToTheTopThenAsksToQuit()
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		LinkManager.instance.onOpenURL("magazinepocket://campaign");
+		LinkManager.instance.onOpenURL("magazinepocket://first_episode");
+		Assert.Equal(LinkManager.Scene.FIRST_EPISODE, LinkManager.instance.getNowScene());
+		Assert.False(Shown("activity_campaign"));
+
+		TestApp.Run(() => false, 40);
+		EngineHost.PressKey(KeyCode.Escape);
+		TestApp.Run(() => false, 40);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());	// a top scene goes back to the magazine top
+		Assert.False(Shown("activity_firstepisode"));
+		Assert.True(Shown("activity_main"));
+		Assert.False(MainScene.DialogShown);
+
+		EngineHost.PressKey(KeyCode.Escape);
+		TestApp.Run(() => false, 40);
+		Assert.True(MainScene.DialogShown);
+		Assert.Equal("アプリケーションを終了します", MainScene.DialogText("DialogConfirm"));
+		Assert.False(EngineHost.QuitRequested);
+		MainScene.Press("DialogConfirm", "ButtonGroup/ButtonYes");
+		Assert.True(EngineHost.QuitRequested);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+	}
+
+	[Fact]
+	public void OtherSchemesGoToOpenUrl()
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		LinkManager.instance.onOpenURL("https://example.com/page?a=1");
+		Assert.Equal(new[] { "https://example.com/page?a=1" }, Application.OpenedUrls);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+	}
+
+	// A link handed over on resume (UserManager's url scheme, read in LinkManager.OnApplicationPause) with a key
+	// that has no value and a repeated key: the scene still opens and the app does not quit.
+	[Fact]
+	public void MalformedQueryDoesNotTakeTheAppDown()
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		UserManager.setUrlScheme("magazinepocket://lounge/event?event_id&event_id=7&event_id=8");
+		EngineHost.Pause(true);
+		EngineHost.Pause(false);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.False(EngineHost.QuitRequested);
+		Assert.Equal(LinkManager.Scene.LOUNGE_EVENT, LinkManager.instance.getNowScene());
+		Assert.Equal(8, LinkManager.instance.getParam("event_id"));
+		Assert.Equal("", UserManager.getUrlScheme());
+	}
+}

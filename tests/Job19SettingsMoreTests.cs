@@ -1,0 +1,247 @@
+// Job 19, the rest of Settings: help, user id and inquiry, subscription info, payment/point history and breakdown, account
+// changes (forgotten password, e-mail, password, resign), logout of another device, the auto-download toggles, the terms/privacy
+// web views and a refused second privilege claim; opened and driven by Job19SettingsTests' helpers, with the nodes these pages use.
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using T19 = Job19SettingsTests;
+
+public class Job19SettingsMoreTests
+{
+	const string Sub = "Mask/SubscriptionPage/ScrollView/Content/";
+
+	static Settings Open()
+	{
+		J12.Prefab("prefab/SettingsHelpButton", "B", "Image:I", "Text:T"); J12.Prefab("prefab/SettingsHelpText", "T");
+		J12.Prefab("prefab/SettingPaymentSubscribedPanel", "", "Line/StartTimeText:T", "Line/FinishTimeText:T", "Line/TierYenText:T");
+		J12.Prefab("prefab/SeparateLine", "I"); J12.Prefab("prefab/SettingsPaymentItem", "", "DateText:T", "NameText:T", "PriceText:T");
+		J12.Prefab("prefab/PaymentPointInfoPanel", "", "PointImage:I", "PostfixPointText:T", "CountPointText:T");
+		string[] Under(string parent, string children) => children.Split(' ').Select(c => "Mask/" + parent + "/" + c).ToArray();
+		var nodes = Under("SubscriptionPage/ScrollView/Content", "InfoText:T NoSubscribedPanel/InfoImage:R SubscribedPanel/ContentText:T "
+				+ "SubscribedPanel/SettingAppButton:B SubscribedPanel/StartTimeText:T SubscribedPanel/FinishTimeText:T SubscribedPanel/TierYenText:T")
+			.Concat(Under("PaymentPage", "NoTouch SubscriptionToggle:G BuyToggle:G PointToggle:G"))
+			.Concat(new[] { "Subscription", "Buy", "Point" }.SelectMany(t => Under("PaymentPage/" + t + "Toggle", "Background/Checkmark Label:T ScrollView/Content")))
+			.Concat(Under("PointInfoPage/UpperPanel", "PointImage:I CountPointText:T PostfixPointText:T"))
+			.Concat(Under("PointInfoPage/BottomPanel", "DelimiterLine0 DelimiterLine2 DelimiterLine1/PaidPointImage:I "
+				+ "DelimiterLine1/CountPaidPointText:T DelimiterLine1/FreePointImage:I DelimiterLine1/CountFreePointText:T"))
+			.Concat(Under("RegistrationForgetPassword", "MailAddressInputField:F Password1InputField:F Password2InputField:F"))
+			.Concat(Under("RegistrationChangeMailAddress", "MailAddressInputField:F Password1InputField:F"))
+			.Concat(Under("RegistrationChangePassword", "MailAddressInputField:F OldPasswordInputField:F Password1InputField:F Password2InputField:F"));
+		return T19.Open(nodes.ToArray());
+	}
+
+	static void Go(Settings s, Settings.BUTTON id) => Go(s, (int)id);
+	static void Go(Settings s, int id) { T19.Push(s, id); Assert.True(TestApp.Run(() => T19.Idle(s), 600)); }
+	static void Said(Settings s, string text) { T19.WaitDialog(s, text); T19.Ok(s); }
+	static string Text(Settings s, string path) => s.transform.Find(path).GetComponent<Text>().text;
+	static void Fill(Settings s, string page, params string[] fieldValues)
+	{
+		Assert.True(TestApp.Run(() => T19.Idle(s), 600));
+		for (int i = 0; i < fieldValues.Length; i += 2) T19.Page(s, page + "/" + fieldValues[i]).GetComponent<InputField>().text = fieldValues[i + 1];
+	}
+	/// <summary>Presses a button, accepts the confirmation it asks, and waits for the dialog that ends it.</summary>
+	static void Confirmed(Settings s, Settings.BUTTON id, string done)
+	{
+		T19.Push(s, id);
+		Assert.True(TestApp.Run(() => T19.DialogText(s) != null, 100));
+		T19.Ok(s);
+		Said(s, done);
+		Assert.True(TestApp.Run(() => T19.Idle(s), 600));
+	}
+
+	/// <summary>A call to the API stand-in made by the test itself (another device, or a store receipt).</summary>
+	static LitJson.JsonData Api(TestApp app, string path, params string[] form)
+	{
+		using var http = new HttpClient();
+		var fields = Enumerable.Range(0, form.Length / 2).ToDictionary(i => form[2 * i], i => form[2 * i + 1]);
+		return LitJson.JsonMapper.ToObject(form.Length == 0 ? http.GetStringAsync(app.Api.BaseUrl + "/v1/" + path).Result
+			: http.PostAsync(app.Api.BaseUrl + "/v1/" + path, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
+	}
+	static void Receipt(TestApp app, string product) => Api(app, "payment/receipt", "user_id", "1", "product_id", product, "receipt", "r-" + product);
+
+	[Fact]
+	public void HelpCategoriesOpenAndClose()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		Go(s, Settings.BUTTON.HELP);
+		var content = T19.Page(s, "HelpPage/ScrollView/Content");
+		Assert.Equal(new[] { "ポイントについて", "アカウントについて" }, new[] { "_5000", "_5030" }.Select(c => content.Find(c + "/Text").GetComponent<Text>().text));
+		var second = content.Find("_5030").GetComponent<RectTransform>();
+		Assert.Equal(-150f, second.anchoredPosition.y);
+		Assert.False(content.Find("_5000/_5001").gameObject.activeSelf);
+		Go(s, 5000);   // the category opens: its two questions show and the next category moves down
+		Assert.True(content.Find("_5000/_5001").gameObject.activeSelf && content.Find("_5000/_5003").gameObject.activeSelf);
+		Assert.Equal(-450f, second.anchoredPosition.y);
+		Go(s, 5001);   // a question opens its answer
+		Assert.True(content.Find("_5000/_5001/_5002").gameObject.activeSelf);
+		Assert.Equal("有料の話や雑誌の購入に使えます。", content.Find("_5000/_5001/_5002").GetComponent<Text>().text);
+		Go(s, 5000);   // and the category closes again
+		Assert.False(content.Find("_5000/_5001").gameObject.activeSelf);
+		Assert.Equal(-150f, second.anchoredPosition.y);
+	}
+
+	[Fact]
+	public void UserIdIsCopiedAndInquiryOpensTheBrowserOnceConfirmed()
+	{
+		using var app = new TestApp();
+		AndroidJavaObject.DeviceState.Remove("clipboard");
+		var s = Open();
+		T19.Page(s, "TopPage/ScrollView/Content/Button_3").GetComponent<Button>().onClick.Invoke();
+		Said(s, "クリップボードにコピーしました");
+		Assert.Equal("demo-uuid", AndroidJavaObject.DeviceState["clipboard"]);
+		T19.Push(s, Settings.BUTTON.INQUIRY);
+		Said(s, "ブラウザを起動します。よろしいですか？");
+		Assert.True(TestApp.Run(() => T19.Idle(s), 100));
+		Assert.Contains("http://api.reader-service.example/v1/redirection/support", Application.OpenedUrls);
+	}
+
+	[Fact]
+	public void SubscriptionInfoAndTheSubscribersAutoDownloadTogglesAreKept()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		Go(s, Settings.BUTTON.SUBSCRIPTION);
+		Assert.Equal("定期購読されていません", Text(s, Sub + "InfoText"));
+		Assert.True(s.transform.Find(Sub + "NoSubscribedPanel").gameObject.activeSelf && !s.transform.Find(Sub + "SubscribedPanel").gameObject.activeSelf);
+		Receipt(app, "com.magazinepocket.subscription.weekly");   // bought in the store meanwhile
+		T19.Push(s, Settings.BUTTON.SUBSCRIPTION_BACK_TO_TOP);   // the top page, rebuilt, now has the subscriber's toggles
+		var top = T19.Page(s, "TopPage/ScrollView/Content");
+		Assert.True(TestApp.Run(() => T19.Idle(s) && top.Find("Button_18/SettingsToggle") != null, 600));
+		Assert.Equal("自動ダウンロード", Text(s, "Mask/TopPage/ScrollView/Content/Button_17/Text"));
+		top.Find("Button_17/SettingsToggle").GetComponent<Toggle>().isOn = false;
+		Assert.False(UserManager.isAutoDownload());
+		Go(s, Settings.BUTTON.SUBSCRIPTION);
+		var log = Api(app, "account/subscription?user_id=1");
+		Assert.Equal("定期購入を継続中です", Text(s, Sub + "InfoText"));
+		Assert.Equal((string)log["data"]["start_time"], Text(s, Sub + "SubscribedPanel/StartTimeText"));
+		Assert.Equal("￥800", Text(s, Sub + "SubscribedPanel/TierYenText"));
+		T19.Push(s, Settings.BUTTON.SUBSCRIPTION_BACK_TO_TOP);   // rebuilt again from what was kept
+		Assert.True(TestApp.Run(() => T19.Idle(s) && top.Find("Button_17/SettingsToggle") != null, 600));
+		Assert.False(top.Find("Button_17/SettingsToggle").GetComponent<Toggle>().isOn);
+		Assert.True(top.Find("Button_18/SettingsToggle").GetComponent<Toggle>().isOn);
+	}
+
+	[Fact]
+	public void PaymentAndPointHistoryAndThePointBreakdown()
+	{
+		using var app = new TestApp();
+		Receipt(app, "com.magazinepocket.point100");
+		Receipt(app, "com.magazinepocket.subscription.weekly");
+		var s = Open();
+		const string Pay = "Mask/PaymentPage/";
+		Go(s, Settings.BUTTON.PAYMENT);
+		var panel = s.transform.Find(Pay + "SubscriptionToggle/ScrollView/Content").GetChild(0);
+		Assert.Equal("￥800", panel.Find("Line/TierYenText").GetComponent<Text>().text);
+		Assert.Matches(@"^\d{4}-\d\d-\d\d \d\d:\d\d$", panel.Find("Line/StartTimeText").GetComponent<Text>().text);
+		Go(s, Settings.BUTTON.PAYMENT_BUY);
+		Assert.Equal(new[] { "週刊ポケット 定期購読", "100ポイント" }, new[] { 0, 1 }.Select(i => Text(s, Pay + "BuyToggle/ScrollView/Content/Item_" + i + "/NameText")));
+		Assert.Equal("¥120", Text(s, Pay + "BuyToggle/ScrollView/Content/Item_1/PriceText"));
+		Go(s, Settings.BUTTON.PAYMENT_POINT);
+		Assert.Equal("640", Text(s, Pay + "PointToggle/ScrollView/Content/Item_Point/CountPointText"));
+		Assert.Equal("100ポイント 購入", Text(s, Pay + "PointToggle/ScrollView/Content/Item_0/Text"));
+		Assert.Equal("+100", Text(s, Pay + "PointToggle/ScrollView/Content/Item_0/PointText_0"));
+		T19.Push(s, Settings.BUTTON.PAYMENT_BACK_TO_TOP);
+		Go(s, Settings.BUTTON.POINT_INFO);
+		Assert.Equal(new[] { "640", "600", "40" }, new[] { "UpperPanel/CountPointText", "BottomPanel/DelimiterLine1/CountPaidPointText",
+			"BottomPanel/DelimiterLine1/CountFreePointText" }.Select(p => Text(s, "Mask/PointInfoPage/" + p)));
+	}
+
+	[Fact]
+	public void ForgottenPasswordMailAndPasswordChangeThenResign()
+	{
+		using var app = new TestApp();
+		Api(app, "account/register", "user_id", "1", "email", "reader@example.jp", "password", "password123");   // registered before (Job19SettingsTests)
+		var s = Open();
+		foreach (var b in new[] { Settings.BUTTON.REGISTRATION, Settings.BUTTON.REGISTRATION_LOGIN, Settings.BUTTON.REGISTRATION_FORGET_PASSWORD }) T19.Push(s, b);
+		Fill(s, "RegistrationForgetPassword", "MailAddressInputField", "reader@example.jp", "Password1InputField", "forgotten1", "Password2InputField", "forgotten1");
+		Confirmed(s, Settings.BUTTON.REGISTRATION_SUBMIT_PASSWORD, "パスワード変更認証メールを送信しました。メールを開いて表示されたURLをクリックしてください");
+		Fill(s, "RegistrationLogin", "MailAddressInputField", "reader@example.jp", "Password1InputField", "forgotten1");
+		T19.Push(s, Settings.BUTTON.REGISTRATION_LOGIN2);   // the new password lets this device in
+		Said(s, "ログインに成功しました");
+		Assert.True(TestApp.Run(() => T19.Idle(s) && UserManager.isLoggedIn(), 600));
+		T19.Push(s, Settings.BUTTON.REGISTRATION);
+		T19.Push(s, Settings.BUTTON.REGISTRATION_CHANGE_MAIL_ADDRESS);
+		Fill(s, "RegistrationChangeMailAddress", "MailAddressInputField", "renamed@example.jp", "Password1InputField", "forgotten1");
+		Confirmed(s, Settings.BUTTON.REGISTRATION_CHANGE_MAIL_ADDRESS_OK, "メールアドレス変更確認メールを送信しました。メールを開いて表示されたURLをクリックしてください");
+		Assert.Equal("renamed@example.jp", T19.Page(s, "RegistrationPage/MailAddressInputField").GetComponent<InputField>().text);
+		T19.Push(s, Settings.BUTTON.REGISTRATION_CHANGE_PASSWORD);
+		Fill(s, "RegistrationChangePassword", "MailAddressInputField", "renamed@example.jp", "OldPasswordInputField", "forgotten1",
+			"Password1InputField", "changed22", "Password2InputField", "changed22");
+		Confirmed(s, Settings.BUTTON.REGISTRATION_CHANGE_PASSWORD_OK, "パスワード変更認証メールを送信しました。メールを開いて表示されたURLをクリックしてください");
+		string Login() => (string)Api(app, "user/login", "user_id", "77", "email", "renamed@example.jp", "password", "changed22")["status"];
+		Assert.Equal("success", Login());   // what another device can log in with now
+
+		Confirmed(s, Settings.BUTTON.REGISTRATION_RESIGN, "退会に成功しました。");
+		Assert.False(UserManager.isLoggedIn());
+		Assert.Equal("ユーザー登録", Text(s, "Mask/TopPage/ScrollView/Content/Button_11/Text"));
+		Assert.Equal("error", Login());
+	}
+
+	[Fact]
+	public void AnotherDeviceOfTheAccountIsLoggedOut()
+	{
+		using var app = new TestApp();
+		int other = (int)Api(app, "user/register", "uuid", "tablet", "device", "Tablet X", "platform", "1")["data"]["user_id"];
+		foreach (int id in new[] { 1, other }) Api(app, "user/login", "user_id", id.ToString(), "email", "reader@example.invalid", "password", "password123");
+		var s = Open();
+		T19.Push(s, Settings.BUTTON.REGISTRATION);
+		Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "RegistrationPage/Device2Button").gameObject.activeSelf, 600));
+		Assert.Equal(new[] { "現在の端末", "Tablet X" }, new[] { 1, 2 }.Select(i => Text(s, "Mask/RegistrationPage/Device" + i + "Button/Text")));
+		Confirmed(s, Settings.BUTTON.REGISTRATION_LOGOUT2, "ログアウトに成功しました。");
+		Assert.Equal(0, (int)Api(app, "user?user_id=" + other)["data"]["is_logged_in"]);
+		Assert.True(UserManager.isLoggedIn());
+	}
+
+	[Fact]
+	public void TermsAndPrivacyOpenInTheWebViewWithTheSignedUrl()
+	{
+		using var app = new TestApp();
+		UserManager.setHashKey("demo-hash-key");
+		var s = Open();
+		foreach (var (open, back, page, path) in new[] { (Settings.BUTTON.TERM_OF_SERVICE, Settings.BUTTON.TERM_OF_SERVICE_BACK_TO_TOP, "TermOfServicePage", "rule"),
+			(Settings.BUTTON.PRIVACY, Settings.BUTTON.PRIVACY_BACK_TO_TOP, "PrivacyPolicyPage", "privacy") }) {
+			Go(s, open);
+			var web = s.transform.Find("WebViewObject").GetComponent<WebViewObject>();
+			Assert.Matches("^https://api\\.reader-service\\.example/v1/" + path + "\\?user_id=1&hash=[0-9a-f]{64}&platform=2&version=", web.LoadedUrls.Last());
+			Assert.True(T19.Page(s, page).gameObject.activeSelf);
+			T19.Push(s, back);
+			Assert.True(TestApp.Run(() => T19.Idle(s) && !T19.Page(s, page).gameObject.activeSelf, 100));
+			Assert.False(web.gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void ASecondNoticePrivilegeClaimIsRefused()
+	{
+		using var app = new TestApp();
+		var s = Open();
+		foreach (var f in new[] { "isOpen", "currentOrder" }) typeof(SystemDialog).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, f == "isOpen" ? false : 0);
+		var top = GameObject.Find("Main Camera/Canvas/Top").transform;
+		Constant.Static.RtrsCanvasTop = top.GetComponent<RectTransform>();
+		LoungeStage.Tree("SystemDialog", top, "=SystemDialog", "Border/Body/ScrollView=ScrollRectExt",
+			"Border/Body/ScrollView/ScrollContent/DialogOk/Layout/Title=LayoutElement", "Border/Body/ScrollView/ScrollContent/DialogOk/Layout/Title/Text=Text",
+			"Border/Body/ScrollView/ScrollContent/DialogOk/Layout/Button=Button").SetActive(false);
+		var menu = TestApp.Node("Main Camera/Canvas/Top/activity_sidemenu");   // the closed side menu (asleep)
+		menu.SetActive(false); menu.AddComponent<SideMenuFragment>();
+		T19.Push(s, Settings.BUTTON.NOTIFY);
+		for (int claim = 1; claim <= 2; claim++) {   // after the first claim the app reopens the notice list itself
+			Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "NotifyPage/ScrollView/Content/Button_0") != null, 600));
+			T19.Push(s, 3000);
+			Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "NotifyInfo/ScrollView/Content/InfoButton").gameObject.activeSelf, 600));
+			T19.Push(s, Settings.BUTTON.NOTIFY_RECEIVE);
+			if (claim == 1) Said(s, "ポイントを受け取りました");
+		}
+		Assert.True(TestApp.Run(() => LoungeStage.DialogText("Ok") != null, 600));
+		Assert.EndsWith("この特典はすでに受け取っています\n[エラーコード:409]", LoungeStage.DialogText("Ok"));
+		Assert.Equal(570, J12.Points(app));
+		J12.Prefab("prefab/activity_main", "");   // a place holder: the magazine top the error returns to is job 3's
+		TestApp.Add<TutorialManager>("System");
+		LoungeStage.Press("Button");   // the error's OK closes the settings and goes to the magazine top
+		Assert.True(s == null);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+	}
+}
