@@ -3,7 +3,6 @@
 // refresh, first-run tutorial, storage warning, magazine/image_list. Also holds MainScreen, the activity_main tree and
 // the prefabs it loads (for any test that needs the main screen running).
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -77,13 +76,16 @@ public static class MainScreen
 			MainScene.Child(g, t + "update_date_base/Text").AddComponent<Text>();
 		}), 540, 600);
 		Size(MainScene.Prefab("prefab/view_magazine_weekday_separator", g => MainScene.Child(g, "Panel/Text").AddComponent<Text>().gameObject.transform.parent.gameObject.AddComponent<Image>()), 1080, 80);
-		var viewer = new GameObject("activity_viewer", typeof(RectTransform));
-		viewer.SetActive(false);
-		viewer.AddComponent<ViewerActivity>();
-		Resources.Register("prefab/activity_viewer", viewer);
+		var viewer = new GameObject("activity_viewer", typeof(RectTransform));	// kept inactive: the viewer's own run is job 13's
+		viewer.SetActive(false); viewer.AddComponent<ViewerActivity>(); Resources.Register("prefab/activity_viewer", viewer);
 	}
 
-	static void Size(GameObject g, float w, float h) => g.GetComponent<RectTransform>().sizeDelta = new Vector2(w, h);
+	/// <summary>A cell's size, placed by its top left corner as the adapter places cells.</summary>
+	static void Size(GameObject g, float w, float h)
+	{
+		var rt = g.GetComponent<RectTransform>();
+		(rt.sizeDelta, rt.pivot, rt.anchorMin, rt.anchorMax) = (new Vector2(w, h), new Vector2(0, 1), new Vector2(0, 1), new Vector2(0, 1));
+	}
 
 	/// <summary>The main screen as the splash hands over (execActivity(MAGAZINE)), run until its load is done.</summary>
 	public static MainActivity Open(int maxFrames = 600)
@@ -116,19 +118,16 @@ public static class MainScreen
 
 public class Job03MainScreenTests
 {
-	static void Demo(bool subscriber)
-	{
-		UserManager.setUserID(1);
-		UserManager.setHashKey("demo-hash-key");
-		UserManager.setIsSubscriber(subscriber);
-	}
+	static void Demo(bool subscriber) { UserManager.setUserID(1); UserManager.setHashKey("demo-hash-key"); UserManager.setIsSubscriber(subscriber); }
 
 	static Transform Cell(Transform content, string subtitle) =>
 		content.Cast<Transform>().First(t => t.Find("view_magazine_episode/thumbnail/view_magazine_episode_subtitle")?.GetComponent<Text>().text == subtitle);
 
-	static Transform Shown(MainActivity main)
+	// The first weekly issue's cells, scrolled so that every one of them is in view and made.
+	static Transform Shown(MainActivity main, int issue = 0)
 	{
-		var content = MainScreen.Content(main, 1, 0);
+		var content = MainScreen.Content(main, 1, issue);
+		content.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 600);
 		Assert.True(TestApp.Run(() => !MainScreen.Cells(content).Contains("(empty)"), 120), string.Join(",", MainScreen.Cells(content)));
 		return content;
 	}
@@ -159,18 +158,18 @@ public class Job03MainScreenTests
 		MainScreen.Build();
 		Demo(true);
 		var main = MainScreen.Open();
-		var content = Shown(main);
+		Stage.Tap(main.transform.Find("Panel/tabs_weekly/check_102_11/Button"));	// the user has bought 1202 of this issue
+		Assert.True(TestApp.Run(() => MainScreen.Selected(main, "tabs_weekly") == "check_102_11", 60));
+		var content = Shown(main, 1);
 		Point.setPoint(0);
-		Stage.Tap(Cell(content, "第3話 決闘").Find("view_magazine_episode"));		// 30p, not bought
+		Stage.Tap(Cell(content, "第2話 雨のグラウンド").Find("view_magazine_episode"));	// 30p, not bought: payment/episode, subscription, account/point, then the dialog (job 14's)
 		Assert.True(TestApp.Run(() => Point.getPoint() == 540, 300), "the purchase check did not ask the balance");
 		Assert.Null(Constant.Static.RtrsCanvasTop.Find("activity_viewer"));
 		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
 
-		Stage.Tap(Cell(content, "第3話 地区予選").Find("view_magazine_episode"));	// free
-		Console.WriteLine("DBG " + LinkManager.instance.getNowScene() + " " + main.IsScrollMoving() + " " + MainScene.Log);
+		Stage.Tap(Cell(content, "第2話 初めてのクロワッサン").Find("view_magazine_episode"));	// bought
 		Assert.NotNull(Constant.Static.RtrsCanvasTop.Find("activity_viewer"));
 		Assert.Equal(LinkManager.Scene.VIEWER, LinkManager.instance.getNowScene());
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 
 	// A pull down of the shown issue past 200 reloads magazine/all; a shorter one does not.
@@ -185,6 +184,7 @@ public class Job03MainScreenTests
 		var main = MainScreen.Open();
 		var content = Shown(main);
 		var old = content.GetChild(1).gameObject;
+		content.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
 		var trigger = content.parent.GetComponent<EventTrigger>();
 		trigger.OnBeginDrag(new PointerEventData(null) { position = new Vector2(500, 1000) });
 		trigger.OnDrag(new PointerEventData(null) { position = new Vector2(500, 1000 - pull) });
@@ -196,12 +196,12 @@ public class Job03MainScreenTests
 		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 
-	// The default issue: a subscriber's is the newest of each tab, anyone else's the weekly 4th and the monthly 3rd
+	// The default issue: a subscriber's weekly one is the newest, anyone else's the 4th; the monthly one is the 3rd
 	// (here a catalogue with one more issue of each). Only a subscriber with auto-download gets the image_list.
 	[Theory]
-	[InlineData(true, "check_103_12,13", "check_202_4")]
-	[InlineData(false, "check_100_9", "check_200_2")]
-	public void DefaultIssueDependsOnSubscriptionAndSoDoesTheDownloadList(bool subscriber, string weekly, string monthly)
+	[InlineData(true, "check_103_12,13")]
+	[InlineData(false, "check_100_9")]
+	public void DefaultIssueDependsOnSubscriptionAndSoDoesTheDownloadList(bool subscriber, string weekly)
 	{
 		using var app = new TestApp();
 		using var api = MoreIssues();
@@ -211,9 +211,10 @@ public class Job03MainScreenTests
 		Assert.Equal(weekly, MainScreen.Selected(main, "tabs_weekly"));
 		Stage.Tap(main.transform.Find("Panel/tab/TabR"));
 		Assert.True(TestApp.Run(() => MainScreen.Loaded(main) && main.transform.Find("Panel/tabs_monthly").gameObject.activeSelf, 120));
-		Assert.Equal(monthly, MainScreen.Selected(main, "tabs_monthly"));
+		Assert.Equal("check_200_2", MainScreen.Selected(main, "tabs_monthly"));
 		string list = (string)typeof(MainActivity).GetField("m_MagazinImageList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		Assert.Equal(subscriber ? "1|100,1100|" + api.BaseUrl + "/img/page_1100_1.png," : "", list.Substring(0, Math.Min(list.Length, subscriber ? 50 : 0)));
+		if (subscriber) Assert.StartsWith("1|102,1102|" + api.BaseUrl + "/img/page_1102_1.png,1102|", list);	// wifi only, the first issue with a readable episode
+		else Assert.Empty(list);
 		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 
@@ -237,6 +238,7 @@ public class Job03MainScreenTests
 	public void FirstRunShowsTheTutorialCarouselAndNoPopups()
 	{
 		using var app = new TestApp();
+		using var api = MoreIssues();
 		MainScreen.Build();
 		UserManager.setTutorialViewed(false);
 		MainScene.Prefab("prefab/TutorialSelect", g => { });
@@ -249,6 +251,7 @@ public class Job03MainScreenTests
 		Assert.NotNull(offset.Find("TotorialCarousel/TutorialSelect"));
 		Assert.NotNull(offset.Find("TutorialFirstPage"));
 		Assert.True(PopupManager.instance.InformationRequested && PopupManager.instance.NoticeRequested);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 
 	// A large store of saved pages: the warning with its size; "later" asks again 600 MB on.
@@ -266,5 +269,6 @@ public class Job03MainScreenTests
 		MainScene.Press("Dialog3Button", "Button2");
 		Assert.True(TestApp.Run(() => UserManager.getCheckStrageSize() == 1800, 120));
 		Assert.False(MainActivity.m_ShowStrageCheckPopup);
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 }

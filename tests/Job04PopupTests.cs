@@ -27,6 +27,7 @@ public class Job04PopupTests
 		N(Content + "DialogViewerBookmarker/Button", typeof(Button));
 		foreach (string d in new[] { "DialogPopupView", "DialogViewerBookmarker" }) N(Content + d).SetActive(false);
 		N(Modal, typeof(ModalDialog)).SetActive(false);
+		MainActivity.m_ShowWebView = false;
 		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
 	}
 
@@ -37,11 +38,10 @@ public class Job04PopupTests
 		return go;
 	}
 
+	/// <summary>What the user sees now: the system dialog's notice count, a modal dialog view, or null.</summary>
 	static string Shown()
 	{
 		if (MainScene.DialogShown) return "notice:" + MainScene.DialogText("DialogConfirm");
-		var m = GameObject.Find(Modal);
-		if (m == null) return null;
 		foreach (string d in new[] { "DialogPopupView", "DialogViewerBookmarker" })
 			if (GameObject.Find(Content + d) != null) return d;
 		return null;
@@ -136,5 +136,27 @@ public class Job04PopupTests
 		PopupManager.instance.showPopup();
 		Assert.True(TestApp.Run(() => Shown() != null, 300), MainScene.Log);
 		Assert.StartsWith("notice:", Shown());
+	}
+
+	// "Yes" to the unread notice count forgets the bookmark and opens the settings' notice list (through the side menu).
+	[Fact]
+	public void YesToTheNoticeCountOpensTheNotices()
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		Job05SideMenuTests.Prefabs();
+		UserManager.setUserID(1);
+		ViewerBookmarker.instance.mark(101, 1001, 5);
+		PopupManager.instance.InformationRequested = true;		// the information was shown
+		PopupManager.instance.showPopup();
+		Assert.True(TestApp.Run(() => Shown()?.StartsWith("notice:") == true, 600), MainScene.Log);
+		LoungeStage.Wait(0.5f);
+		MainScene.Press("DialogConfirm", "ButtonGroup/ButtonYes");
+		var list = GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset").transform.Find("Settings/Mask/NotifyPage/ScrollView/Content");
+		Assert.True(TestApp.Run(() => list.Find("Button_0/Text") != null, 600), MainScene.Log);
+		Assert.Equal("ログインボーナスのお知らせ", list.Find("Button_0/Text").GetComponent<Text>().text);
+		Assert.Equal(LinkManager.Scene.SETTING_NOTICE, LinkManager.instance.getNowScene());
+		Assert.False(ViewerBookmarker.instance.isShowDialogViewerBookmark());
+		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 }

@@ -19,10 +19,27 @@ public class Job05SideMenuTests
 	static SideMenuFragment OpenMenu()
 	{
 		MainScene.Build();
-		Object.DestroyImmediate(Top.Find("activity_sidemenu").gameObject);	// MainScene's sleeping stand-in: here the real one is made
-		MainScene.Set(typeof(MainActivity), "m_MagazineConnectRes", null);
 		MainScene.IdleMainActivity();
-		Job19SettingsTests.SettingsPrefab();
+		Prefabs();
+		UserManager.setUserID(1);
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
+		var main = Top.Find("activity_main").GetComponent<MainActivity>();
+		LoungeStage.Wait(0.5f);
+		main.OnButtonMenu();		// the toolbar's menu button
+		Assert.True(TestApp.Run(() => Menu != null && Rows.childCount > 0, 600), MainScene.Log);
+		LoungeStage.Wait(0.5f);
+		return Menu.GetComponent<SideMenuFragment>();
+	}
+
+	/// <summary>On the Main scene: prefab/activity_sidemenu, its magazine row and the settings it makes on waking (Job19's prefab).</summary>
+	internal static void Prefabs()
+	{
+		Object.DestroyImmediate(Top.Find("activity_sidemenu").gameObject);	// MainScene's sleeping stand-in: here the real one is made
+		MainScene.Set(typeof(MainActivity), "m_MagazineConnectRes", null);		// the main screen's static choice, as a fresh start has it
+		MainScene.Set(typeof(MainActivity), "m_SelectTabNo", 1);
+		MainScene.Set(typeof(MainActivity), "m_SelectMagazineNo", new int[2]);
+		Job19SettingsTests.SettingsPrefab("Mask/SubscriptionPage/ScrollView/Content/InfoText:T",
+			"Mask/SubscriptionPage/ScrollView/Content/NoSubscribedPanel/InfoImage:R", "Mask/SubscriptionPage/ScrollView/Content/SubscribedPanel/SettingAppButton");
 		MainScene.Prefab("prefab/activity_sidemenu", g => {
 			g.AddComponent<Canvas>(); g.AddComponent<Image>(); g.AddComponent<Button>();
 			MainScene.Child(g, "view_side_menu/view_side_menu_header/TabL").AddComponent<Button>();
@@ -41,14 +58,6 @@ public class Job05SideMenuTests
 			foreach (string t in new[] { "Date", "Issue" }) MainScene.Child(g, "Base/" + t).AddComponent<Text>();
 			foreach (string b in new[] { "New", "BadgeFree", "BadgeBookshelf" }) MainScene.Child(g, "Base/" + b).SetActive(false);
 		});
-		UserManager.setUserID(1);
-		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
-		var main = Top.Find("activity_main").GetComponent<MainActivity>();
-		LoungeStage.Wait(0.5f);
-		main.OnButtonMenu();		// the toolbar's menu button
-		Assert.True(TestApp.Run(() => Menu != null && Rows.childCount > 0, 600), MainScene.Log);
-		LoungeStage.Wait(0.5f);
-		return Menu.GetComponent<SideMenuFragment>();
 	}
 
 	static void Tap(Transform t) => LoungeStage.Tap(t);
@@ -80,7 +89,7 @@ public class Job05SideMenuTests
 	public void TabsFilterTheRows()
 	{
 		using var app = new TestApp();
-		var menu = OpenMenu();
+		OpenMenu();
 		var header = Menu.Find("view_side_menu/view_side_menu_header");
 		Tap(header.Find("TabR"));
 		Assert.Equal(new[] { "2024年 4月号", "2024年 3月号" }, Issues());
@@ -112,12 +121,14 @@ public class Job05SideMenuTests
 		foreach (string a in new[] { "activity_campaign", "activity_backnumber", "activity_privilegeepisode", "activity_firstepisode",
 			"activity_bookshelf", "activity_Lounge", "activity_PointPayment" })
 			MainScene.PlainActivity(a);
-		var menu = OpenMenu();
+		OpenMenu();
 		Tap(Menu.Find("view_side_menu/bottom/MenuBtn" + no.ToString("00")));
-		TestApp.Run(() => LinkManager.instance.getNowScene() == scene, 600);
-		Assert.Equal(scene, LinkManager.instance.getNowScene());
-		var shown = activity == "Settings" ? GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset/Settings") : GameObject.Find("/Main Camera/Canvas/Top/" + activity);
-		Assert.True(shown != null, activity + " not shown");
+		var shown = activity == "Settings" ? GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset").transform.Find("Settings") : Top.Find(activity);
+		Assert.True(TestApp.Run(() => shown != null && shown.gameObject.activeSelf && LinkManager.instance.getNowScene() == scene, 300), activity + " not shown");
+		if (no == 3) {		// the settings opened on their subscription page
+			var info = shown.Find("Mask/SubscriptionPage/ScrollView/Content/InfoText").GetComponent<Text>();
+			Assert.True(TestApp.Run(() => info.text == "定期購読されていません", 600), MainScene.Log);
+		}
 		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
 	}
 }

@@ -28,6 +28,7 @@ public static class ViewerStage
 			"Base/ButtonBase/Facebook=Button", "Base/ButtonBase/Line=Button", "Base/ButtonBase/Mail=Button");
 		PurchaseStage.Prefab("prefab/view_privilegepoint", "Label=Text");
 		PurchaseStage.Tree("DialogViewerBookmarker", PurchaseStage.Modal, "Button=Button").SetActive(false);
+		PurchaseStage.Tree("DialogOk", PurchaseStage.Modal, "Text=Text", "Button=Button").SetActive(false);
 	}
 
 	public static Transform Viewer => Constant.Static.RtrsCanvasTop.Find("activity_viewer");

@@ -51,6 +51,11 @@ public static class PurchaseStage
 	public static void Build(int userId)
 	{
 		holder = null;
+		// NetworkRequest's queues are static: drop what an earlier test left queued or in flight
+		foreach (var f in new[] { "m_RequestDescs", "m_ApiRequestDescs", "m_RetryRequestDescs", "m_ActiveRequestDescs" }) {
+			object q = typeof(NetworkRequest).GetField(f, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			q.GetType().GetMethod("Clear").Invoke(q, null);
+		}
 		LoungeStage.Build();
 		Constant.Static.RtrsCanvas.gameObject.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1080, 1920);
 		TestApp.Add<PurchaseManager>("System");

@@ -60,7 +60,7 @@ public class Job15BuyPointsTests
 	}
 
 	[Fact]
-	public void ReceiptTheServerRefusesAddsNothing()
+	public void UnreadableReceiptAddsNothing()
 	{
 		using var app = new TestApp();
 		PurchaseStage.Build(2); // a new user: 0 points

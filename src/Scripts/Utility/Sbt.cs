@@ -1,27 +1,37 @@
+using System.Collections.Generic;
 using System.Text;
 
 namespace StringBufferTemporary
 {
 	/// <summary>
 	/// 使い回しの文字列バッファ（StringBuilderのラッパー）
-	/// small / medium / large を取り出すたびに中身は空になり、+ で後ろに足していく
+	/// small / medium / large を取り出すたびに空いているバッファを空にして渡し、+ で後ろに足していく
+	/// string にした時にバッファは空きに戻る（使用中のバッファを入れ子の呼び出しが消さないように）
 	/// </summary>
 	public class Sbt
 	{
-		private static readonly Sbt m_Small = new Sbt(64);
-		private static readonly Sbt m_Medium = new Sbt(256);
-		private static readonly Sbt m_Large = new Sbt(4096);
+		private static readonly Stack<Sbt>[] m_Frees = { new Stack<Sbt>(), new Stack<Sbt>(), new Stack<Sbt>() };
 
 		private readonly StringBuilder m_Builder;
+		private readonly int m_Size;
+		private bool m_IsFree;
 
-		private Sbt(int _Capacity)
+		private Sbt(int _Size)
 		{
-			m_Builder = new StringBuilder(_Capacity);
+			m_Size = _Size;
+			m_Builder = new StringBuilder(64 << (_Size * 2));
 		}
 
-		public static Sbt small { get { return m_Small.Clear(); } }
-		public static Sbt medium { get { return m_Medium.Clear(); } }
-		public static Sbt large { get { return m_Large.Clear(); } }
+		public static Sbt small { get { return Take(0); } }
+		public static Sbt medium { get { return Take(1); } }
+		public static Sbt large { get { return Take(2); } }
+
+		private static Sbt Take(int _Size)
+		{
+			Sbt _Sbt = m_Frees[_Size].Count > 0 ? m_Frees[_Size].Pop() : new Sbt(_Size);
+			_Sbt.m_IsFree = false;
+			return _Sbt.Clear();
+		}
 
 		public int Length { get { return m_Builder.Length; } }
 
@@ -62,6 +72,11 @@ namespace StringBufferTemporary
 
 		public static implicit operator string(Sbt _Sbt)
 		{
+			if (!_Sbt.m_IsFree)
+			{
+				_Sbt.m_IsFree = true;
+				m_Frees[_Sbt.m_Size].Push(_Sbt);
+			}
 			return _Sbt.ToString();
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for the SocialWorker sharing plugin (SWorker; Twitter/Facebook/LINE/mail sharing not available
 // here): nothing is shared; each post is recorded in SocialWorker.Posts and answers NotAvailable.
+// Stand-in only: SocialWorker.AllowNextPost(), a test's own call, makes the next post answer Success.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,10 +13,17 @@ namespace SWorker
 	{
 		public static readonly List<string> Posts = new List<string>();
 
+		static bool allowNext;
+
+		// Stand-in only (tests): the next post answers Success.
+		public static void AllowNextPost() { allowNext = true; }
+
 		static void NotShared(string post, Action<SocialWorkerResult> onResult)
 		{
 			Posts.Add(post);
-			if (onResult != null) onResult(SocialWorkerResult.NotAvailable);
+			var result = allowNext ? SocialWorkerResult.Success : SocialWorkerResult.NotAvailable;
+			allowNext = false;
+			if (onResult != null) onResult(result);
 		}
 
 		public static void PostTwitter(string message, string url, string imagePath, Action<SocialWorkerResult> onResult)
