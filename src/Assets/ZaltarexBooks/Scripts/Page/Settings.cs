@@ -480,7 +480,7 @@ public partial class Settings : MonoBehaviour
 			_TextTransform.GetComponent<Text>().color = Color.gray;
             _TextTransform.GetComponent<RectTransform>().sizeDelta = new Vector2(500, m_Stride3);
 
-			AddButtonEvent(_ButtonTransform.GetComponent<Button>(), BUTTON.DATA_CLEAR_ITEM + i);
+			AddButtonEvent(_ButtonTransform.GetComponent<Button>(), BUTTON.DATA_CLEAR_START_INDEX + i);
 
 			GameObject _Object = new GameObject("Text_" + i);
 			_Object.isStatic = true;
@@ -601,7 +601,7 @@ public partial class Settings : MonoBehaviour
 			yield break;
 		}
 
-		_Id -= (int)BUTTON.DATA_CLEAR_ITEM;
+		_Id -= (int)BUTTON.DATA_CLEAR_START_INDEX;
 		ModalLoadingSign.Show(false,100);
 
 		float starttime = UnityEngine.Time.realtimeSinceStartup;

@@ -96,7 +96,6 @@ public partial class Settings : MonoBehaviour
 		DATA_CLEAR					= 1400,			// データ削除
 		DATA_CLEAR_BACK_TO_TOP		= 1401,			// データ削除－TOPに戻る
 		DATA_CLEAR_START_INDEX		= 6000,			// データ削除で使用する開始インデックス(6000から9999まで)
-		DATA_CLEAR_ITEM				= 6000,			// データ削除－各データ（DATA_CLEAR_ITEM + データの番号）
 		DATA_CLEAR_SUM				= 1402,			// データ削除－合計サイズ確認
 
 		HELP						= 1500,			// ヘルプ
