@@ -12,10 +12,10 @@ public class Job01StartUpTests
 	// test starts the code's step after the genuine check: ExecCoroutine("userRegister", userRegister()).
 	static SplashActivity Splash()
 	{
-		MainScene.Build();
-		MainScene.IdleMainActivity();
-		MainScene.PlainActivity("activity_campaign");
-		var splash = MainScene.Node("/Main Camera/Canvas/Top/activity_splash").AddComponent<SplashActivity>();
+		Scene.Build();
+		Scene.IdleMainActivity();
+		Scene.PlainActivity("activity_campaign");
+		var splash = TestApp.Node("/Main Camera/Canvas/Top/activity_splash").AddComponent<SplashActivity>();
 		typeof(SplashActivity).GetField("isStarted", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(splash, true);
 		return splash;
 	}
@@ -34,7 +34,7 @@ public class Job01StartUpTests
 		var splash = Splash();
 		Assert.Equal(LinkManager.Scene.SPLASH, LinkManager.instance.getNowScene());
 		Begin(splash);
-		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), MainScene.Log);
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), TestApp.Log);
 		Assert.True(UserManager.getUserID() > 1000);			// the id the server gave
 		Assert.Matches("^[0-9a-f]{32}$", UserManager.getHashKey());
 		Assert.False(string.IsNullOrEmpty(UserManager.getUUID()));
@@ -43,7 +43,7 @@ public class Job01StartUpTests
 		Assert.NotNull(GameObject.Find("/Main Camera/Canvas/Top/activity_main"));
 		Assert.Contains(GoogleAnalyticsV3.Hits, h => h.StartsWith("screen name=001_apptop"));
 		Assert.False(ModalLoadingSign.m_IsShow);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]
@@ -58,13 +58,13 @@ public class Job01StartUpTests
 		LinkManager.instance.onOpenURL("magazinepocket://campaign");	// arrives during the splash: kept
 		Assert.Equal("magazinepocket://campaign", SplashActivity.openUrl);
 		Begin(splash);
-		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), MainScene.Log);
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), TestApp.Log);
 		Assert.Equal(1, UserManager.getUserID());
 		Assert.NotEqual("demo-hash-key", UserManager.getHashKey());
 		Assert.Equal(LinkManager.Scene.CAMPAIGN, LinkManager.instance.getNowScene());
 		Assert.NotNull(GameObject.Find("/Main Camera/Canvas/Top/activity_campaign"));
 		Assert.Equal("", SplashActivity.openUrl);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]
@@ -75,12 +75,12 @@ public class Job01StartUpTests
 		UserManager.setUserID(-5);
 		var splash = Splash();
 		Begin(splash);
-		Assert.True(TestApp.Run(() => MainScene.DialogShown, 600), MainScene.Log);
-		Assert.Equal("データが見つかりません\n\nユーザーが見つかりませんでした\n[エラーコード:404]", MainScene.DialogText());
+		Assert.True(TestApp.Run(() => Scene.DialogShown, 600), TestApp.Log);
+		Assert.Equal("データが見つかりません\n\nユーザーが見つかりませんでした\n[エラーコード:404]", TestApp.Dialog());
 		Assert.False(SplashActivity.isEnableUrlScheme);
 		UserManager.setUserID(0);						// (the next try registers it)
-		MainScene.Press("DialogOk", "Button");
-		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), MainScene.Log);
+		TestApp.Press("Button");
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), TestApp.Log);
 		Assert.True(UserManager.getUserID() > 1000);
 	}
 }

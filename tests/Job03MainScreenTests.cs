@@ -6,78 +6,37 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.Json.Nodes;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The main screen as the Main scene holds it: prefab/activity_main with the objects MainActivity looks up and the
-/// prefabs it loads (check boxes, carousels, scroll views, episode cells, separators), on MainScene.</summary>
+/// prefabs it loads (check boxes, carousels, scroll views, episode cells, separators), on the Main scene.</summary>
 public static class MainScreen
 {
-	/// <summary>MainScene.Build, the main screen's prefabs, MainActivity's static state as a fresh start has it.</summary>
+	/// <summary>The Main scene and the main screen's prefabs.</summary>
 	public static void Build()
 	{
-		MainScene.Build();
-		Constant.Static.RtrsCanvas.sizeDelta = new Vector2(1080, 1920);
-		MainScene.Node("/Main Camera/Canvas/Top/DebugInfo");
-		MainScene.Node("/Main Camera/SettingsCanvas").GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
-		string d3 = "/Main Camera/Canvas/Top/SystemDialog/Border/Body/ScrollView/ScrollContent/Dialog3Button/Layout/";
-		MainScene.Node(d3 + "Title").AddComponent<LayoutElement>();
-		MainScene.Node(d3 + "Title/Text").AddComponent<Text>();
-		foreach (string b in new[] { "Button1", "Button2", "Button3" }) { MainScene.Node(d3 + b).AddComponent<Button>(); MainScene.Node(d3 + b + "/Image/Text").AddComponent<Text>(); }
-		MainScene.Node(d3.Substring(0, d3.Length - 8)).SetActive(false);
-		foreach (var (name, value) in new (string, object)[] { ("m_MagazineConnectRes", null), ("m_SelectTabNo", 1), ("m_SelectMagazineNo", new int[2]),
-			("m_ShowStrageCheckPopup", false), ("m_ShowStrageCheckMBytes", 0f), ("m_MagazinImageList", string.Empty) })
-			MainScene.Set(typeof(MainActivity), name, value);
+		Scene.Build();
+		TestApp.Node("/Main Camera/Canvas/Top/DebugInfo");
 		UserManager.setTutorialViewed(true);
 		PopupManager.instance.InformationRequested = PopupManager.instance.NoticeRequested = true;	// the popups are job 4's
-
-		MainScene.Prefab("prefab/activity_main", g => {
-			g.AddComponent<Canvas>();
-			const string l = "Panel/toolbar/view_main_titlelayout/";
-			MainScene.Child(g, l + "view_episode_titlelayout_backlayout").AddComponent<Button>();
-			var right = MainScene.Child(g, l + "view_main_titlelayout_right_layout");
-			right.AddComponent<Button>(); right.AddComponent<Image>(); right.AddComponent<Point>();
-			MainScene.Child(right, "Text").AddComponent<Text>();
-			MainScene.Child(g, "Panel/tab/TabL").AddComponent<Button>();
-			MainScene.Child(g, "Panel/tab/TabR").AddComponent<Button>();
-			foreach (string t in new[] { "Panel/tabs_weekly", "Panel/tabs_monthly" }) {
-				MainScene.Child(g, t).AddComponent<Image>();
-				MainScene.Child(g, t).GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 130);
-			}
-			MainScene.Child(g, "WebViewPage/WebViewObject");
-			g.AddComponent<MainActivity>();
-		});
-		MainScene.Prefab("prefab/view_checkbox1", g => {
-			g.AddComponent<Image>();
-			MainScene.Child(g, "Button").AddComponent<Button>();
-			foreach (string s in new[] { "On", "Off" }) { MainScene.Child(g, "Button/" + s + "/Label").AddComponent<Text>(); MainScene.Child(g, "Button/" + s + "/BG1").AddComponent<Image>(); }
-			MainScene.Child(g, "Button/Off/BG1").AddComponent<UniformModifier>();
-			MainScene.Child(g, "Button/On/Border");
-			MainScene.Child(g, "Button/On/Check");
-		});
-		MainScene.Prefab("prefab/Carousel", g => g.AddComponent<Carousel>().gameObject.AddComponent<Image>());
-		MainScene.Prefab("prefab/ProceduralCircle", g => { });
-		MainScene.Prefab("prefab/MagazineScrollView", g => {
-			g.AddComponent<ScrollRectExt>();
-			MainScene.Child(g, "ScrollContent").AddComponent<VisibleController>();
-			MainScene.Child(g, "RefreshSign").AddComponent<Image>();
-		});
-		Size(MainScene.Prefab("prefab/view_magazine_episode_empty", g => { g.AddComponent<ViewCell>(); g.AddComponent<Button>(); }), 540, 600);
-		Size(MainScene.Prefab("prefab/view_magazine_episode", g => {
-			g.AddComponent<Button>();
-			const string t = "thumbnail/view_magazine_episode_";
-			MainScene.Child(g, "thumbnail").AddComponent<RawImage>();
-			MainScene.Child(g, t + "title").AddComponent<Text>();
-			MainScene.Child(g, t + "subtitle").AddComponent<Text>();
-			MainScene.Child(g, t + "new_image");
-			MainScene.Child(g, t + "update_date_base/Text").AddComponent<Text>();
-		}), 540, 600);
-		Size(MainScene.Prefab("prefab/view_magazine_weekday_separator", g => MainScene.Child(g, "Panel/Text").AddComponent<Text>().gameObject.transform.parent.gameObject.AddComponent<Image>()), 1080, 80);
-		var viewer = new GameObject("activity_viewer", typeof(RectTransform));	// kept inactive: the viewer's own run is job 13's
-		viewer.SetActive(false); viewer.AddComponent<ViewerActivity>(); Resources.Register("prefab/activity_viewer", viewer);
+		const string l = "Panel/toolbar/view_main_titlelayout/";
+		var main = TestApp.Prefab("prefab/activity_main", ":Canvas", l + "view_episode_titlelayout_backlayout:Button", l + "view_main_titlelayout_right_layout:Button,Image,Point",
+			l + "view_main_titlelayout_right_layout/Text:Text", "Panel/tab/TabL:Button", "Panel/tab/TabR:Button", "Panel/tabs_weekly:Image", "Panel/tabs_monthly:Image",
+			"WebViewPage/WebViewObject", ":MainActivity");
+		foreach (string t in new[] { "Panel/tabs_weekly", "Panel/tabs_monthly" }) TestApp.Size(main.transform.Find(t).gameObject, 1080, 130);
+		TestApp.Prefab("prefab/view_checkbox1", ":Image", "Button:Button", "Button/On/Label:Text", "Button/On/BG1:Image", "Button/Off/Label:Text",
+			"Button/Off/BG1:Image,UniformModifier", "Button/On/Border", "Button/On/Check");
+		TestApp.Prefab("prefab/Carousel", ":Carousel,Image");
+		TestApp.Prefab("prefab/ProceduralCircle");
+		TestApp.Prefab("prefab/MagazineScrollView", ":ScrollRectExt", "ScrollContent:VisibleController", "RefreshSign:Image");
+		Size(TestApp.Prefab("prefab/view_magazine_episode_empty", ":ViewCell,Button"), 540, 600);
+		const string e = "thumbnail/view_magazine_episode_";
+		Size(TestApp.Prefab("prefab/view_magazine_episode", ":Button", "thumbnail:RawImage", e + "title:Text", e + "subtitle:Text", e + "new_image", e + "update_date_base/Text:Text"), 540, 600);
+		Size(TestApp.Prefab("prefab/view_magazine_weekday_separator", "Panel:Image", "Panel/Text:Text"), 1080, 80);
+		Scene.ViewerPrefab();
 	}
 
 	/// <summary>A cell's size, placed by its top left corner as the adapter places cells.</summary>
@@ -91,7 +50,7 @@ public static class MainScreen
 	public static MainActivity Open(int maxFrames = 600)
 	{
 		var main = ((Transform)LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE, -1, null)).GetComponent<MainActivity>();
-		Assert.True(TestApp.Run(() => Loaded(main), maxFrames), "main screen did not load\n" + MainScene.Log);
+		Assert.True(TestApp.Run(() => Loaded(main), maxFrames), "main screen did not load\n" + TestApp.Log);
 		return main;
 	}
 
@@ -139,8 +98,8 @@ public class Job03MainScreenTests
 		MainScreen.Build();
 		Demo(true);
 		var main = MainScreen.Open();
-		Assert.Equal(new[] { "check_103_12,13", "check_102_11", "check_101_10" }, MainScreen.Buttons(main, "tabs_weekly"));
-		Assert.Equal(new[] { "check_202_4", "check_201_3" }, MainScreen.Buttons(main, "tabs_monthly"));
+		Assert.Equal(new[] { "check_103_12,13", "check_102_11", "check_101_10", "check_100_9" }, MainScreen.Buttons(main, "tabs_weekly"));
+		Assert.Equal(new[] { "check_202_4", "check_201_3", "check_200_2" }, MainScreen.Buttons(main, "tabs_monthly"));
 		Assert.Equal("12,13号", main.transform.Find("Panel/tabs_weekly/check_103_12,13/Button/Off/Label").GetComponent<Text>().text);
 		Assert.Equal("check_103_12,13", MainScreen.Selected(main, "tabs_weekly"));
 		// the event banners first, then the episode with a colour thumbnail, then by the day each turns free
@@ -148,7 +107,7 @@ public class Job03MainScreenTests
 		Assert.Equal(new[] { "banner", "第3話 地区予選", "3月19日（火）更新", "第3話 文化祭前夜", "3月20日（水）更新", "第3話 決闘" }, MainScreen.Cells(content));
 		Assert.Equal(2, content.Find("MagazineTopCarouselMask/MagazineTopCarousel").GetComponent<Carousel>().getObjectCount());
 		Assert.Equal("3/19から無料", Cell(content, "第3話 文化祭前夜").Find("view_magazine_episode/thumbnail/view_magazine_episode_update_date_base/Text").GetComponent<Text>().text);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]
@@ -158,16 +117,16 @@ public class Job03MainScreenTests
 		MainScreen.Build();
 		Demo(true);
 		var main = MainScreen.Open();
-		Stage.Tap(main.transform.Find("Panel/tabs_weekly/check_102_11/Button"));	// the user has bought 1202 of this issue
+		TestApp.Tap(main.transform.Find("Panel/tabs_weekly/check_102_11/Button"));	// the user has bought 1202 of this issue
 		Assert.True(TestApp.Run(() => MainScreen.Selected(main, "tabs_weekly") == "check_102_11", 60));
 		var content = Shown(main, 1);
 		Point.setPoint(0);
-		Stage.Tap(Cell(content, "第2話 雨のグラウンド").Find("view_magazine_episode"));	// 30p, not bought: payment/episode, subscription, account/point, then the dialog (job 14's)
+		TestApp.Tap(Cell(content, "第2話 雨のグラウンド").Find("view_magazine_episode"));	// 30p, not bought: payment/episode, subscription, account/point, then the dialog (job 14's)
 		Assert.True(TestApp.Run(() => Point.getPoint() == 540, 300), "the purchase check did not ask the balance");
 		Assert.Null(Constant.Static.RtrsCanvasTop.Find("activity_viewer"));
 		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
 
-		Stage.Tap(Cell(content, "第2話 初めてのクロワッサン").Find("view_magazine_episode"));	// bought
+		TestApp.Tap(Cell(content, "第2話 初めてのクロワッサン").Find("view_magazine_episode"));	// bought
 		Assert.NotNull(Constant.Static.RtrsCanvasTop.Find("activity_viewer"));
 		Assert.Equal(LinkManager.Scene.VIEWER, LinkManager.instance.getNowScene());
 	}
@@ -193,56 +152,38 @@ public class Job03MainScreenTests
 		TestApp.Run(() => MainScreen.Loaded(main) && old == null, 300);
 		Assert.Equal(reloads, old == null);
 		Assert.True(MainScreen.Loaded(main));
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	// The default issue: a subscriber's weekly one is the newest, anyone else's the 4th; the monthly one is the 3rd
-	// (here a catalogue with one more issue of each). Only a subscriber with auto-download gets the image_list.
+	// Only a subscriber with auto-download gets the image_list.
 	[Theory]
 	[InlineData(true, "check_103_12,13")]
 	[InlineData(false, "check_100_9")]
 	public void DefaultIssueDependsOnSubscriptionAndSoDoesTheDownloadList(bool subscriber, string weekly)
 	{
 		using var app = new TestApp();
-		using var api = MoreIssues();
 		MainScreen.Build();
 		Demo(subscriber);
 		var main = MainScreen.Open();
 		Assert.Equal(weekly, MainScreen.Selected(main, "tabs_weekly"));
-		Stage.Tap(main.transform.Find("Panel/tab/TabR"));
+		TestApp.Tap(main.transform.Find("Panel/tab/TabR"));
 		Assert.True(TestApp.Run(() => MainScreen.Loaded(main) && main.transform.Find("Panel/tabs_monthly").gameObject.activeSelf, 120));
 		Assert.Equal("check_200_2", MainScreen.Selected(main, "tabs_monthly"));
 		string list = (string)typeof(MainActivity).GetField("m_MagazinImageList", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-		if (subscriber) Assert.StartsWith("1|102,1102|" + api.BaseUrl + "/img/page_1102_1.png,1102|", list);	// wifi only, the first issue with a readable episode
+		if (subscriber) Assert.StartsWith("1|102,1102|" + app.Api.BaseUrl + "/img/page_1102_1.png,1102|", list);	// wifi only, the first issue with a readable episode
 		else Assert.Empty(list);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
-	}
-
-	/// <summary>The API stand-in on a copy of its data with one older weekly (100, one free episode) and monthly (200) issue.</summary>
-	static ApiServerStandIn.ApiServer MoreIssues()
-	{
-		string src = Path.Combine(AppContext.BaseDirectory, "Data"), dir = Path.Combine(Path.GetTempPath(), "MagazinePocketTests", "moreissues");
-		Directory.CreateDirectory(dir);
-		foreach (var f in Directory.GetFiles(src)) File.Copy(f, Path.Combine(dir, Path.GetFileName(f)), true);
-		var cat = JsonNode.Parse(File.ReadAllText(Path.Combine(src, "catalog.json")));
-		cat["magazines"].AsArray().Add(JsonNode.Parse("{\"id\":100,\"type\":1,\"year\":2024,\"issue\":\"9\",\"release_date\":\"2024-02-26\",\"point\":200}"));
-		cat["magazines"].AsArray().Add(JsonNode.Parse("{\"id\":200,\"type\":2,\"year\":2024,\"issue\":\"2\",\"release_date\":\"2024-02-05\",\"point\":300}"));
-		cat["episodes"].AsArray().Add(JsonNode.Parse("{\"id\":1100,\"title_id\":1,\"magazine_id\":100,\"index\":0,\"name\":\"序章\",\"point\":0,\"gain_point\":0,\"pages\":2}"));
-		File.WriteAllText(Path.Combine(dir, "catalog.json"), cat.ToJsonString());
-		var api = ApiServerStandIn.ApiServer.Start(0, dir);
-		Environment.SetEnvironmentVariable("UNITY_WWW_BASE", api.BaseUrl);
-		return api;
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]
 	public void FirstRunShowsTheTutorialCarouselAndNoPopups()
 	{
 		using var app = new TestApp();
-		using var api = MoreIssues();
 		MainScreen.Build();
 		UserManager.setTutorialViewed(false);
-		MainScene.Prefab("prefab/TutorialSelect", g => { });
-		MainScene.Prefab("prefab/TutorialFirstPage", g => { });
+		TestApp.Prefab("prefab/TutorialSelect");
+		TestApp.Prefab("prefab/TutorialFirstPage");
 		Demo(false);
 		var main = MainScreen.Open();
 		var offset = GameObject.Find("SettingsOffset").transform;
@@ -251,7 +192,7 @@ public class Job03MainScreenTests
 		Assert.NotNull(offset.Find("TotorialCarousel/TutorialSelect"));
 		Assert.NotNull(offset.Find("TutorialFirstPage"));
 		Assert.True(PopupManager.instance.InformationRequested && PopupManager.instance.NoticeRequested);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	// A large store of saved pages: the warning with its size; "later" asks again 600 MB on.
@@ -264,11 +205,11 @@ public class Job03MainScreenTests
 		MainActivity.m_ShowStrageCheckPopup = true;
 		MainActivity.m_ShowStrageCheckMBytes = 1300f;
 		var main = MainScreen.Open();
-		Assert.True(MainScene.DialogShown);
-		Assert.StartsWith("現在の保存容量1300.00MB\n保存データ容量が大きくなっています。", MainScene.DialogText("Dialog3Button"));
-		MainScene.Press("Dialog3Button", "Button2");
+		Assert.True(Scene.DialogShown);
+		Assert.StartsWith("現在の保存容量1300.00MB\n保存データ容量が大きくなっています。", TestApp.Dialog("3Button"));
+		TestApp.Press("Button2");
 		Assert.True(TestApp.Run(() => UserManager.getCheckStrageSize() == 1800, 120));
 		Assert.False(MainActivity.m_ShowStrageCheckPopup);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 }

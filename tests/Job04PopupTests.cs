@@ -1,5 +1,5 @@
 // Job 4, popups on the main screen: PopupManager.showPopup as MainActivity's first load calls it, on the Main scene
-// (MainScene) with the ModalDialog tree: the information popup, then the unread notice count, then the viewer bookmark.
+// (Scene.Build) with the ModalDialog tree: the information popup, then the unread notice count, then the viewer bookmark.
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -14,40 +14,27 @@ public class Job04PopupTests
 	/// <summary>The magazine top after the splash, with the modal dialog the Main scene holds (its popup and bookmark views).</summary>
 	static void AtMagazineTop()
 	{
-		MainScene.Build();
-		MainScene.IdleMainActivity();
-		N(Modal + "/Border/Body", typeof(ProceduralImage));
-		N(Modal + "/Border/Body/ScrollView", typeof(Image), typeof(ScrollRectExt), typeof(Mask));
-		N(Modal + "/Border/Body/DefaultCloseButton", typeof(Button));
-		N(Modal + "/Border/Body/DefaultCloseButton/Image", typeof(Image));
-		N(Content + "DialogPopupView/View/Image", typeof(RawImage));
-		N(Content + "DialogPopupView/View/Comment", typeof(Text));
-		N(Content + "DialogPopupView/Button", typeof(Button));
-		N(Content + "DialogPopupView/Button/Text", typeof(Text));
-		N(Content + "DialogViewerBookmarker/Button", typeof(Button));
-		foreach (string d in new[] { "DialogPopupView", "DialogViewerBookmarker" }) N(Content + d).SetActive(false);
-		N(Modal, typeof(ModalDialog)).SetActive(false);
+		Scene.Build();
+		Scene.IdleMainActivity();
+		const string c = "Border/Body/ScrollView/ScrollContent/";
+		TestApp.Tree(TestApp.Node(Modal), "Border/Body:ProceduralImage", "Border/Body/ScrollView:Image,ScrollRectExt,Mask", "Border/Body/DefaultCloseButton:Button",
+			"Border/Body/DefaultCloseButton/Image:Image", c + "DialogPopupView/View/Image:RawImage", c + "DialogPopupView/View/Comment:Text",
+			c + "DialogPopupView/Button:Button", c + "DialogPopupView/Button/Text:Text", c + "DialogViewerBookmarker/Button:Button",
+			c + "DialogPopupView!", c + "DialogViewerBookmarker!", ":ModalDialog", "!");
 		MainActivity.m_ShowWebView = false;
 		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
-	}
-
-	static GameObject N(string path, params Type[] types)
-	{
-		var go = MainScene.Node(path);
-		foreach (var t in types) go.AddComponent(t);
-		return go;
 	}
 
 	/// <summary>What the user sees now: the system dialog's notice count, a modal dialog view, or null.</summary>
 	static string Shown()
 	{
-		if (MainScene.DialogShown) return "notice:" + MainScene.DialogText("DialogConfirm");
+		if (Scene.DialogShown) return "notice:" + TestApp.Dialog("Confirm");
 		foreach (string d in new[] { "DialogPopupView", "DialogViewerBookmarker" })
 			if (GameObject.Find(Content + d) != null) return d;
 		return null;
 	}
 
-	static void Tap(string path) => LoungeStage.Tap(GameObject.Find(path).transform);
+	static void Tap(string path) => TestApp.Tap(GameObject.Find(path).transform);
 
 	[Fact]
 	public void InformationThenNoticeThenBookmarkEachOnce()
@@ -57,18 +44,18 @@ public class Job04PopupTests
 		UserManager.setUserID(1);
 		ViewerBookmarker.instance.mark(101, 1001, 5);
 		PopupManager.instance.showPopup();		// as MainActivity's first load calls it
-		Assert.True(TestApp.Run(() => Shown() != null, 600), MainScene.Log);
+		Assert.True(TestApp.Run(() => Shown() != null, 600), TestApp.Log);
 		Assert.Equal("DialogPopupView", Shown());
 		Assert.Equal("新しい機能が追加されました。", GameObject.Find(Content + "DialogPopupView/View/Comment").GetComponent<Text>().text);
 		Assert.Equal("OK", GameObject.Find(Content + "DialogPopupView/Button/Text").GetComponent<Text>().text);
 		Tap(Modal + "/Border/Body/DefaultCloseButton");
 
-		Assert.True(TestApp.Run(() => Shown() != "DialogPopupView" && Shown() != null, 600), MainScene.Log);
+		Assert.True(TestApp.Run(() => Shown() != "DialogPopupView" && Shown() != null, 600), TestApp.Log);
 		Assert.Equal("notice:<size=100>ログインボーナスのお知らせ</size>\n\n未読のお知らせが3件あります。\nすぐに確認しますか？", Shown());
-		LoungeStage.Wait(0.5f);
-		MainScene.Press("DialogConfirm", "ButtonGroup/ButtonNo");
+		TestApp.Wait(0.5f);
+		TestApp.Press("ButtonNo");
 
-		Assert.True(TestApp.Run(() => Shown() == "DialogViewerBookmarker", 600), Shown() + MainScene.Log);
+		Assert.True(TestApp.Run(() => Shown() == "DialogViewerBookmarker", 600), Shown() + TestApp.Log);
 		Tap(Modal + "/Border/Body/DefaultCloseButton");
 		Assert.True(TestApp.Run(() => Shown() == null, 600));
 		Assert.False(ViewerBookmarker.instance.isShowDialogViewerBookmark());
@@ -76,7 +63,7 @@ public class Job04PopupTests
 		PopupManager.instance.showPopup();		// the next load of the top: nothing more
 		TestApp.Run(() => false, 120);
 		Assert.Null(Shown());
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	// How the top was opened: the app's launch asks for every popup again; a deep link to the newest or free issue
@@ -92,7 +79,7 @@ public class Job04PopupTests
 		PopupManager.instance.InformationRequested = PopupManager.instance.NoticeRequested = true;	// shown before
 		LinkManager.instance.execActivity(scene);
 		PopupManager.instance.showPopup();
-		Assert.True(TestApp.Run(() => Shown() != null, 600), MainScene.Log);
+		Assert.True(TestApp.Run(() => Shown() != null, 600), TestApp.Log);
 		Assert.Equal(first, Shown());
 	}
 
@@ -112,7 +99,7 @@ public class Job04PopupTests
 		TestApp.Run(() => raw.Requests >= 2 && Shown() != null, 300);
 		Assert.Equal(2, raw.Requests);
 		Assert.Equal(first, Shown());
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	// Popups wait for the magazine top: asked elsewhere (or over the top's web page) nothing is asked or kept as done.
@@ -122,7 +109,7 @@ public class Job04PopupTests
 		using var app = new TestApp();
 		AtMagazineTop();
 		using var raw = new RawServer(n => "{\"status\":\"success\",\"data\":{\"information\":{},\"notice\":{\"title\":\"T\",\"number\":1}}}");
-		MainScene.PlainActivity("activity_campaign");
+		Scene.PlainActivity("activity_campaign");
 		LinkManager.instance.execActivity(LinkManager.Scene.CAMPAIGN);
 		PopupManager.instance.showPopup();
 		MainActivity.m_ShowWebView = true;
@@ -134,7 +121,7 @@ public class Job04PopupTests
 
 		MainActivity.m_ShowWebView = false;
 		PopupManager.instance.showPopup();
-		Assert.True(TestApp.Run(() => Shown() != null, 300), MainScene.Log);
+		Assert.True(TestApp.Run(() => Shown() != null, 300), TestApp.Log);
 		Assert.StartsWith("notice:", Shown());
 	}
 
@@ -149,14 +136,14 @@ public class Job04PopupTests
 		ViewerBookmarker.instance.mark(101, 1001, 5);
 		PopupManager.instance.InformationRequested = true;		// the information was shown
 		PopupManager.instance.showPopup();
-		Assert.True(TestApp.Run(() => Shown()?.StartsWith("notice:") == true, 600), MainScene.Log);
-		LoungeStage.Wait(0.5f);
-		MainScene.Press("DialogConfirm", "ButtonGroup/ButtonYes");
+		Assert.True(TestApp.Run(() => Shown()?.StartsWith("notice:") == true, 600), TestApp.Log);
+		TestApp.Wait(0.5f);
+		TestApp.Press("ButtonYes");
 		var list = GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset").transform.Find("Settings/Mask/NotifyPage/ScrollView/Content");
-		Assert.True(TestApp.Run(() => list.Find("Button_0/Text") != null, 600), MainScene.Log);
+		Assert.True(TestApp.Run(() => list.Find("Button_0/Text") != null, 600), TestApp.Log);
 		Assert.Equal("ログインボーナスのお知らせ", list.Find("Button_0/Text").GetComponent<Text>().text);
 		Assert.Equal(LinkManager.Scene.SETTING_NOTICE, LinkManager.instance.getNowScene());
 		Assert.False(ViewerBookmarker.instance.isShowDialogViewerBookmark());
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 }

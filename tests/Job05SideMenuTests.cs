@@ -18,49 +18,33 @@ public class Job05SideMenuTests
 	/// <summary>The magazine top with the side menu's prefabs (and the settings it makes on waking), then the menu opened from the toolbar.</summary>
 	static SideMenuFragment OpenMenu()
 	{
-		MainScene.Build();
-		MainScene.IdleMainActivity();
+		Scene.Build();
+		Scene.IdleMainActivity();
 		Prefabs();
 		UserManager.setUserID(1);
 		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
 		var main = Top.Find("activity_main").GetComponent<MainActivity>();
-		LoungeStage.Wait(0.5f);
+		TestApp.Wait(0.5f);
 		main.OnButtonMenu();		// the toolbar's menu button
-		Assert.True(TestApp.Run(() => Menu != null && Rows.childCount > 0, 600), MainScene.Log);
-		LoungeStage.Wait(0.5f);
+		Assert.True(TestApp.Run(() => Menu != null && Rows.childCount > 0, 600), TestApp.Log);
+		TestApp.Wait(0.5f);
 		return Menu.GetComponent<SideMenuFragment>();
 	}
 
 	/// <summary>On the Main scene: prefab/activity_sidemenu, its magazine row and the settings it makes on waking (Job19's prefab).</summary>
 	internal static void Prefabs()
 	{
-		Object.DestroyImmediate(Top.Find("activity_sidemenu").gameObject);	// MainScene's sleeping stand-in: here the real one is made
-		MainScene.Set(typeof(MainActivity), "m_MagazineConnectRes", null);		// the main screen's static choice, as a fresh start has it
-		MainScene.Set(typeof(MainActivity), "m_SelectTabNo", 1);
-		MainScene.Set(typeof(MainActivity), "m_SelectMagazineNo", new int[2]);
-		Job19SettingsTests.SettingsPrefab("Mask/SubscriptionPage/ScrollView/Content/InfoText:T",
-			"Mask/SubscriptionPage/ScrollView/Content/NoSubscribedPanel/InfoImage:R", "Mask/SubscriptionPage/ScrollView/Content/SubscribedPanel/SettingAppButton");
-		MainScene.Prefab("prefab/activity_sidemenu", g => {
-			g.AddComponent<Canvas>(); g.AddComponent<Image>(); g.AddComponent<Button>();
-			MainScene.Child(g, "view_side_menu/view_side_menu_header/TabL").AddComponent<Button>();
-			MainScene.Child(g, "view_side_menu/view_side_menu_header/TabR").AddComponent<Button>();
-			MainScene.Child(g, "view_side_menu/Panel/ScrollView/ScrollContent");
-			for (int i = 1; i <= 10; i++) MainScene.Child(g, "view_side_menu/bottom/MenuBtn" + i.ToString("00")).AddComponent<Button>();
-			MainScene.Child(g, "view_side_menu/bottom/MenuBtn02/Image").AddComponent<Image>();
-			g.transform.Find("view_side_menu").GetComponent<RectTransform>().anchoredPosition = new Vector2(-900, 0);
-			g.AddComponent<SideMenuFragment>();
-		});
-		MainScene.Prefab("prefab/view_side_menu_magazine_row", g => {
-			g.AddComponent<Image>(); g.AddComponent<Button>();
-			g.GetComponent<RectTransform>().sizeDelta = new Vector2(900, 300);
-			MainScene.Child(g, "Base").AddComponent<Image>();
-			MainScene.Child(g, "Base/Thumbnail").AddComponent<RawImage>();
-			foreach (string t in new[] { "Date", "Issue" }) MainScene.Child(g, "Base/" + t).AddComponent<Text>();
-			foreach (string b in new[] { "New", "BadgeFree", "BadgeBookshelf" }) MainScene.Child(g, "Base/" + b).SetActive(false);
-		});
+		Object.DestroyImmediate(Top.Find("activity_sidemenu").gameObject);	// the Main scene's sleeping stand-in: here the real one is made
+		Job19SettingsTests.SettingsPrefab("Mask/SubscriptionPage/ScrollView/Content/InfoText:Text",
+			"Mask/SubscriptionPage/ScrollView/Content/NoSubscribedPanel/InfoImage:RawImage", "Mask/SubscriptionPage/ScrollView/Content/SubscribedPanel/SettingAppButton");
+		var menu = TestApp.Prefab("prefab/activity_sidemenu", ":Canvas,Image,Button", "view_side_menu/view_side_menu_header/TabL:Button",
+			"view_side_menu/view_side_menu_header/TabR:Button", "view_side_menu/Panel/ScrollView/ScrollContent", "view_side_menu/bottom/MenuBtn02/Image:Image", ":SideMenuFragment");
+		for (int i = 1; i <= 10; i++) TestApp.Tree(menu, "view_side_menu/bottom/MenuBtn" + i.ToString("00") + ":Button");
+		menu.transform.Find("view_side_menu").GetComponent<RectTransform>().anchoredPosition = new Vector2(-900, 0);
+		TestApp.Size(TestApp.Prefab("prefab/view_side_menu_magazine_row", ":Image,Button", "Base:Image", "Base/Thumbnail:RawImage", "Base/Date:Text", "Base/Issue:Text",
+			"Base/New!", "Base/BadgeFree!", "Base/BadgeBookshelf!"), 900, 300);
 	}
 
-	static void Tap(Transform t) => LoungeStage.Tap(t);
 	static Transform Row(string issue) => Enumerable.Range(0, Rows.childCount).Select(i => Rows.GetChild(i)).First(r => r.gameObject.activeSelf && r.Find("Base/Issue").GetComponent<Text>().text == issue);
 	static object MainStatic(string name) => typeof(MainActivity).GetField(name, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
@@ -71,9 +55,9 @@ public class Job05SideMenuTests
 		var menu = OpenMenu();
 		Assert.True(menu.isMenuOpen);
 		Assert.Equal(LinkManager.Scene.MAGAZINE_SIDE_MENU, LinkManager.instance.getNowScene());
-		Assert.Equal(new[] { "2024年 12,13合併号", "2024年 11号", "2024年 10号" }, Issues());		// the weekly tab, newest first
+		Assert.Equal(new[] { "2024年 12,13合併号", "2024年 11号", "2024年 10号", "2024年 9号" }, Issues());		// the weekly tab, newest first
 
-		Tap(Row("2024年 11号"));
+		TestApp.Tap(Row("2024年 11号"));
 		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
 		Assert.Equal(1, MainStatic("m_SelectTabNo"));
 		Assert.Equal(new[] { 1, 0 }, (int[])MainStatic("m_SelectMagazineNo"));		// the second weekly issue
@@ -81,7 +65,7 @@ public class Job05SideMenuTests
 		Assert.Contains("event category=010_menu_go action=zassi label=102", GoogleAnalyticsV3.Hits);
 		Assert.True(TestApp.Run(() => !menu.gameObject.activeSelf, 120));
 		Assert.False(menu.isMenuOpen);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	// Each tab lists only its own magazines; a row of the monthly tab opens that issue of the monthly tab.
@@ -91,17 +75,17 @@ public class Job05SideMenuTests
 		using var app = new TestApp();
 		OpenMenu();
 		var header = Menu.Find("view_side_menu/view_side_menu_header");
-		Tap(header.Find("TabR"));
-		Assert.Equal(new[] { "2024年 4月号", "2024年 3月号" }, Issues());
-		Tap(header.Find("TabL"));
-		Assert.Equal(new[] { "2024年 12,13合併号", "2024年 11号", "2024年 10号" }, Issues());
-		Tap(header.Find("TabR"));
-		Tap(Row("2024年 3月号"));
+		TestApp.Tap(header.Find("TabR"));
+		Assert.Equal(new[] { "2024年 4月号", "2024年 3月号", "2024年 2月号" }, Issues());
+		TestApp.Tap(header.Find("TabL"));
+		Assert.Equal(new[] { "2024年 12,13合併号", "2024年 11号", "2024年 10号", "2024年 9号" }, Issues());
+		TestApp.Tap(header.Find("TabR"));
+		TestApp.Tap(Row("2024年 3月号"));
 		Assert.Equal(2, MainStatic("m_SelectTabNo"));
 		Assert.Equal(1, ((int[])MainStatic("m_SelectMagazineNo"))[1]);
 		Assert.True(Top.Find("activity_main/Panel/tabs_monthly").gameObject.activeSelf);
 		Assert.Contains("event category=010_menu_go action=zassi label=201", GoogleAnalyticsV3.Hits);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Theory]
@@ -120,15 +104,15 @@ public class Job05SideMenuTests
 		using var app = new TestApp();
 		foreach (string a in new[] { "activity_campaign", "activity_backnumber", "activity_privilegeepisode", "activity_firstepisode",
 			"activity_bookshelf", "activity_Lounge", "activity_PointPayment" })
-			MainScene.PlainActivity(a);
+			Scene.PlainActivity(a);
 		OpenMenu();
-		Tap(Menu.Find("view_side_menu/bottom/MenuBtn" + no.ToString("00")));
+		TestApp.Tap(Menu.Find("view_side_menu/bottom/MenuBtn" + no.ToString("00")));
 		var shown = activity == "Settings" ? GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset").transform.Find("Settings") : Top.Find(activity);
 		Assert.True(TestApp.Run(() => shown != null && shown.gameObject.activeSelf && LinkManager.instance.getNowScene() == scene, 300), activity + " not shown");
 		if (no == 3) {		// the settings opened on their subscription page
 			var info = shown.Find("Mask/SubscriptionPage/ScrollView/Content/InfoText").GetComponent<Text>();
-			Assert.True(TestApp.Run(() => info.text == "定期購読されていません", 600), MainScene.Log);
+			Assert.True(TestApp.Run(() => info.text == "定期購読されていません", 600), TestApp.Log);
 		}
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 }

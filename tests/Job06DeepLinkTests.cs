@@ -9,11 +9,11 @@ public class Job06DeepLinkTests
 	// The app after the splash: the magazine top is showing and URL schemes are taken.
 	static void AtMagazineTop()
 	{
-		MainScene.Build();
-		MainScene.IdleMainActivity();
+		Scene.Build();
+		Scene.IdleMainActivity();
 		foreach (string a in new[] { "activity_campaign", "activity_firstepisode", "activity_privilegeepisode", "activity_Lounge",
 			"activity_backnumber", "activity_bookshelf", "activity_PointPayment", "activity_title" })
-			MainScene.PlainActivity(a);
+			Scene.PlainActivity(a);
 		SplashActivity.isEnableUrlScheme = true;
 		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
 		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
@@ -43,7 +43,7 @@ public class Job06DeepLinkTests
 		Assert.Equal(scene, LinkManager.instance.getNowScene());
 		Assert.True(Shown(activity));
 		if (param != null) Assert.Equal(value, LinkManager.instance.getParam(param));
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]
@@ -62,16 +62,16 @@ public class Job06DeepLinkTests
 		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());	// a top scene goes back to the magazine top
 		Assert.False(Shown("activity_firstepisode"));
 		Assert.True(Shown("activity_main"));
-		Assert.False(MainScene.DialogShown);
+		Assert.False(Scene.DialogShown);
 
 		EngineHost.PressKey(KeyCode.Escape);
 		TestApp.Run(() => false, 40);
-		Assert.True(MainScene.DialogShown);
-		Assert.Equal("アプリケーションを終了します", MainScene.DialogText("DialogConfirm"));
+		Assert.True(Scene.DialogShown);
+		Assert.Equal("アプリケーションを終了します", TestApp.Dialog("Confirm"));
 		Assert.False(EngineHost.QuitRequested);
-		MainScene.Press("DialogConfirm", "ButtonGroup/ButtonYes");
+		TestApp.Press("ButtonYes");
 		Assert.True(EngineHost.QuitRequested);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]
@@ -94,7 +94,7 @@ public class Job06DeepLinkTests
 		UserManager.setUrlScheme("magazinepocket://lounge/event?event_id&event_id=7&event_id=8");
 		EngineHost.Pause(true);
 		EngineHost.Pause(false);
-		Assert.True(MainScene.Errors.Count == 0, MainScene.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 		Assert.False(EngineHost.QuitRequested);
 		Assert.Equal(LinkManager.Scene.LOUNGE_EVENT, LinkManager.instance.getNowScene());
 		Assert.Equal(8, LinkManager.instance.getParam("event_id"));

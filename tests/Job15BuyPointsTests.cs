@@ -19,16 +19,16 @@ public class Job15BuyPointsTests
 	static void OpenShop(string balance)
 	{
 		LinkManager.instance.execActivity(LinkManager.Scene.POINT_PURCHASE);
-		Assert.True(TestApp.Run(() => Row(2) != null && PurchaseStage.Text(PurchaseStage.Shop, "PointText") == balance, 900), "the shop did not list its products");
-		LoungeStage.Wait(0.5f);
+		Assert.True(TestApp.Run(() => Row(2) != null && TestApp.Text(PurchaseStage.Shop, "PointText") == balance, 900), "the shop did not list its products");
+		TestApp.Wait(0.5f);
 	}
 
 	static string Buy(int row)
 	{
-		LoungeStage.Tap(Row(row));
-		Assert.StartsWith("App 内課金を確認", LoungeStage.DialogText("Confirm"));
-		string text = LoungeStage.DialogText("Confirm");
-		LoungeStage.Press("ButtonYes");
+		TestApp.Tap(Row(row));
+		Assert.StartsWith("App 内課金を確認", TestApp.Dialog("Confirm"));
+		string text = TestApp.Dialog("Confirm");
+		TestApp.Press("ButtonYes");
 		return text;
 	}
 
@@ -39,24 +39,24 @@ public class Job15BuyPointsTests
 		PurchaseStage.Build(1); // 540 points
 		OpenShop("540");
 		Assert.Equal(new[] { "100P ¥120", "500P ¥600", "1000P ¥1200" },
-			Enumerable.Range(0, 3).Select(i => PurchaseStage.Text(Row(i), "Point") + " " + PurchaseStage.Text(Row(i), "Price")));
-		Assert.Equal("540", PurchaseStage.Text(PurchaseStage.Shop, "PointImage/Text"));
+			Enumerable.Range(0, 3).Select(i => TestApp.Text(Row(i), "Point") + " " + TestApp.Text(Row(i), "Price")));
+		Assert.Equal("540", TestApp.Text(PurchaseStage.Shop, "PointImage/Text"));
 
 		// the store as it is answers unpaid: an error, nothing added
 		Assert.Equal("App 内課金を確認\n500P\n¥600 で購入しますか？", Buy(1));
-		Assert.StartsWith("購入処理中にエラーが発生しました", PurchaseStage.Await("Ok", "購入処理中"));
+		Assert.StartsWith("購入処理中にエラーが発生しました", TestApp.Await("Ok", "購入処理中"));
 		Assert.Equal(new[] { "InitiatePurchase com.magazinepocket.point500" }, StandardPurchasingModule.Calls);
-		LoungeStage.Press("Button");
-		Assert.Equal("540", PurchaseStage.Text(PurchaseStage.Shop, "PointText"));
+		TestApp.Press("Button");
+		Assert.Equal("540", TestApp.Text(PurchaseStage.Shop, "PointText"));
 
 		// the test lets the store pay: the receipt goes to payment/receipt and the balance rises by 500
 		StandardPurchasingModule.AllowNextPurchase(Receipt("com.magazinepocket.point500", "t1"));
 		Buy(1);
-		Assert.True(TestApp.Run(() => PurchaseStage.Text(PurchaseStage.Shop, "PointText") == "1040" && PurchaseStage.Toolbar == "1040", 900),
-			"balance " + PurchaseStage.Text(PurchaseStage.Shop, "PointText") + " toolbar " + PurchaseStage.Toolbar);
-		Assert.Equal("1040", PurchaseStage.Text(PurchaseStage.Shop, "PointImage/Text"));
+		Assert.True(TestApp.Run(() => TestApp.Text(PurchaseStage.Shop, "PointText") == "1040" && PurchaseStage.Toolbar == "1040", 900),
+			"balance " + TestApp.Text(PurchaseStage.Shop, "PointText") + " toolbar " + PurchaseStage.Toolbar);
+		Assert.Equal("1040", TestApp.Text(PurchaseStage.Shop, "PointImage/Text"));
 		Assert.Equal("ConfirmPendingPurchase com.magazinepocket.point500", StandardPurchasingModule.Calls.Last());
-		Assert.Null(LoungeStage.DialogText("Ok"));
+		Assert.Null(TestApp.Dialog("Ok"));
 	}
 
 	[Fact]
@@ -68,8 +68,8 @@ public class Job15BuyPointsTests
 		// a receipt that names no purchase data cannot be read: no payment/receipt, no points
 		StandardPurchasingModule.AllowNextPurchase("{\"Store\":\"GooglePlay\"}");
 		Buy(0);
-		PurchaseStage.Await("Ok", "購入処理中");
-		Assert.Equal("0", PurchaseStage.Text(PurchaseStage.Shop, "PointText"));
+		TestApp.Await("Ok", "購入処理中");
+		Assert.Equal("0", TestApp.Text(PurchaseStage.Shop, "PointText"));
 		Assert.DoesNotContain("ConfirmPendingPurchase com.magazinepocket.point100", StandardPurchasingModule.Calls);
 	}
 
@@ -84,11 +84,11 @@ public class Job15BuyPointsTests
 		GaltaZa.m_IsCampaign = 1;
 		GaltaZa.m_CampaignFinishDate = "2099-01-01 00:00:00";
 		Assert.EndsWith("\nキャンペーンは 12/31 23:59 まで", Buy(0));
-		PurchaseStage.Await("Ok", "キャンペーンは終了しました");
+		TestApp.Await("Ok", "キャンペーンは終了しました");
 		Assert.Empty(StandardPurchasingModule.Calls);
 
-		LoungeStage.Press("Button");
-		LoungeStage.Tap(PurchaseStage.Shop.Find("CloseButton"));
+		TestApp.Press("Button");
+		TestApp.Tap(PurchaseStage.Shop.Find("CloseButton"));
 		Assert.True(TestApp.Run(() => !PurchaseStage.Shop.gameObject.activeSelf, 300), "the shop did not close");
 		Assert.Equal("540", PurchaseStage.Toolbar);
 	}

@@ -19,7 +19,7 @@ public class Job16SubscriptionTests
 		Assert.True(TestApp.Run(() => IAPManager.instance.initResult == IAPManager.InitResult.END, 600), "the store did not start");
 		LinkManager.instance.LaunchViewer(0, 1302, false);
 		Assert.True(TestApp.Run(() => PurchaseStage.Shown("DialogPurchaseEpisode2") != null, 600), "no purchase dialog");
-		LoungeStage.Wait(0.3f);
+		TestApp.Wait(0.3f);
 		return PurchaseStage.Shown("DialogPurchaseEpisode2");
 	}
 
@@ -31,23 +31,23 @@ public class Job16SubscriptionTests
 		Assert.True(layout.Find("MagazineInfo/SubscriptionButton").gameObject.activeSelf);
 
 		// the store as it is answers unpaid
-		LoungeStage.Tap(layout.Find("MagazineInfo/SubscriptionButton/Image1"));
-		PurchaseStage.Await("Ok", "購入処理中にエラーが発生しました");
+		TestApp.Tap(layout.Find("MagazineInfo/SubscriptionButton/Image1"));
+		TestApp.Await("Ok", "購入処理中にエラーが発生しました");
 		Assert.Equal(new[] { "InitiatePurchase com.magazinepocket.subscription.weekly" }, StandardPurchasingModule.Calls);
 		Assert.DoesNotContain(app.Api.Logs, l => l.StartsWith("noah/subscription"));
-		LoungeStage.Press("Button");
+		TestApp.Press("Button");
 
 		// the test lets the store pay: payment/receipt, Noah's commit, the thanks and the auto-download question
 		StandardPurchasingModule.AllowNextPurchase(Job15BuyPointsTests.Receipt("com.magazinepocket.subscription.weekly", "s1"));
-		LoungeStage.Tap(layout.Find("MagazineInfo/SubscriptionButton/Image1"));
-		PurchaseStage.Await("Ok", "<size=100>ありがとうございます");
+		TestApp.Tap(layout.Find("MagazineInfo/SubscriptionButton/Image1"));
+		TestApp.Await("Ok", "<size=100>ありがとうございます");
 		Assert.Equal("ConfirmPendingPurchase com.magazinepocket.subscription.weekly", StandardPurchasingModule.Calls.Last());
 		Assert.True(TestApp.Run(() => app.Api.Logs.Any(l => l.StartsWith("noah/subscription user=1 ") && l.Contains("noah-1")), 300), "no Noah commit");
 		Assert.Contains("sendCallevel 5747 _price=800&_currency=JPY", FoxPlugin.Calls);
-		LoungeStage.Press("Button");
-		PurchaseStage.Await("Confirm", "<size=100>自動ダウンロード設定");
-		LoungeStage.Press("ButtonNo");
-		PurchaseStage.Await("Confirm", "購入手続きが完了しました。\nすぐに読みますか？");
+		TestApp.Press("Button");
+		TestApp.Await("Confirm", "<size=100>自動ダウンロード設定");
+		TestApp.Press("ButtonNo");
+		TestApp.Await("Confirm", "購入手続きが完了しました。\nすぐに読みますか？");
 	}
 
 	[Fact]
@@ -57,8 +57,8 @@ public class Job16SubscriptionTests
 		PurchaseStage.Build(1);
 		// not started: purchaseSubscription finds no product and buys nothing; the store not ready answers INIT_FAILED
 		PurchaseManager.instance.purchaseSubscription(1302, 102);
-		LoungeStage.Wait(0.5f);
-		Assert.Null(LoungeStage.DialogText("Ok"));
+		TestApp.Wait(0.5f);
+		Assert.Null(TestApp.Dialog("Ok"));
 		IAPManager.instance.BuyProductID("com.magazinepocket.subscription.weekly");
 		Assert.True(TestApp.Run(() => !IAPManager.instance.isActive, 60));
 		Assert.Equal(IAPManager.BuyResult.INIT_FAILED, IAPManager.instance.buyResult);

@@ -2,7 +2,6 @@
 // CommunityCommentAdapter) and writing (CommunityCommentWrite) on test-made prefabs and the API stand-in.
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -11,25 +10,19 @@ public class Job18CommunityTests
 {
 	static void CommunityPrefabs()
 	{
-		LoungeStage.Build();
-		LoungeStage.Prefab("prefab/view_community_title", "=Button,ViewCell");
-		LoungeStage.Prefab("prefab/view_community_title_cell", "intent/view/thumbnail=RawImage", "intent/view/title=Text", "intent/view/comment_number=Text", "intent/view/updated=Text");
-		LoungeStage.Prefab("prefab/activity_community_comment", "=CommunityComment", "Panel/CloseButton=Button", "Panel/CommunityInfo/TitleButton=Button",
-			"Panel/CommunityInfo/ShareButton=Button", "Panel/CommunityInfo/Title=Text", "Panel/CommunityInfo/Introduction=Text", "Panel/CommunityInfo/Thumbnail=RawImage",
-			"Panel/Footer=Button", "Panel/FooterRes/BtnReturn=Button", "Panel/FooterRes/BtnClose=Button", "Panel/ScrollView=ScrollRectExt",
-			"Panel/ScrollView/ScrollContent=VisibleController", "Panel/Header", "Panel/CaptionText=Text");
-		LoungeStage.Prefab("prefab/view_community_comment_empty", "=ViewCell", "base/button_comment/comment=Text");
+		Job17LoungeTests.LoungePrefabs();
+		TestApp.Prefab("prefab/view_community_title", ":Button,ViewCell");
+		TestApp.Prefab("prefab/view_community_title_cell", "intent/view/thumbnail:RawImage", "intent/view/title:Text", "intent/view/comment_number:Text", "intent/view/updated:Text");
+		TestApp.Prefab("prefab/activity_community_comment", ":CommunityComment", "Panel/CloseButton:Button", "Panel/CommunityInfo/TitleButton:Button",
+			"Panel/CommunityInfo/ShareButton:Button", "Panel/CommunityInfo/Title:Text", "Panel/CommunityInfo/Introduction:Text", "Panel/CommunityInfo/Thumbnail:RawImage",
+			"Panel/Footer:Button", "Panel/FooterRes/BtnReturn:Button", "Panel/FooterRes/BtnClose:Button", "Panel/ScrollView:ScrollRectExt",
+			"Panel/ScrollView/ScrollContent:VisibleController", "Panel/Header", "Panel/CaptionText:Text");
+		TestApp.Prefab("prefab/view_community_comment_empty", ":ViewCell", "base/button_comment/comment:Text");
 		foreach (var name in new[] { "view_community_comment", "view_community_comment_my" })
-			LoungeStage.Prefab("prefab/" + name, "base/button_name/name=Text", "base/posttime=Text", "base/button_comment=Button", "base/button_comment/comment=Text",
-				"base/button=Button", "base/button_reply=Button");
-		LoungeStage.Prefab("prefab/activity_community_comment_write", "=CommunityCommentWrite", "Panel/CloseButton=Button", "Panel/SubmitButton=Button",
-			"Panel/InputField=InputField", "Panel/InputField/Text=Text", "Panel/Count/Text=Text");
-		// the lounge, whose community tab holds the list
-		LoungeStage.Prefab("prefab/activity_Lounge", "=Lounge,Canvas", "TopTabPanel", "CategoryTabPanel", "Panel2", "Container/ScrollView=ScrollRectExt",
-			"Container/ScrollView/Content", "Community=Community", "PointButton=Button,Image", "PointButton/Text=Text", "WebViewPage");
-		foreach (var t in new[] { "Event", "Community" })
-			LoungeStage.Prefab("prefab/Lounge" + t + "Toggle", "=Button", "Frame=ProceduralImage", "Icon=Image", "Text=Text");
-		LoungeStage.Prefab("prefab/view_tab1", "Button=Button", "Button/On/Label=Text", "Button/On/BG1=Image", "Button/Off/Label=Text", "Button/Off/Border=ProceduralImage");
+			TestApp.Prefab("prefab/" + name, "base/button_name/name:Text", "base/posttime:Text", "base/button_comment:Button", "base/button_comment/comment:Text",
+				"base/button:Button", "base/button_reply:Button");
+		TestApp.Prefab("prefab/activity_community_comment_write", ":CommunityCommentWrite", "Panel/CloseButton:Button", "Panel/SubmitButton:Button",
+			"Panel/InputField:InputField", "Panel/InputField/Text:Text", "Panel/Count/Text:Text");
 		UserManager.setLoungeTutorialViewed(true);
 	}
 
@@ -56,17 +49,15 @@ public class Job18CommunityTests
 
 	static void OpenThread(string name, int shown)
 	{
-		LoungeStage.Tap(Children(List).First(c => c.Find("view_community_title_cell/intent/view/title")?.GetComponent<Text>().text == name));
+		TestApp.Tap(Children(List).First(c => c.Find("view_community_title_cell/intent/view/title")?.GetComponent<Text>().text == name));
 		Assert.True(TestApp.Run(() => Thread != null && Comments().Count == shown && !ModalLoadingSign.m_IsShow, 600), "thread: " + (Thread == null ? -1 : Comments().Count));
-		LoungeStage.Wait(0.3f);
+		TestApp.Wait(0.3f);
 	}
 
 	static void Seed(TestApp app, int community, int count)
 	{
-		using var http = new HttpClient();
 		for (int i = 1; i <= count; i++)
-			http.PostAsync(app.Api.BaseUrl + "/v1/community/comment/add", new FormUrlEncodedContent(new Dictionary<string, string> {
-				["user_id"] = "9", ["community_id"] = community.ToString(), ["comment"] = i == count ? ">>2 わかる" : i == count - 1 ? ">>99 どこ？" : "コメント" + i })).Result.EnsureSuccessStatusCode();
+			app.Call("community/comment/add", "user_id", "9", "community_id", community.ToString(), "comment", i == count ? ">>2 わかる" : i == count - 1 ? ">>99 どこ？" : "コメント" + i);
 	}
 
 	[Fact]
@@ -82,12 +73,12 @@ public class Job18CommunityTests
 
 		// write a comment: the footer opens the form, submit asks, the thread reloads with it as the user's own
 		UserManager.setUserID(1);
-		LoungeStage.Tap(Top.Find("activity_community_comment/Panel/Footer"));
+		TestApp.Tap(Top.Find("activity_community_comment/Panel/Footer"));
 		Write.Find("InputField").GetComponent<InputField>().text = "楽しみです";
 		Assert.Equal("5/255", Write.Find("Count/Text").GetComponent<Text>().text);
-		LoungeStage.Tap(Write.Find("SubmitButton"));
-		Assert.Equal("<size=100>コメント投稿</size>\n入力内容を投稿しますか？", LoungeStage.DialogText("Confirm"));
-		LoungeStage.Press("ButtonYes");
+		TestApp.Tap(Write.Find("SubmitButton"));
+		Assert.Equal("<size=100>コメント投稿</size>\n入力内容を投稿しますか？", TestApp.Dialog("Confirm"));
+		TestApp.Press("ButtonYes");
 		Assert.True(TestApp.Run(() => Comments().Count == 4, 600), "after writing: " + Comments().Count);
 		Assert.Equal("4 デモ読者: 楽しみです (my)", Comments()[0]);
 	}
@@ -106,7 +97,7 @@ public class Job18CommunityTests
 		Search.text = word;
 		Search.onEndEdit.Invoke(word);
 		Assert.True(TestApp.Run(() => Communities().Count <= 1 && !ModalLoadingSign.m_IsShow, 600), "filtered: " + Communities().Count);
-		LoungeStage.Wait(0.2f);
+		TestApp.Wait(0.2f);
 		Assert.Equal(found == null ? new string[0] : new[] { found }, Communities());
 		if (found == null) Assert.Equal("検索ワードが含まれるコミュニティはありませんでした。", List.Find("view_content_base/base/text").GetComponent<Text>().text);
 	}
@@ -123,15 +114,15 @@ public class Job18CommunityTests
 		Assert.Equal("7 ゲスト: コメント6", Comments()[19]);
 
 		// ">>2": the older comments are loaded until 2 is there, and the view moves to it with a way back
-		LoungeStage.Tap(Cell(26).Find("base/button_comment"));
+		TestApp.Tap(Cell(26).Find("base/button_comment"));
 		Assert.True(TestApp.Run(() => Comments().Count == 26 && !ModalLoadingSign.m_IsShow, 600), "jump: " + Comments().Count);
 		Assert.Equal(-Cell(2).parent.GetComponent<RectTransform>().anchoredPosition.y, Thread.GetComponent<RectTransform>().anchoredPosition.y);
 		Assert.True(Top.Find("activity_community_comment/Panel/FooterRes").gameObject.activeSelf);
 
 		// ">>99": there is no such comment
-		LoungeStage.Tap(Cell(25).Find("base/button_comment"));
-		Assert.True(TestApp.Run(() => LoungeStage.DialogText("Ok") != null, 600));
-		Assert.Equal("該当コメントが存在しません", LoungeStage.DialogText("Ok"));
+		TestApp.Tap(Cell(25).Find("base/button_comment"));
+		Assert.True(TestApp.Run(() => TestApp.Dialog("Ok") != null, 600));
+		Assert.Equal("該当コメントが存在しません", TestApp.Dialog("Ok"));
 	}
 
 	[Fact]
@@ -144,7 +135,7 @@ public class Job18CommunityTests
 		OpenThread("銀河の剣士 ファンの集い", 3);
 
 		// replying to 2 starts the text with ">>2"
-		LoungeStage.Tap(Cell(2).Find("base/button_reply"));
+		TestApp.Tap(Cell(2).Find("base/button_reply"));
 		var input = Write.Find("InputField").GetComponent<InputField>();
 		Assert.Equal(">>2\n", input.text);
 		input.text = new string('あ', 300);
@@ -153,8 +144,8 @@ public class Job18CommunityTests
 		// 4-byte characters and a character Shift_JIS can't hold are removed
 		input.text = ">>2 剣士😀é";
 		Assert.Equal(">>2 剣士", input.text);
-		LoungeStage.Tap(Write.Find("SubmitButton"));
-		LoungeStage.Press("ButtonYes");
+		TestApp.Tap(Write.Find("SubmitButton"));
+		TestApp.Press("ButtonYes");
 		Assert.True(TestApp.Run(() => Comments().Count == 4, 600), "after writing: " + Comments().Count);
 		Assert.Equal("4 デモ読者: <color=#0080ffff>>>2</color> 剣士 (my)", Comments()[0]);
 	}
@@ -169,19 +160,19 @@ public class Job18CommunityTests
 		OpenThread("銀河の剣士 ファンの集い", 3);
 		Assert.Equal("3 ほしのこ: 決闘の回が楽しみ (my)", Comments()[0]);
 
-		LoungeStage.Tap(Cell(3).Find("base/button"));
-		Assert.Equal("<size=100>コメント削除</size>\nコメントを削除しますか？", LoungeStage.DialogText("Confirm"));
-		LoungeStage.Press("ButtonYes");
-		Assert.True(TestApp.Run(() => LoungeStage.DialogText("Ok") != null, 600));
-		Assert.Equal("コメントの削除を完了しました", LoungeStage.DialogText("Ok"));
-		LoungeStage.Press("Button");
+		TestApp.Tap(Cell(3).Find("base/button"));
+		Assert.Equal("<size=100>コメント削除</size>\nコメントを削除しますか？", TestApp.Dialog("Confirm"));
+		TestApp.Press("ButtonYes");
+		Assert.True(TestApp.Run(() => TestApp.Dialog("Ok") != null, 600));
+		Assert.Equal("コメントの削除を完了しました", TestApp.Dialog("Ok"));
+		TestApp.Press("Button");
 		Assert.True(TestApp.Run(() => Comments().Count == 2 && !ModalLoadingSign.m_IsShow, 600), "after deleting: " + Comments().Count);
-		LoungeStage.Wait(0.3f);
+		TestApp.Wait(0.3f);
 
-		LoungeStage.Tap(Cell(2).Find("base/button"));
-		Assert.Equal("<size=100>コメント通報</size>\nこのコメントを通報しますか？", LoungeStage.DialogText("Confirm"));
-		LoungeStage.Press("ButtonYes");
-		Assert.True(TestApp.Run(() => LoungeStage.DialogText("Ok") != null, 600));
-		Assert.Equal("コメントの通報を完了しました", LoungeStage.DialogText("Ok"));
+		TestApp.Tap(Cell(2).Find("base/button"));
+		Assert.Equal("<size=100>コメント通報</size>\nこのコメントを通報しますか？", TestApp.Dialog("Confirm"));
+		TestApp.Press("ButtonYes");
+		Assert.True(TestApp.Run(() => TestApp.Dialog("Ok") != null, 600));
+		Assert.Equal("コメントの通報を完了しました", TestApp.Dialog("Ok"));
 	}
 }

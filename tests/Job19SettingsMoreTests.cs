@@ -15,21 +15,21 @@ public class Job19SettingsMoreTests
 
 	static Settings Open()
 	{
-		J12.Prefab("prefab/SettingsHelpButton", "B", "Image:I", "Text:T"); J12.Prefab("prefab/SettingsHelpText", "T");
-		J12.Prefab("prefab/SettingPaymentSubscribedPanel", "", "Line/StartTimeText:T", "Line/FinishTimeText:T", "Line/TierYenText:T");
-		J12.Prefab("prefab/SeparateLine", "I"); J12.Prefab("prefab/SettingsPaymentItem", "", "DateText:T", "NameText:T", "PriceText:T");
-		J12.Prefab("prefab/PaymentPointInfoPanel", "", "PointImage:I", "PostfixPointText:T", "CountPointText:T");
+		TestApp.Prefab("prefab/SettingsHelpButton", ":Image,Button", "Image:Image", "Text:Text"); TestApp.Prefab("prefab/SettingsHelpText", ":Text");
+		TestApp.Prefab("prefab/SettingPaymentSubscribedPanel", "Line/StartTimeText:Text", "Line/FinishTimeText:Text", "Line/TierYenText:Text");
+		TestApp.Prefab("prefab/SeparateLine", ":Image"); TestApp.Prefab("prefab/SettingsPaymentItem", "DateText:Text", "NameText:Text", "PriceText:Text");
+		TestApp.Prefab("prefab/PaymentPointInfoPanel", "PointImage:Image", "PostfixPointText:Text", "CountPointText:Text");
 		string[] Under(string parent, string children) => children.Split(' ').Select(c => "Mask/" + parent + "/" + c).ToArray();
-		var nodes = Under("SubscriptionPage/ScrollView/Content", "InfoText:T NoSubscribedPanel/InfoImage:R SubscribedPanel/ContentText:T "
-				+ "SubscribedPanel/SettingAppButton:B SubscribedPanel/StartTimeText:T SubscribedPanel/FinishTimeText:T SubscribedPanel/TierYenText:T")
-			.Concat(Under("PaymentPage", "NoTouch SubscriptionToggle:G BuyToggle:G PointToggle:G"))
-			.Concat(new[] { "Subscription", "Buy", "Point" }.SelectMany(t => Under("PaymentPage/" + t + "Toggle", "Background/Checkmark Label:T ScrollView/Content")))
-			.Concat(Under("PointInfoPage/UpperPanel", "PointImage:I CountPointText:T PostfixPointText:T"))
-			.Concat(Under("PointInfoPage/BottomPanel", "DelimiterLine0 DelimiterLine2 DelimiterLine1/PaidPointImage:I "
-				+ "DelimiterLine1/CountPaidPointText:T DelimiterLine1/FreePointImage:I DelimiterLine1/CountFreePointText:T"))
-			.Concat(Under("RegistrationForgetPassword", "MailAddressInputField:F Password1InputField:F Password2InputField:F"))
-			.Concat(Under("RegistrationChangeMailAddress", "MailAddressInputField:F Password1InputField:F"))
-			.Concat(Under("RegistrationChangePassword", "MailAddressInputField:F OldPasswordInputField:F Password1InputField:F Password2InputField:F"));
+		var nodes = Under("SubscriptionPage/ScrollView/Content", "InfoText:Text NoSubscribedPanel/InfoImage:RawImage SubscribedPanel/ContentText:Text "
+				+ "SubscribedPanel/SettingAppButton:Image,Button SubscribedPanel/StartTimeText:Text SubscribedPanel/FinishTimeText:Text SubscribedPanel/TierYenText:Text")
+			.Concat(Under("PaymentPage", "NoTouch SubscriptionToggle:Toggle BuyToggle:Toggle PointToggle:Toggle"))
+			.Concat(new[] { "Subscription", "Buy", "Point" }.SelectMany(t => Under("PaymentPage/" + t + "Toggle", "Background/Checkmark Label:Text ScrollView/Content")))
+			.Concat(Under("PointInfoPage/UpperPanel", "PointImage:Image CountPointText:Text PostfixPointText:Text"))
+			.Concat(Under("PointInfoPage/BottomPanel", "DelimiterLine0 DelimiterLine2 DelimiterLine1/PaidPointImage:Image "
+				+ "DelimiterLine1/CountPaidPointText:Text DelimiterLine1/FreePointImage:Image DelimiterLine1/CountFreePointText:Text"))
+			.Concat(Under("RegistrationForgetPassword", "MailAddressInputField:InputField Password1InputField:InputField Password2InputField:InputField"))
+			.Concat(Under("RegistrationChangeMailAddress", "MailAddressInputField:InputField Password1InputField:InputField"))
+			.Concat(Under("RegistrationChangePassword", "MailAddressInputField:InputField OldPasswordInputField:InputField Password1InputField:InputField Password2InputField:InputField"));
 		return T19.Open(nodes.ToArray());
 	}
 
@@ -52,15 +52,7 @@ public class Job19SettingsMoreTests
 		Assert.True(TestApp.Run(() => T19.Idle(s), 600));
 	}
 
-	/// <summary>A call to the API stand-in made by the test itself (another device, or a store receipt).</summary>
-	static LitJson.JsonData Api(TestApp app, string path, params string[] form)
-	{
-		using var http = new HttpClient();
-		var fields = Enumerable.Range(0, form.Length / 2).ToDictionary(i => form[2 * i], i => form[2 * i + 1]);
-		return LitJson.JsonMapper.ToObject(form.Length == 0 ? http.GetStringAsync(app.Api.BaseUrl + "/v1/" + path).Result
-			: http.PostAsync(app.Api.BaseUrl + "/v1/" + path, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
-	}
-	static void Receipt(TestApp app, string product) => Api(app, "payment/receipt", "user_id", "1", "product_id", product, "receipt", "r-" + product);
+	static void Receipt(TestApp app, string product) => app.Call("payment/receipt", "user_id", "1", "product_id", product, "receipt", "r-" + product);
 
 	[Fact]
 	public void HelpCategoriesOpenAndClose()
@@ -115,7 +107,7 @@ public class Job19SettingsMoreTests
 		top.Find("Button_17/SettingsToggle").GetComponent<Toggle>().isOn = false;
 		Assert.False(UserManager.isAutoDownload());
 		Go(s, Settings.BUTTON.SUBSCRIPTION);
-		var log = Api(app, "account/subscription?user_id=1");
+		var log = app.Call("account/subscription?user_id=1");
 		Assert.Equal("定期購入を継続中です", Text(s, Sub + "InfoText"));
 		Assert.Equal((string)log["data"]["start_time"], Text(s, Sub + "SubscribedPanel/StartTimeText"));
 		Assert.Equal("￥800", Text(s, Sub + "SubscribedPanel/TierYenText"));
@@ -154,7 +146,7 @@ public class Job19SettingsMoreTests
 	public void ForgottenPasswordMailAndPasswordChangeThenResign()
 	{
 		using var app = new TestApp();
-		Api(app, "account/register", "user_id", "1", "email", "reader@example.jp", "password", "password123");   // registered before (Job19SettingsTests)
+		app.Call("account/register", "user_id", "1", "email", "reader@example.jp", "password", "password123");   // registered before (Job19SettingsTests)
 		var s = Open();
 		foreach (var b in new[] { Settings.BUTTON.REGISTRATION, Settings.BUTTON.REGISTRATION_LOGIN, Settings.BUTTON.REGISTRATION_FORGET_PASSWORD }) T19.Push(s, b);
 		Fill(s, "RegistrationForgetPassword", "MailAddressInputField", "reader@example.jp", "Password1InputField", "forgotten1", "Password2InputField", "forgotten1");
@@ -172,7 +164,7 @@ public class Job19SettingsMoreTests
 		Fill(s, "RegistrationChangePassword", "MailAddressInputField", "renamed@example.jp", "OldPasswordInputField", "forgotten1",
 			"Password1InputField", "changed22", "Password2InputField", "changed22");
 		Confirmed(s, Settings.BUTTON.REGISTRATION_CHANGE_PASSWORD_OK, "パスワード変更認証メールを送信しました。メールを開いて表示されたURLをクリックしてください");
-		string Login() => (string)Api(app, "user/login", "user_id", "77", "email", "renamed@example.jp", "password", "changed22")["status"];
+		string Login() => (string)app.Call("user/login", "user_id", "77", "email", "renamed@example.jp", "password", "changed22")["status"];
 		Assert.Equal("success", Login());   // what another device can log in with now
 
 		Confirmed(s, Settings.BUTTON.REGISTRATION_RESIGN, "退会に成功しました。");
@@ -185,14 +177,14 @@ public class Job19SettingsMoreTests
 	public void AnotherDeviceOfTheAccountIsLoggedOut()
 	{
 		using var app = new TestApp();
-		int other = (int)Api(app, "user/register", "uuid", "tablet", "device", "Tablet X", "platform", "1")["data"]["user_id"];
-		foreach (int id in new[] { 1, other }) Api(app, "user/login", "user_id", id.ToString(), "email", "reader@example.invalid", "password", "password123");
+		int other = (int)app.Call("user/register", "uuid", "tablet", "device", "Tablet X", "platform", "1")["data"]["user_id"];
+		foreach (int id in new[] { 1, other }) app.Call("user/login", "user_id", id.ToString(), "email", "reader@example.invalid", "password", "password123");
 		var s = Open();
 		T19.Push(s, Settings.BUTTON.REGISTRATION);
 		Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "RegistrationPage/Device2Button").gameObject.activeSelf, 600));
 		Assert.Equal(new[] { "現在の端末", "Tablet X" }, new[] { 1, 2 }.Select(i => Text(s, "Mask/RegistrationPage/Device" + i + "Button/Text")));
 		Confirmed(s, Settings.BUTTON.REGISTRATION_LOGOUT2, "ログアウトに成功しました。");
-		Assert.Equal(0, (int)Api(app, "user?user_id=" + other)["data"]["is_logged_in"]);
+		Assert.Equal(0, (int)app.Call("user?user_id=" + other)["data"]["is_logged_in"]);
 		Assert.True(UserManager.isLoggedIn());
 	}
 
@@ -219,14 +211,6 @@ public class Job19SettingsMoreTests
 	{
 		using var app = new TestApp();
 		var s = Open();
-		foreach (var f in new[] { "isOpen", "currentOrder" }) typeof(SystemDialog).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, f == "isOpen" ? false : 0);
-		var top = GameObject.Find("Main Camera/Canvas/Top").transform;
-		Constant.Static.RtrsCanvasTop = top.GetComponent<RectTransform>();
-		LoungeStage.Tree("SystemDialog", top, "=SystemDialog", "Border/Body/ScrollView=ScrollRectExt",
-			"Border/Body/ScrollView/ScrollContent/DialogOk/Layout/Title=LayoutElement", "Border/Body/ScrollView/ScrollContent/DialogOk/Layout/Title/Text=Text",
-			"Border/Body/ScrollView/ScrollContent/DialogOk/Layout/Button=Button").SetActive(false);
-		var menu = TestApp.Node("Main Camera/Canvas/Top/activity_sidemenu");   // the closed side menu (asleep)
-		menu.SetActive(false); menu.AddComponent<SideMenuFragment>();
 		T19.Push(s, Settings.BUTTON.NOTIFY);
 		for (int claim = 1; claim <= 2; claim++) {   // after the first claim the app reopens the notice list itself
 			Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "NotifyPage/ScrollView/Content/Button_0") != null, 600));
@@ -235,12 +219,11 @@ public class Job19SettingsMoreTests
 			T19.Push(s, Settings.BUTTON.NOTIFY_RECEIVE);
 			if (claim == 1) Said(s, "ポイントを受け取りました");
 		}
-		Assert.True(TestApp.Run(() => LoungeStage.DialogText("Ok") != null, 600));
-		Assert.EndsWith("この特典はすでに受け取っています\n[エラーコード:409]", LoungeStage.DialogText("Ok"));
-		Assert.Equal(570, J12.Points(app));
-		J12.Prefab("prefab/activity_main", "");   // a place holder: the magazine top the error returns to is job 3's
-		TestApp.Add<TutorialManager>("System");
-		LoungeStage.Press("Button");   // the error's OK closes the settings and goes to the magazine top
+		Assert.True(TestApp.Run(() => TestApp.Dialog("Ok") != null, 600));
+		Assert.EndsWith("この特典はすでに受け取っています\n[エラーコード:409]", TestApp.Dialog("Ok"));
+		Assert.Equal(570, app.Points());
+		TestApp.Prefab("prefab/activity_main");   // a place holder: the magazine top the error returns to is job 3's
+		TestApp.Press("Button");   // the error's OK closes the settings and goes to the magazine top
 		Assert.True(s == null);
 		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
 	}

@@ -7,74 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Test-made scene parts shared by the job 19-21 tests.</summary>
-static class J12
-{
-	static GameObject holder;
-
-	/// <summary>A prefab from "path:Components" lines (T Text, I Image, B Button, F InputField, G Toggle, R RawImage),
-	/// kept under an inactive holder so that it never wakes; registered under its Resources path.</summary>
-	public static GameObject Prefab(string path, string rootComps, params string[] nodes)
-	{
-		if (holder == null) { holder = new GameObject("__prefabs"); holder.SetActive(false); }
-		var root = new GameObject(Path.GetFileName(path));
-		root.AddComponent<RectTransform>();
-		root.transform.SetParent(holder.transform, false);
-		foreach (string line in nodes) {
-			string[] p = line.Split(':');
-			Transform t = root.transform;
-			foreach (string name in p[0].Split('/')) {
-				Transform c = t.Find(name);
-				if (c == null) { c = new GameObject(name).AddComponent<RectTransform>(); c.SetParent(t, false); }
-				t = c;
-			}
-			if (p.Length > 1) Comps(t.gameObject, p[1]);
-		}
-		Comps(root, rootComps);
-		Resources.Register(path, root);
-		return root;
-	}
-
-	static void Comps(GameObject g, string letters)
-	{
-		foreach (char k in letters) {
-			switch (k) {
-				case 'T': g.AddComponent<Text>(); break;
-				case 'I': g.AddComponent<Image>(); break;
-				case 'B': g.AddComponent<Image>(); g.AddComponent<Button>(); break;
-				case 'F': g.AddComponent<InputField>(); break;
-				case 'G': g.AddComponent<Toggle>(); break;
-				case 'R': g.AddComponent<RawImage>(); break;
-			}
-		}
-	}
-
-	/// <summary>The user's point balance as the API stand-in answers it.</summary>
-	public static int Points(TestApp app, int userId = 1)
-	{
-		using var http = new System.Net.Http.HttpClient();
-		string json = http.GetStringAsync(app.Api.BaseUrl + "/v1/account/point?user_id=" + userId).Result;
-		return (int)LitJson.JsonMapper.ToObject(json)["data"]["point"];
-	}
-
-	/// <summary>The scene objects the app's managers sit on: Main Camera (GaltaZa), System (LinkManager, GAManager), GAv3, canvases.</summary>
-	public static void Scene(int userId = 1)
-	{
-		UserManager.setUserID(userId);
-		PlayerPrefs.SetString("uuid", "demo-uuid");
-		TestApp.Add<GoogleAnalyticsV3>("GAv3");
-		TestApp.Add<Camera>("Main Camera");
-		TestApp.Add<GaltaZa>("Main Camera");
-		TestApp.Add<CALLEVEL.GAManager>("System");
-		TestApp.Add<LinkManager>("System");
-		var canvas = TestApp.Node("Main Camera/SettingsCanvas");
-		canvas.AddComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
-		canvas.AddComponent<Canvas>();
-		TestApp.Node("Main Camera/SettingsCanvas/SettingsOffset").AddComponent<RectTransform>().sizeDelta = new Vector2(1080, 1920);
-		TestApp.Node("Main Camera/Canvas/Top").AddComponent<RectTransform>();
-	}
-}
-
 public class Job19SettingsTests
 {
 	static readonly string[] Pages = { "TopPage", "NotifyPage", "NotifyInfo", "SubscriptionPage", "SubscriptionAbout", "PaymentPage", "PointInfoPage",
@@ -84,7 +16,8 @@ public class Job19SettingsTests
 
 	internal static Settings Open(params string[] more)
 	{
-		J12.Scene();
+		Scene.Build();
+		TestApp.User();
 		SettingsPrefab(more);
 		var settings = PrefabUtil.FindOrCreate<Settings>("prefab/Settings", GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform);
 		Assert.True(TestApp.Run(() => settings.IsSetupedTop(), 600), "the top page was not set up");
@@ -95,26 +28,26 @@ public class Job19SettingsTests
 	/// <summary>Registers prefab/Settings and the prefabs it loads (for any scene that opens the settings).</summary>
 	internal static void SettingsPrefab(params string[] more)
 	{
-		J12.Prefab("prefab/LoadingSign", "", "Indicator:I", "Text:T", "InfoText:T");
-		J12.Prefab("prefab/SettingsPageButton", "B", "Text:T", "Image:I");
-		J12.Prefab("prefab/SettingsToggle", "G");
-		J12.Prefab("prefab/Carousel", "I").AddComponent<Carousel>();
+		TestApp.Prefab("prefab/LoadingSign", "Indicator:Image", "Text:Text", "InfoText:Text");
+		TestApp.Prefab("prefab/SettingsPageButton", ":Image,Button", "Text:Text", "Image:Image");
+		TestApp.Prefab("prefab/SettingsToggle", ":Toggle");
+		TestApp.Prefab("prefab/Carousel", ":Image").AddComponent<Carousel>();
 		var nodes = Pages.Select(p => "Mask/" + p + "/ScrollView/Content").Concat(new[] {
-			"Mask/HeaderLine:I", "Dialog", "Dialog/BgImage:I", "Dialog/CancelButton:B", "Dialog/OkButton:B", "Dialog/TitleText:T", "Dialog/ContentText:T", "WebViewObject",
-			"Mask/NotifyInfo/ScrollView/Content/InfoTitleText:T", "Mask/NotifyInfo/ScrollView/Content/InfoContentText:T", "Mask/NotifyInfo/ScrollView/Content/InfoButton:B",
-			"Mask/RegistrationPage/InfoText:T", "Mask/RegistrationPage/MailAddressText:T", "Mask/RegistrationPage/MailAddressInputField:F",
-			"Mask/RegistrationPage/MailAddressInputField/IconImage:I", "Mask/RegistrationPage/PasswordText:T", "Mask/RegistrationPage/Password1InputField:F",
-			"Mask/RegistrationPage/Password1InputField/IconImage:I", "Mask/RegistrationPage/Password2InputField:F", "Mask/RegistrationPage/RegistButton:B",
-			"Mask/RegistrationPage/PrivacyPolicyButton:B", "Mask/RegistrationPage/LoginButton:B", "Mask/RegistrationPage/DevicesText:T",
-			"Mask/RegistrationPage/Device1Button/Text:T", "Mask/RegistrationPage/Device2Button/Text:T", "Mask/RegistrationPage/Device3Button/Text:T",
-			"Mask/RegistrationPage/LogoutButton:B", "Mask/RegistrationPage/ResignButton:B", "Mask/RegistrationPage/CaptionText:T",
-			"Mask/RegistrationLogin/MailAddressInputField:F", "Mask/RegistrationLogin/Password1InputField:F",
-			"Mask/ProfilePage/GenderButton/Text:T", "Mask/ProfilePage/BornButton/Text:T", "Mask/ProfilePage/PrefectureButton/Text:T", "Mask/ProfilePage/JobButton/Text:T",
-			"Mask/ProfilePage/NicknameInputField:F", "Mask/ProfilePage/NicknameInputField/Placeholder:T", "Mask/ProfilePage/TouchArea", "Mask/ProfilePage/NextButton:B",
-			"Mask/PushNotificationPage/FromManegimentPanel/Toggle:G", "Mask/PushNotificationPage/UpdateInformationPanel/Toggle:G",
-			"Mask/DataClearPage/SumButton/SizeText:T",
+			"Mask/HeaderLine:Image", "Dialog", "Dialog/BgImage:Image", "Dialog/CancelButton:Image,Button", "Dialog/OkButton:Image,Button", "Dialog/TitleText:Text", "Dialog/ContentText:Text", "WebViewObject",
+			"Mask/NotifyInfo/ScrollView/Content/InfoTitleText:Text", "Mask/NotifyInfo/ScrollView/Content/InfoContentText:Text", "Mask/NotifyInfo/ScrollView/Content/InfoButton:Image,Button",
+			"Mask/RegistrationPage/InfoText:Text", "Mask/RegistrationPage/MailAddressText:Text", "Mask/RegistrationPage/MailAddressInputField:InputField",
+			"Mask/RegistrationPage/MailAddressInputField/IconImage:Image", "Mask/RegistrationPage/PasswordText:Text", "Mask/RegistrationPage/Password1InputField:InputField",
+			"Mask/RegistrationPage/Password1InputField/IconImage:Image", "Mask/RegistrationPage/Password2InputField:InputField", "Mask/RegistrationPage/RegistButton:Image,Button",
+			"Mask/RegistrationPage/PrivacyPolicyButton:Image,Button", "Mask/RegistrationPage/LoginButton:Image,Button", "Mask/RegistrationPage/DevicesText:Text",
+			"Mask/RegistrationPage/Device1Button/Text:Text", "Mask/RegistrationPage/Device2Button/Text:Text", "Mask/RegistrationPage/Device3Button/Text:Text",
+			"Mask/RegistrationPage/LogoutButton:Image,Button", "Mask/RegistrationPage/ResignButton:Image,Button", "Mask/RegistrationPage/CaptionText:Text",
+			"Mask/RegistrationLogin/MailAddressInputField:InputField", "Mask/RegistrationLogin/Password1InputField:InputField",
+			"Mask/ProfilePage/GenderButton/Text:Text", "Mask/ProfilePage/BornButton/Text:Text", "Mask/ProfilePage/PrefectureButton/Text:Text", "Mask/ProfilePage/JobButton/Text:Text",
+			"Mask/ProfilePage/NicknameInputField:InputField", "Mask/ProfilePage/NicknameInputField/Placeholder:Text", "Mask/ProfilePage/TouchArea", "Mask/ProfilePage/NextButton:Image,Button",
+			"Mask/PushNotificationPage/FromManegimentPanel/Toggle:Toggle", "Mask/PushNotificationPage/UpdateInformationPanel/Toggle:Toggle",
+			"Mask/DataClearPage/SumButton/SizeText:Text",
 		}).Concat(more).ToArray();
-		var prefab = J12.Prefab("prefab/Settings", "", nodes);
+		var prefab = TestApp.Prefab("prefab/Settings", nodes);
 		prefab.transform.Find("Dialog").gameObject.AddComponent<Dialog>();
 		prefab.AddComponent<Settings>();
 	}
@@ -159,7 +92,7 @@ public class Job19SettingsTests
 		WaitDialog(s, "ポイントを受け取りました");
 		Ok(s);
 		Assert.True(TestApp.Run(() => Idle(s), 600));
-		Assert.Equal(570, J12.Points(app));
+		Assert.Equal(570, app.Points());
 	}
 
 	[Theory]

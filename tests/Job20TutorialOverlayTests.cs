@@ -11,24 +11,23 @@ public class Job20TutorialOverlayTests
 
 	static void Scene()
 	{
-		J12.Scene();
-		TestApp.Add<TutorialManager>("System");
-		Constant.Static.RtrsCanvasTop = GameObject.Find("Main Camera/Canvas/Top").GetComponent<RectTransform>();
+		global::Scene.Build();
+		TestApp.User();
 		GoogleAnalyticsV3.Hits.Clear();
 	}
 
-	static string[] Images(string part, params string[] names) => names.Select(n => part + "/" + n + ":I").ToArray();
+	static string[] Images(string part, params string[] names) => names.Select(n => part + "/" + n + ":Image").ToArray();
 
 	/// <summary>The overlay prefab with every part the animations look up; the parts and their touch signs start hidden.</summary>
 	static void OverlayPrefab()
 	{
 		var nodes = Images("FirstLounge", "Gray", "SpotImage1", "SpotImage2", "ArrowImage1", "ArrowImage2", "TextImage1", "TextImage2", "CircleImage", "InfoImage", "TouchImage")
 			.Concat(Images("FirstEpisode", "Gray", "CircleImage", "TextImage", "InfoImage", "TouchImage", "ArrowImage1", "ArrowImage2", "ArrowImage3", "ArrowImage4", "ArrowImage5", "ArrowImage6"))
-			.Concat(Images("FreePointGet", "Gray", "SpotImage", "ArrowImage", "CircleImage", "TextImage", "EffectImage", "BoxImage", "TouchImage")).Append("FreePointGet/TextImage/PointText:T")
+			.Concat(Images("FreePointGet", "Gray", "SpotImage", "ArrowImage", "CircleImage", "TextImage", "EffectImage", "BoxImage", "TouchImage")).Append("FreePointGet/TextImage/PointText:Text")
 			.Concat(Images("FirstViewer1", "Gray1", "Gray2", "CircleImage", "TextImage", "InfoImage", "FingerImage", "SwipeSign"))
-			.Concat(new[] { "C", "L", "R", "U", "D", "LU", "LD", "RU", "RD" }.Select(d => "FirstViewer1/SwipeSign/Text" + d + ":T"))
+			.Concat(new[] { "C", "L", "R", "U", "D", "LU", "LD", "RU", "RD" }.Select(d => "FirstViewer1/SwipeSign/Text" + d + ":Text"))
 			.Concat(Images("FirstViewer2", "Gray", "CircleImage", "TextImage", "InfoImage", "FingerImage")).ToArray();
-		var prefab = J12.Prefab("prefab/activity_tutorial_ex", "", nodes);
+		var prefab = TestApp.Prefab("prefab/activity_tutorial_ex", nodes);
 		foreach (Transform part in prefab.transform) {
 			part.gameObject.SetActive(false);
 			part.Find("TouchImage")?.gameObject.SetActive(false);
@@ -118,7 +117,7 @@ public class Job20TutorialOverlayTests
 		UserManager.setViewerTutorialViewed(true);
 		Scene();
 		OverlayPrefab();
-		var top = J12.Prefab("prefab/activity_tutorial", "", "ImageBar:I", "top:B", "top/Button:B", "top/Image:I", "top/mov1:I", "top/mov2:I", "top/mov3:I");
+		var top = TestApp.Prefab("prefab/activity_tutorial", "ImageBar:Image", "top:Image,Button", "top/Button:Image,Button", "top/Image:Image", "top/mov1:Image", "top/mov2:Image", "top/mov3:Image");
 		top.transform.Find("top").gameObject.SetActive(false);
 
 		TutorialManager.instance.GainPoint = 30;   // as ViewerActivity keeps it from viewer/episode
@@ -140,7 +139,7 @@ public class Job20TutorialOverlayTests
 	static TutorialFirstPage FirstPage()
 	{
 		Scene();
-		var prefab = J12.Prefab("prefab/TutorialFirstPage", "I", "TutorialBgImage:I", "TutorialLoginButton:B", "TutorialStartButton:B");
+		var prefab = TestApp.Prefab("prefab/TutorialFirstPage", ":Image", "TutorialBgImage:Image", "TutorialLoginButton:Image,Button", "TutorialStartButton:Image,Button");
 		prefab.AddComponent<TutorialFirstPage>();
 		var offset = GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform;
 		TestApp.Node("Main Camera/SettingsCanvas/SettingsOffset/TotorialCarousel");

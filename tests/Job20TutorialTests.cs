@@ -10,9 +10,8 @@ public class Job20TutorialTests
 {
 	static void Scene()
 	{
-		J12.Scene();
-		TestApp.Add<TutorialManager>("System");
-		Constant.Static.RtrsCanvasTop = GameObject.Find("Main Camera/Canvas/Top").GetComponent<RectTransform>();
+		global::Scene.Build();
+		TestApp.User();
 	}
 
 	[Fact]
@@ -20,8 +19,8 @@ public class Job20TutorialTests
 	{
 		using var app = new TestApp();
 		Scene();
-		J12.Prefab("prefab/Carousel", "I").AddComponent<Carousel>();
-		J12.Prefab("prefab/activity_firstepisode", "");   // an empty stand-in of the first-episode screen (job 11's)
+		TestApp.Prefab("prefab/Carousel", ":Image").AddComponent<Carousel>();
+		TestApp.Prefab("prefab/activity_firstepisode");   // an empty stand-in of the first-episode screen (job 11's)
 		var offset = TestApp.Node("Main Camera/SettingsCanvas/SettingsOffset").transform;
 		TestApp.Node("Main Camera/SettingsCanvas/SettingsOffset/TutorialSplash").SetActive(false);
 		var carousel = TestApp.Add<Carousel>("Main Camera/SettingsCanvas/SettingsOffset/TotorialCarousel");
@@ -51,8 +50,8 @@ public class Job20TutorialTests
 	{
 		using var app = new TestApp();
 		Scene();
-		var nodes = new[] { "Gray", "CircleImage", "TextImage", "InfoImage", "TouchImage" }.Select(n => "FirstCampaign/" + n + ":I").ToArray();
-		var prefab = J12.Prefab("prefab/activity_tutorial_ex", "", nodes);
+		var nodes = new[] { "Gray", "CircleImage", "TextImage", "InfoImage", "TouchImage" }.Select(n => "FirstCampaign/" + n + ":Image").ToArray();
+		var prefab = TestApp.Prefab("prefab/activity_tutorial_ex", nodes);
 		prefab.transform.Find("FirstCampaign").gameObject.SetActive(false);
 		prefab.transform.Find("FirstCampaign/TouchImage").gameObject.SetActive(false);
 		prefab.AddComponent<TutorialManagerEx>();
@@ -84,8 +83,8 @@ public class Job20TutorialTests
 		UserManager.setViewerTutorialViewed(viewerTutorial);
 		UserManager.setTopTutorialViewed(topViewed);
 		Scene();
-		var nodes = new[] { "ImageBar:I", "top:B", "top/Button:B", "top/Image:I", "top/mov1:I", "top/mov2:I", "top/mov3:I" };
-		var prefab = J12.Prefab("prefab/activity_tutorial", "", nodes);
+		var nodes = new[] { "ImageBar:Image", "top:Image,Button", "top/Button:Image,Button", "top/Image:Image", "top/mov1:Image", "top/mov2:Image", "top/mov3:Image" };
+		var prefab = TestApp.Prefab("prefab/activity_tutorial", nodes);
 		prefab.transform.Find("top").gameObject.SetActive(false);
 		prefab.AddComponent<ViewerActivity>();
 

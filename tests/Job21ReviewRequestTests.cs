@@ -22,22 +22,8 @@ public class Job21ReviewRequestTests
 
 	static void Launch()
 	{
-		J12.Scene();
-		var body = "Main Camera/Canvas/Top/SystemDialog/Border/Body/ScrollView/ScrollContent/Dialog3Button/Layout/";
-		TestApp.Add<SystemDialog>("Main Camera/Canvas/Top/SystemDialog");
-		TestApp.Add<LayoutElement>(body + "Title");
-		TestApp.Add<Text>(body + "Title/Text");
-		for (int i = 1; i <= 3; i++) {
-			TestApp.Add<Button>(body + "Button" + i);
-			TestApp.Add<Text>(body + "Button" + i + "/Image/Text");
-		}
-		foreach (var n in new[] { "", "Border", "Border/Body", "Border/Body/ScrollView/ScrollContent/Dialog3Button" })
-			TestApp.Add<RectTransform>(("Main Camera/Canvas/Top/SystemDialog/" + n).TrimEnd('/'));
-		var menu = TestApp.Node("Main Camera/Canvas/Top/activity_sidemenu");   // the closed side menu (asleep)
-		menu.SetActive(false);
-		menu.AddComponent<SideMenuFragment>();
-		TestApp.Add<ScrollRectExt>("Main Camera/Canvas/Top/SystemDialog/Border/Body/ScrollView");
-		Dialog().gameObject.SetActive(false);
+		Scene.Build();
+		TestApp.User();
 		TestApp.Add<ReviewRequester>("System");
 	}
 

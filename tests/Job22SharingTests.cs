@@ -15,9 +15,9 @@ public class Job22SharingTests
 	static string ModalOk()
 	{
 		Assert.True(TestApp.Run(() => PurchaseStage.Shown("DialogOk") != null, 120), "no modal dialog");
-		string text = PurchaseStage.Text(PurchaseStage.Modal, "DialogOk/Text");
+		string text = TestApp.Text(PurchaseStage.Modal, "DialogOk/Text");
 		ModalDialog.Hide();
-		LoungeStage.Wait(0.5f);
+		TestApp.Wait(0.5f);
 		return text;
 	}
 
@@ -37,22 +37,22 @@ public class Job22SharingTests
 		Assert.False(Share(last, "Mail").gameObject.activeSelf);
 
 		// Twitter as it is: not available, nothing posted to `share`
-		LoungeStage.Tap(Share(last, "Twitter"));
+		TestApp.Tap(Share(last, "Twitter"));
 		Assert.Equal("Twitter 銀河の剣士を読みました ", SocialWorker.Posts.Single());
 		Assert.Equal("Twitterのアカウントが設定画面で登録されていません", ModalOk());
 		Assert.Equal(0, Hits("012_dokuryo_share_pget"));
 
 		// shared: `share` gives 5 points, shown on the viewer; the buttons then offer LINE and mail too
 		SocialWorker.AllowNextPost();
-		LoungeStage.Tap(Share(last, "Twitter"));
+		TestApp.Tap(Share(last, "Twitter"));
 		Assert.True(TestApp.Run(() => ViewerStage.Viewer.Find("view_privilegepoint") != null, 300), "no points shown");
-		Assert.Equal("+5ポイント獲得しました", PurchaseStage.Text(ViewerStage.Viewer, "view_privilegepoint/Label"));
+		Assert.Equal("+5ポイント獲得しました", TestApp.Text(ViewerStage.Viewer, "view_privilegepoint/Label"));
 		Assert.True(TestApp.Run(() => Share(last, "Line").gameObject.activeSelf && Share(last, "Mail").gameObject.activeSelf, 300), "LINE and mail not offered");
 		Assert.Equal(1, Hits("012_dokuryo_share_pget"));
 
 		// a second share of the same episode earns nothing more
 		SocialWorker.AllowNextPost();
-		LoungeStage.Tap(Share(last, "Twitter"));
+		TestApp.Tap(Share(last, "Twitter"));
 		Assert.True(TestApp.Run(() => Hits("012_dokuryo_share") == 1, 300), "second share not posted");
 		Assert.Equal(1, Hits("012_dokuryo_share_pget"));
 	}
@@ -69,14 +69,14 @@ public class Job22SharingTests
 		var last = ViewerStage.ToLastPage();
 		foreach (var b in new[] { "Line", "Mail" }) Share(last, b).gameObject.SetActive(true);
 
-		LoungeStage.Tap(Share(last, "Line"));
+		TestApp.Tap(Share(last, "Line"));
 		Assert.Equal("LINEアプリケーションがインストールされていません", ModalOk());
-		LoungeStage.Tap(Share(last, "Mail"));
+		TestApp.Tap(Share(last, "Mail"));
 		Assert.Equal("メールアカウントが設定画面で登録されていません", ModalOk());
 		Assert.Equal(new[] { "Line 放課後ベーカリーを読みました ", "Mail 放課後ベーカリーを読みました" }, SocialWorker.Posts);
 
 		// Facebook: nobody is signed in, so it asks to sign in and shares nothing
-		LoungeStage.Tap(Share(last, "Facebook"));
+		TestApp.Tap(Share(last, "Facebook"));
 		Assert.Equal("LogInWithReadPermissions public_profile,email,user_friends", FB.Calls.Last());
 		Assert.DoesNotContain(FB.Calls, c => c.StartsWith("ShareLink"));
 		Assert.Null(ViewerStage.Viewer.Find("view_privilegepoint"));

@@ -13,7 +13,7 @@ public class Job23AdsAnalyticsTests
 	static TestApp Start()
 	{
 		var app = new TestApp();
-		MainScene.Build();
+		Scene.Build();
 		UserManager.setUserID(1);
 		UserManager.setHashKey("demo-hash-key");
 		Noah.Calls.Clear();
@@ -48,7 +48,7 @@ public class Job23AdsAnalyticsTests
 		EngineHost.Pause(true);
 		EngineHost.Pause(false);
 		Assert.Equal(new[] { "CloseBanner", "Suspend", "Resume", "SetSSLConnectFlag True", "Connect YOUR_NOAH_APP_ID" }, Noah.Calls.Skip(9));
-		Assert.Empty(MainScene.Errors);
+		Assert.Empty(TestApp.Errors);
 	}
 
 	[Fact]

@@ -10,7 +10,7 @@ public class Job24ImagesCacheTests
 {
 	static RawImage Image(string name, float y = 300)
 	{
-		var go = MainScene.Node("/Main Camera/Canvas/Top/" + name);
+		var go = TestApp.Node("/Main Camera/Canvas/Top/" + name);
 		go.GetComponent<RectTransform>().anchoredPosition = new Vector2(300, y);
 		return go.AddComponent<RawImage>();
 	}
@@ -21,7 +21,7 @@ public class Job24ImagesCacheTests
 	public void ImageLoadsThroughQueueThenCacheAndIsFreed()
 	{
 		using var app = new TestApp();
-		MainScene.Build();
+		Scene.Build();
 		string url = NewUrl(), file = FileCacheUtil.EncodePath(url);
 		var raw = Image("Cover");
 		ulong id = TextureManager.Load(ref raw, url, -1, -1, true, new Vector2(120, 80));
@@ -53,7 +53,7 @@ public class Job24ImagesCacheTests
 	public void CachedFilePastFifteenDaysIsFetchedAgain(int days, bool fetched)
 	{
 		using var app = new TestApp();
-		MainScene.Build();
+		Scene.Build();
 		string url = NewUrl(), file = FileCacheUtil.EncodePath(url);
 		FileCacheUtil.Save(url, File.ReadAllBytes(CachedPng()));
 		var old = DateTime.Now.AddDays(-days);
@@ -75,7 +75,7 @@ public class Job24ImagesCacheTests
 	public void ImageOffScreenWaitsAndLeavingTheScreenFreesIt()
 	{
 		using var app = new TestApp();
-		MainScene.Build();
+		Scene.Build();
 		var raw = Image("Cover", -5000);
 		TextureManager.Load(ref raw, NewUrl());
 		for (int i = 0; i < 30; i++) EngineHost.Step();

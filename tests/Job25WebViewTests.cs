@@ -15,7 +15,7 @@ public class Job25WebViewTests
 	static TestApp Start()
 	{
 		var app = new TestApp();
-		MainScene.Build();
+		Scene.Build();
 		UserManager.setUserID(1);
 		UserManager.setHashKey("demo-hash-key");
 		return app;
@@ -65,7 +65,7 @@ public class Job25WebViewTests
 
 		PurchasePage.Find("WebViewPage/CloseButton").GetComponent<Button>().onClick.Invoke();
 		Assert.Null(PurchasePage);
-		Assert.Empty(MainScene.Errors);
+		Assert.Empty(TestApp.Errors);
 	}
 
 	[Fact]
@@ -104,20 +104,20 @@ public class Job25WebViewTests
 	static GameObject MainActivityPage(bool hangs)
 	{
 		const string root = "/Main Camera/Canvas/Top/activity_main";
-		var canvas = MainScene.Node("/Main Camera/Canvas");
+		var canvas = TestApp.Node("/Main Camera/Canvas");
 		if (canvas.GetComponent<CanvasScaler>() == null) canvas.AddComponent<CanvasScaler>();
 		if (canvas.GetComponent<CanvasScalerController>() == null) canvas.AddComponent<CanvasScalerController>();
-		var main = MainScene.Node(root);
+		var main = TestApp.Node(root);
 		main.SetActive(false);
 		foreach (string n in new[] { "Panel/toolbar", "Panel/tab/TabL", "Panel/tab/TabR", "WebViewPage/Header" })
-			MainScene.Node(root + "/" + n);
+			TestApp.Node(root + "/" + n);
 		foreach (string n in new[] { "Panel/tabs_weekly", "Panel/tabs_monthly", "WebViewPage/Footer/BackButton", "WebViewPage/Footer/ForwardButton" })
-			MainScene.Node(root + "/" + n).AddComponent<Image>();
-		foreach (string n in new[] { "BackButton", "ForwardButton" }) MainScene.Node(root + "/WebViewPage/Footer/" + n).AddComponent<Button>();
-		MainScene.Node(root + "/WebViewPage/CaptionText").AddComponent<Text>();
-		var view = MainScene.Node(root + "/WebViewPage/WebViewObject");
+			TestApp.Node(root + "/" + n).AddComponent<Image>();
+		foreach (string n in new[] { "BackButton", "ForwardButton" }) TestApp.Node(root + "/WebViewPage/Footer/" + n).AddComponent<Button>();
+		TestApp.Node(root + "/WebViewPage/CaptionText").AddComponent<Text>();
+		var view = TestApp.Node(root + "/WebViewPage/WebViewObject");
 		if (hangs) view.AddComponent<WebViewObject>().NeverFinishes = true;
-		MainScene.Node(root + "/WebViewPage").SetActive(false);
+		TestApp.Node(root + "/WebViewPage").SetActive(false);
 		main.AddComponent<MainActivity>().enabled = false;
 		main.SetActive(true);
 		return main;
@@ -138,6 +138,6 @@ public class Job25WebViewTests
 		Assert.Equal(!hangs, View(main.transform).Visible);
 		Assert.Equal(!hangs, MainActivity.m_ShowWebView);
 		Assert.False(ModalLoadingSign.m_IsShow);
-		Assert.Empty(MainScene.Errors);
+		Assert.Empty(TestApp.Errors);
 	}
 }

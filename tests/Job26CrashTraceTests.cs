@@ -15,7 +15,7 @@ public class Job26CrashTraceTests
 	static TestApp Start(int userId)
 	{
 		var app = new TestApp();
-		MainScene.Build();
+		Scene.Build();
 		UserManager.setUserID(userId);
 		UserManager.setHashKey("demo-hash-key");
 		EngineHost.Step();
@@ -33,6 +33,7 @@ public class Job26CrashTraceTests
 		TestApp.Add<Faulty>("Broken");
 		EngineHost.Step();
 		Assert.True(EngineHost.QuitRequested);
+		UnityEngine.Object.DestroyImmediate(GameObject.Find("Broken"));   // the app has quit: the broken part runs no more
 		Assert.True(Posted(app));
 		string log = Decoded(app.Api.Logs.Single());
 		Assert.StartsWith("log/trace user=1 trace_data=[Exception Error]\nException, InvalidOperationException: broken cell, ", log);
