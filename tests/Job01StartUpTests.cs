@@ -1,6 +1,7 @@
 // Job 1, start-up: SplashActivity from the step after its genuine check (Application.genuine stays false, so
 // Start itself quits): user registration or hash key update, user info, version, GCM id, launchMain, and a
 // deep link that came in during the splash, on the API stand-in.
+using System;
 using System.Collections;
 using System.Reflection;
 using UnityEngine;
@@ -83,4 +84,43 @@ public class Job01StartUpTests
 		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), TestApp.Log);
 		Assert.True(UserManager.getUserID() > 1000);
 	}
+
+	// The version step: the API stand-in answers by the app's version (UNITY_APP_VERSION, sent with every request)
+	// against its latest 1.0.0 and required 0.9.0.
+	static void AsVersion(string version, Action test)
+	{
+		Environment.SetEnvironmentVariable("UNITY_APP_VERSION", version);
+		try { test(); } finally { Environment.SetEnvironmentVariable("UNITY_APP_VERSION", null); }
+	}
+
+	[Theory]
+	[InlineData("ButtonYes", 1)]
+	[InlineData("ButtonNo", 0)]
+	public void SuggestedUpdateAsksOnceAndStartUpGoesOn(string button, int urls) => AsVersion("0.9.5", () => {
+		using var app = new TestApp();
+		TestApp.User();
+		Begin(Splash());
+		Assert.Equal("新しいバージョンがあります。\n\nアップデートしますか？", TestApp.Await("Confirm", "新しいバージョン"));
+		Assert.False(SplashActivity.isSplashEnd);
+		TestApp.Press(button);
+		Assert.Equal(urls, Application.OpenedUrls.Count);
+		if (urls > 0) Assert.Equal(app.Api.BaseUrl + "/store", Application.OpenedUrls[0]);
+		Assert.True(TestApp.Run(() => SplashActivity.isSplashEnd, 600), TestApp.Log);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
+	});
+
+	[Fact]
+	public void RequiredUpdateOpensTheStoreAndDoesNotGoOn() => AsVersion("0.8.2", () => {
+		using var app = new TestApp();
+		TestApp.User();
+		Begin(Splash());
+		Assert.Equal("新しいバージョンがあります。\n\nアップデートしてください。", TestApp.Await("Ok", "新しいバージョン"));
+		TestApp.Press("Button");
+		Assert.Equal(new[] { app.Api.BaseUrl + "/store" }, Application.OpenedUrls);
+		TestApp.Await("Ok", "新しいバージョン");				// back again: the app can't be used until it is updated
+		TestApp.Wait(2f);
+		Assert.False(SplashActivity.isSplashEnd);
+		Assert.Null(GameObject.Find("/Main Camera/Canvas/Top/activity_main"));
+	});
 }

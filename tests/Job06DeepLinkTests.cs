@@ -1,6 +1,8 @@
 // Job 6, deep links and navigation: LinkManager.onOpenURL / launchActivity (magazinepocket:// URLs to scenes and
 // parameters), the scene stack and the back key (through GaltaZa), other schemes, a malformed query.
-// The target activities are plain prefabs here: each activity's own work is its own job's test.
+// The target activities are plain prefabs here (each activity's own work is its own job's test), but for the forms
+// whose parameters the target reads: magazine, event (the main screen), setting/* (Settings), viewer.
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -99,5 +101,90 @@ public class Job06DeepLinkTests
 		Assert.Equal(LinkManager.Scene.LOUNGE_EVENT, LinkManager.instance.getNowScene());
 		Assert.Equal(8, LinkManager.instance.getParam("event_id"));
 		Assert.Equal("", UserManager.getUrlScheme());
+	}
+
+	// The main screen loaded as the splash hands over (Job03's MainScreen), URL schemes taken.
+	static MainActivity AtMainScreen()
+	{
+		MainScreen.Build();
+		TestApp.User();
+		var main = MainScreen.Open();
+		SplashActivity.isEnableUrlScheme = true;
+		return main;
+	}
+
+	// magazine: the main screen reloads on the issue given by id (its type found from magazine/all) or by type and id.
+	[Theory]
+	[InlineData("magazinepocket://magazine?magazine_id=201", "tabs_monthly", "check_201_3")]
+	[InlineData("magazinepocket://magazine?magazine_type=1&magazine_id=101", "tabs_weekly", "check_101_10")]
+	public void MagazineLinkShowsThatIssue(string url, string tab, string issue)
+	{
+		using var app = new TestApp();
+		var main = AtMainScreen();
+		LinkManager.instance.onOpenURL(url);
+		TestApp.Wait(0.2f);
+		Assert.True(TestApp.Run(() => MainScreen.Loaded(main), 600), TestApp.Log);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
+		Assert.True(main.transform.Find("Panel/" + tab).gameObject.activeSelf);
+		Assert.Equal(issue, MainScreen.Selected(main, tab));
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
+	}
+
+	// event: the main screen reloads, then the event's url (event API) opens in its web view.
+	[Fact]
+	public void EventLinkOpensTheEventPage()
+	{
+		using var app = new TestApp();
+		var main = AtMainScreen();
+		TestApp.Tree(main.gameObject, "WebViewPage/Header", "WebViewPage/Footer/BackButton:Button,Image", "WebViewPage/Footer/ForwardButton:Button,Image",
+			"WebViewPage/CaptionText:Text");
+		LinkManager.instance.onOpenURL("magazinepocket://event?event_id=1");
+		Assert.Equal(LinkManager.Scene.EVENT, LinkManager.instance.getNowScene());
+		Assert.True(TestApp.Run(() => main.GetComponentInChildren<WebViewObject>()?.LoadedUrls.Count > 0, 600), TestApp.Log);
+		Assert.Equal(new[] { "https://example.invalid/event/1" }, main.GetComponentInChildren<WebViewObject>().LoadedUrls);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
+	}
+
+	// setting/*: from the magazine top the side menu opens, then Settings on the page of the link (a notice by its id).
+	[Theory]
+	[InlineData("magazinepocket://setting", LinkManager.Scene.SETTING, "TopPage", null)]
+	[InlineData("magazinepocket://setting/push_notification", LinkManager.Scene.SETTING_PUSH_NOTIFICATION, "PushNotificationPage", null)]
+	[InlineData("magazinepocket://setting/notice?notice_id=2", LinkManager.Scene.SETTING_NOTICE, "NotifyInfo", "メンテナンスのお知らせ")]
+	public void SettingLinkOpensSettingsOnItsPage(string url, LinkManager.Scene scene, string page, string title)
+	{
+		using var app = new TestApp();
+		AtMagazineTop();
+		Job05SideMenuTests.Prefabs();
+		TestApp.User();
+		LinkManager.instance.onOpenURL(url);
+		Assert.Equal(scene, LinkManager.instance.getNowScene());
+		Settings settings = null;
+		string Pages() => string.Join(",", settings.transform.Find("Mask").Cast<Transform>().Where(t => t.gameObject.activeSelf && t.Find("ScrollView") != null).Select(t => t.name));
+		Assert.True(TestApp.Run(() => (settings = GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset/Settings")?.GetComponent<Settings>()) != null && Job19SettingsTests.Idle(settings) && Pages() == page, 900),
+			(settings == null ? "no settings" : Pages()) + TestApp.Log);
+		if (title != null) Assert.Equal(title, TestApp.Text(settings.transform, "Mask/NotifyInfo/ScrollView/Content/InfoTitleText"));
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
+	}
+
+	// viewer: LaunchViewer with the ids of the query (the demo user has bought 1102; 1101 is free).
+	[Theory]
+	[InlineData("magazinepocket://viewer?magazine_id=102&episode_id=1102", 102, 1102, 4)]
+	[InlineData("magazinepocket://viewer?episode_id=1101", 101, 1101, 5)]
+	public void ViewerLinkOpensTheEpisode(string url, int magazine, int episode, int pages)
+	{
+		using var app = new TestApp();
+		PurchaseStage.Build(1);
+		ViewerStage.Build();
+		TestApp.User();
+		TestApp.Tree(TestApp.Node("Main Camera/Canvas/Top/activity_main"), ":Canvas", "Panel/toolbar", "Panel/tab/TabL", "Panel/tab/TabR", "Panel/tabs_weekly:Image",
+			"Panel/tabs_monthly:Image", "WebViewPage/WebViewObject").AddComponent<MainActivity>().enabled = false;	// the main screen idle (job 3's)
+		SplashActivity.isEnableUrlScheme = true;
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE, _IsIgnoreTutorial: true);
+		LinkManager.instance.onOpenURL(url);
+		Assert.True(TestApp.Run(() => ViewerStage.Page() == 0 && ViewerStage.Idle(), 900), "the viewer did not open\n" + TestApp.Log);
+		Assert.Equal(LinkManager.Scene.VIEWER, LinkManager.instance.getNowScene());
+		Assert.Equal((magazine, episode, 0), ViewerStage.Bookmark());
+		Assert.Equal(pages, ViewerStage.Pages());
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 }

@@ -164,4 +164,25 @@ public class Job20TutorialOverlayTests
 		Assert.NotNull(GameObject.Find("TotorialCarousel"));
 		Assert.False(UserManager.getTutorialViewed());
 	}
+
+	// "Login" on the first run: the tutorial is marked seen, the link opens the side menu (whose waking builds the settings)
+	// and the settings slide to their login page.
+	[Fact]
+	public void FirstPageLoginEndsOnTheSettingsLoginPage()
+	{
+		using var app = new TestApp();
+		var page = FirstPage();
+		global::Scene.IdleMainActivity();
+		Job05SideMenuTests.Prefabs();
+		LinkManager.instance.execActivity(LinkManager.Scene.MAGAZINE);
+		TestApp.Wait(0.5f);
+		page.LoginButton();
+		Assert.True(UserManager.getTutorialViewed());
+		var settings = GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset/Settings");
+		Assert.True(TestApp.Run(() => settings.transform.Find("Mask/RegistrationLogin").gameObject.activeSelf && !settings.transform.Find("Mask/RegistrationPage").gameObject.activeSelf, 600), TestApp.Log);
+		Assert.Equal(0f, settings.transform.Find("Mask/RegistrationLogin").GetComponent<RectTransform>().anchoredPosition.x);
+		Assert.Null(GameObject.Find("TotorialCarousel"));
+		Assert.Equal(LinkManager.Scene.SETTING_LOGIN, LinkManager.instance.getNowScene());
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
+	}
 }

@@ -27,8 +27,11 @@ public class Job21ReviewRequestTests
 		TestApp.Add<ReviewRequester>("System");
 	}
 
-	[Fact]
-	public void AskedOnTheThirdDayAndNotAgainOnceAnswered()
+	// "Write a review now" (1) also opens the store page through LinkManager; "don't show again" (3) only answers.
+	[Theory]
+	[InlineData(1)]
+	[InlineData(3)]
+	public void AskedOnTheThirdDayAndNotAgainOnceAnswered(int button)
 	{
 		using var app = new TestApp();
 		Saved(DateTime.Today.AddDays(-1).AddHours(12), 2, 1);
@@ -38,8 +41,12 @@ public class Job21ReviewRequestTests
 		Assert.Contains("レビューのお願い", Dialog().Find("Layout/Title/Text").GetComponent<Text>().text);
 		Assert.Equal("今後表示しない", Dialog().Find("Layout/Button3/Image/Text").GetComponent<Text>().text);
 
-		Dialog().Find("Layout/Button3").GetComponent<Button>().onClick.Invoke();
-		Assert.True(TestApp.Run(() => app.Api.Logs.Any(l => l.StartsWith("log/review") && l.Contains("button=3")), 600));
+		Assert.Equal("今すぐレビューを書く", Dialog().Find("Layout/Button1/Image/Text").GetComponent<Text>().text);
+
+		Dialog().Find("Layout/Button" + button).GetComponent<Button>().onClick.Invoke();
+		Assert.True(TestApp.Run(() => app.Api.Logs.Any(l => l.StartsWith("log/review") && l.Contains("button=" + button)), 600));
+		Assert.Equal(button == 1 ? new[] { "https://play.google.com/store/apps/details?id=YOUR_APP_ID" } : new string[0], Application.OpenedUrls);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 		Assert.True(UserManager.getReviewRequesterReviewed());
 		Assert.False(ReviewRequester.shouldRequestReview());
 	}

@@ -1,5 +1,6 @@
 // Job 25 (web views): PurchaseWebview, opened by ModalDialog, loads the URL NetworkRequest.GenerateWebviewUrl signs;
 // the main screen's web page (an `event` link through LinkManager into MainActivity.ShowWebView) loads the event's URL;
+// the lounge's (a lounge/event link into Lounge.ShowWebView) loads it with WebviewMessageManager.WebviewLink's query;
 // a page that does not finish within the code's 20 seconds is given up. Test-made prefabs stand for the scene's objects.
 using System;
 using System.Linq;
@@ -23,22 +24,8 @@ public class Job25WebViewTests
 
 	static void PurchaseWebPrefab(bool hangs)
 	{
-		var holder = new GameObject("Prefabs");
-		holder.SetActive(false);
-		var p = new GameObject("activity_purchaseweb", typeof(RectTransform));
-		p.transform.SetParent(holder.transform, false);
-		foreach (string n in new[] { "CloseButton", "CaptionText", "WebViewObject" }) {
-			var go = new GameObject(n, typeof(RectTransform));
-			go.transform.SetParent(p.transform, false);
-		}
-		var page = new GameObject("WebViewPage", typeof(RectTransform));
-		page.transform.SetParent(p.transform, false);
-		foreach (Transform t in p.transform.Cast<Transform>().Where(t => t.name != "WebViewPage").ToArray()) t.SetParent(page.transform, false);
-		page.transform.Find("CloseButton").gameObject.AddComponent<Button>();
-		page.transform.Find("CaptionText").gameObject.AddComponent<Text>();
-		if (hangs) page.transform.Find("WebViewObject").gameObject.AddComponent<WebViewObject>().NeverFinishes = true;
-		p.AddComponent<PurchaseWebview>();
-		Resources.Register("prefab/activity_purchaseweb", p);
+		var p = TestApp.Prefab("prefab/activity_purchaseweb", "WebViewPage/CloseButton:Button", "WebViewPage/CaptionText:Text", "WebViewPage/WebViewObject", ":PurchaseWebview");
+		if (hangs) p.transform.Find("WebViewPage/WebViewObject").gameObject.AddComponent<WebViewObject>().NeverFinishes = true;
 	}
 
 	static Transform PurchasePage => Constant.Static.RtrsCanvasTop.Find("activity_purchaseweb");
@@ -103,21 +90,10 @@ public class Job25WebViewTests
 	/// disabled, so its Start (the magazine screen, job 3) does not run.</summary>
 	static GameObject MainActivityPage(bool hangs)
 	{
-		const string root = "/Main Camera/Canvas/Top/activity_main";
-		var canvas = TestApp.Node("/Main Camera/Canvas");
-		if (canvas.GetComponent<CanvasScaler>() == null) canvas.AddComponent<CanvasScaler>();
-		if (canvas.GetComponent<CanvasScalerController>() == null) canvas.AddComponent<CanvasScalerController>();
-		var main = TestApp.Node(root);
-		main.SetActive(false);
-		foreach (string n in new[] { "Panel/toolbar", "Panel/tab/TabL", "Panel/tab/TabR", "WebViewPage/Header" })
-			TestApp.Node(root + "/" + n);
-		foreach (string n in new[] { "Panel/tabs_weekly", "Panel/tabs_monthly", "WebViewPage/Footer/BackButton", "WebViewPage/Footer/ForwardButton" })
-			TestApp.Node(root + "/" + n).AddComponent<Image>();
-		foreach (string n in new[] { "BackButton", "ForwardButton" }) TestApp.Node(root + "/WebViewPage/Footer/" + n).AddComponent<Button>();
-		TestApp.Node(root + "/WebViewPage/CaptionText").AddComponent<Text>();
-		var view = TestApp.Node(root + "/WebViewPage/WebViewObject");
-		if (hangs) view.AddComponent<WebViewObject>().NeverFinishes = true;
-		TestApp.Node(root + "/WebViewPage").SetActive(false);
+		var main = TestApp.Tree(TestApp.Node("Main Camera/Canvas/Top/activity_main"), "!", "Panel/toolbar", "Panel/tab/TabL", "Panel/tab/TabR",
+			"Panel/tabs_weekly:Image", "Panel/tabs_monthly:Image", "WebViewPage/Header", "WebViewPage/Footer/BackButton:Image,Button",
+			"WebViewPage/Footer/ForwardButton:Image,Button", "WebViewPage/CaptionText:Text", "WebViewPage/WebViewObject", "WebViewPage!");
+		if (hangs) main.transform.Find("WebViewPage/WebViewObject").gameObject.AddComponent<WebViewObject>().NeverFinishes = true;
 		main.AddComponent<MainActivity>().enabled = false;
 		main.SetActive(true);
 		return main;
@@ -138,6 +114,33 @@ public class Job25WebViewTests
 		Assert.Equal(!hangs, View(main.transform).Visible);
 		Assert.Equal(!hangs, MainActivity.m_ShowWebView);
 		Assert.False(ModalLoadingSign.m_IsShow);
+		Assert.Empty(TestApp.Errors);
+	}
+
+	// The lounge's event link (lounge/event answers flow 1 with a page): the page is loaded with the user's query
+	// (WebviewMessageManager.WebviewLink) and shown over the list; one that never finishes is given up 0.5 s + 20 s on.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void LoungeEventLinkOpensItsWebPageUnlessItNeverFinishes(bool hangs)
+	{
+		using var app = new TestApp();
+		Job17LoungeTests.LoungePrefabs();
+		TestApp.User();
+		var page = ((GameObject)Resources.Load("prefab/activity_Lounge")).transform.Find("WebViewPage");
+		page.gameObject.SetActive(false);   // hidden until a page is shown
+		if (hangs) page.Find("WebViewObject").gameObject.AddComponent<WebViewObject>().NeverFinishes = true;
+		LinkManager.instance.launchActivity("magazinepocket://lounge/event?event_id=3");
+		var lounge = Scene.Top("activity_Lounge");
+		Assert.True(TestApp.Run(() => View(lounge)?.LoadedUrls.Count > 0, 600), TestApp.Log);
+		Assert.Equal("https://example.invalid/event/3?user_id=1&platform=2&version=" + Uri.EscapeDataString(Util.getVersionName()), View(lounge).LoadedUrls.Single());
+		Wait(hangs ? 20f : 1f);
+		Assert.Equal(hangs, ModalLoadingSign.m_IsShow);
+		Wait(1f);
+		Assert.False(ModalLoadingSign.m_IsShow);
+		Assert.Equal(!hangs, lounge.Find("WebViewPage").gameObject.activeSelf);
+		Assert.Equal(!hangs, View(lounge).Visible);
+		Assert.Equal(hangs, lounge.Find("Container/ScrollView").gameObject.activeSelf);
 		Assert.Empty(TestApp.Errors);
 	}
 }

@@ -124,7 +124,12 @@ namespace ApiServerStandIn
 		void RegisterUsers()
 		{
 			Get("qa", r => new JsonObject { ["is_qa_mode"] = 0 });
-			Get("version", r => Clone(catalog["version"]));
+			Get("version", r => {	// the app's version (sent with every request) against the latest and the least it may be
+				var v = catalog["version"];
+				Version.TryParse(r["version"], out var app);
+				int type = app < Version.Parse(S(v, "required")) ? 2 : app < Version.Parse(S(v, "latest")) ? 1 : 0;
+				return new JsonObject { ["type"] = type, ["version"] = S(v, "latest"), ["url"] = S(v, "url") };
+			});
 			Post("user/register", r => {
 				var u = new User { Id = ++nextUserId, Uuid = r["uuid"], HashKey = NewHashKey(), Device = r["device"], Platform = r.Int("platform") };
 				users[u.Id] = u;

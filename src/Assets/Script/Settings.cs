@@ -423,6 +423,7 @@ public partial class Settings : MonoBehaviour {
     // 署名付きリンクによってユーザー登録画面へ遷移
     if (LinkManager.instance.getScene() == LinkManager.Scene.SETTING_LOGIN)
     {
+      while (LinkManager.IsDoubleClickCheck()) { yield return null; }
       m_Transition = false;
       PushButton(803);
     }
