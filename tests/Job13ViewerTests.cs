@@ -36,7 +36,7 @@ public class Job13ViewerTests
 		Assert.NotNull(last.Find("view_community_button"));
 
 		// back to a page, then close: the bookmark is dropped
-		ViewerStage.Viewer.GetComponent<ViewerActivity>().prevPage();
+		ViewerStage.Carousel.JumpToPageIndex(ViewerStage.Page() - 1);
 		Assert.True(TestApp.Run(() => ViewerStage.Page() == 2, 300));
 		TestApp.Tap(ViewerStage.Viewer.Find("Menu/ButtonBack"));
 		Assert.True(TestApp.Run(() => ViewerStage.Viewer == null, 300), "the viewer did not close");

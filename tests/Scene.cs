@@ -153,7 +153,7 @@ public static class ViewerStage
 	}
 
 	public static Transform Viewer => Constant.Static.RtrsCanvasTop.Find("activity_viewer");
-	static Carousel Carousel => Viewer?.Find("MagazineCarousel").GetComponent<Carousel>();
+	public static Carousel Carousel => Viewer?.Find("MagazineCarousel").GetComponent<Carousel>();
 
 	/// <summary>The page shown (the last page after the episode's pages), or -1 while nothing is loaded.</summary>
 	public static int Page() => Carousel == null || Carousel.getObjectCount() == 0 ? -1 : Carousel.m_SelectedIndex;
@@ -184,8 +184,7 @@ public static class ViewerStage
 	/// <summary>Goes to the last page and waits for viewer/finish.</summary>
 	public static Transform ToLastPage()
 	{
-		var viewer = Viewer.GetComponent<ViewerActivity>();
-		while (Page() < Pages() - 1) { int p = Page(); viewer.nextPage(); Assert.True(Run(() => Page() == p + 1, 300), "no page turn"); }
+		while (Page() < Pages() - 1) { int p = Page(); Carousel.JumpToPageIndex(p + 1); Assert.True(Run(() => Page() == p + 1, 300), "no page turn"); }
 		Assert.True(Run(() => LastPage() != null && LastPage().gameObject.activeInHierarchy, 600), "no last page");
 		return LastPage();
 	}

@@ -73,7 +73,7 @@ namespace ApiServerStandIn
 							["v2_thumbnail_image_url"] = e["start_time"] == null ? Img("thumb_" + I(t, "id")) : "", ["v2_greyscale_thumbnail_image_url"] = Img("thumb_grey_" + I(t, "id")) } };
 				})),
 				["events"] = Arr((m["events"]?.AsArray() ?? new JsonArray()).Select((id, k) => {
-					var ev = events.First(x => I(x, "id") == (int)id);
+					var ev = Event((int)id);
 					return new JsonObject { ["id"] = I(ev, "id"), ["index"] = k, ["image_url"] = Img("event_" + I(ev, "id")), ["url"] = S(ev, "url") };
 				})) })) });
 			Get("magazine/menu", r => new JsonObject {
@@ -82,7 +82,7 @@ namespace ApiServerStandIn
 					["unread_episode_number"] = EpsOfMag(m).Count(e => !r.User.Viewed.Contains(I(e, "id"))), ["badge"] = MagBadge(r.User, m),
 					["date_text"] = S(m, "release_date").Replace('-', '/') + "発売", ["belt"] = 0, ["payment_point"] = I(m, "point"), ["type"] = I(m, "type"),
 					["thumbnail_image_url"] = Img("cover_" + I(m, "id")), ["is_new"] = Newest(m) ? 1 : 0 })),
-				["trailer"] = Clone(catalog["trailer"]), ["button_manga_list"] = 1, ["ranking_name"] = "オススメ" });
+				["trailer"] = catalog["trailer"].DeepClone(), ["button_manga_list"] = 1, ["ranking_name"] = "オススメ" });
 			Get("magazine/list", r => new JsonObject { ["magazines"] = Arr(magazines.Select(MagBrief)) });
 			Get("magazine/image_list", r => {
 				var m = magazines.FirstOrDefault(x => EpsOfMag(x).Any(e => Available(r.User, e))) ?? magazines[0];
@@ -100,15 +100,11 @@ namespace ApiServerStandIn
 			});
 			Get("store/campaign", r => new JsonObject { ["titles"] = Arr(titles.Where(t => t["campaign"] != null).Select((t, i) => new JsonObject {
 				["id"] = I(t, "id"), ["index"] = i, ["badge"] = EpsOfTitle(I(t, "id")).All(e => Bought(r.User, e)) ? 3 : 1, ["name"] = S(t, "name"),
-				["image_url"] = Img("campaign_" + I(t, "id")), ["campaign"] = Clone(t["campaign"]) })) });
+				["image_url"] = Img("campaign_" + I(t, "id")), ["campaign"] = t["campaign"].DeepClone() })) });
 			Get("bookshelf/magazine", r => new JsonObject { ["magazines"] = Arr(magazines.Where(m => r.User.Magazines.Contains(I(m, "id"))).Select((m, i) => new JsonObject {
 				["id"] = I(m, "id"), ["type"] = I(m, "type"), ["index"] = i, ["year"] = I(m, "year"), ["issue"] = S(m, "issue"),
 				["unread_episode_number"] = EpsOfMag(m).Count(e => !r.User.Viewed.Contains(I(e, "id"))), ["image_url"] = Img("cover_" + I(m, "id")) })) });
-			Get("bookshelf/title", r => new JsonObject { ["titles"] = Arr(titles.Where(t => EpsOfTitle(I(t, "id")).Any(e => Bought(r.User, e))).Select((t, i) => {
-				var o = TitleItem(t, i);
-				o["unread_episode_number"] = EpsOfTitle(I(t, "id")).Count(e => Bought(r.User, e) && !r.User.Viewed.Contains(I(e, "id")));
-				return o;
-			})) });
+			Get("bookshelf/title", r => new JsonObject { ["titles"] = Arr(titles.Where(t => EpsOfTitle(I(t, "id")).Any(e => Bought(r.User, e))).Select(TitleItem)) });
 			Get("bookshelf/episode", r => {
 				var t = Title(r.Int("title_id"));
 				return new JsonObject { ["episodes"] = Arr(EpsOfTitle(I(t, "id")).Where(e => Bought(r.User, e)).Select(e => StoreEp(r.User, e))),
@@ -221,7 +217,7 @@ namespace ApiServerStandIn
 				if (r.User.Magazines.Contains(I(m, "id"))) throw new ApiError(409, "購入済みです", "この雑誌はすでに購入しています");
 				Spend(r.User, I(m, "point"), MagName(I(m, "type")) + " " + I(m, "year") + "年" + S(m, "issue") + "号");
 				r.User.Magazines.Add(I(m, "id"));
-				return Points(r.User);
+				return null;
 			});
 		}
 

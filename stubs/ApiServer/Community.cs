@@ -11,7 +11,6 @@ namespace ApiServerStandIn
 	{
 		List<JsonObject> comments;
 		readonly List<JsonObject> reports = new List<JsonObject>();
-		const string DateFormat = "yyyy-MM-dd HH:mm:ss";
 
 		JsonObject Community(int id) => communities.FirstOrDefault(c => I(c, "id") == id) ?? throw NotFound("コミュニティ");
 		JsonObject Comment(int id) => comments.FirstOrDefault(c => I(c, "id") == id) ?? throw NotFound("コメント");
@@ -114,14 +113,14 @@ namespace ApiServerStandIn
 			Post("lounge/privilege/point", r => {
 				var e = Event(r.Int("event_id"));
 				Claim(r.User, "lounge:" + I(e, "id"), I(e, "privilege_point"), S(e, "name"));
-				return Points(r.User);
+				return null;
 			});
 			Post("payment/point/event", r => {
 				var e = Event(r.Int("event_id"));
 				if (I(e, "point") == 0 || r.User.Events.Contains(I(e, "id"))) throw new ApiError(409, "交換済みです", "このイベントはすでに利用できます");
 				Spend(r.User, I(e, "point"), S(e, "name"));
 				r.User.Events.Add(I(e, "id"));
-				return Points(r.User);
+				return null;
 			});
 			Get("event", r => new JsonObject { ["url"] = S(Event(r.Int("event_id")), "url") });
 

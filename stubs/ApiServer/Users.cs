@@ -12,7 +12,7 @@ namespace ApiServerStandIn
 	public sealed class User
 	{
 		public int Id, Platform, Paid, Free, PushNotice = 1, PushVersion = 1;
-		public string Uuid = "", HashKey = "", Email = "", Device = "", Regid = "";
+		public string Uuid = "", Email = "", Device = "";
 		public bool LoggedIn, Subscriber;
 		public HashSet<int> Episodes = new HashSet<int>(), Magazines = new HashSet<int>(), Events = new HashSet<int>();
 		public HashSet<int> Viewed = new HashSet<int>(), Gained = new HashSet<int>(), Shared = new HashSet<int>(), NoticesRead = new HashSet<int>();
@@ -35,9 +35,9 @@ namespace ApiServerStandIn
 		static int I(JsonNode n, string key) => n?[key] == null ? 0 : (int)n[key];
 		static string S(JsonNode n, string key) => n?[key]?.ToString() ?? string.Empty;
 		static List<JsonObject> List(JsonNode n) => n.AsArray().Select(x => x.AsObject()).ToList();
-		static string Now() => DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+		const string DateFormat = "yyyy-MM-dd HH:mm:ss";
+		static string Now() => DateTime.Now.ToString(DateFormat);
 		static JsonArray Arr(IEnumerable<JsonNode> items) => new JsonArray(items.ToArray());
-		static JsonObject Clone(JsonNode n) => n.DeepClone().AsObject();
 		string Img(string name) => BaseUrl + "/img/" + name + ".png";
 
 		static ApiError NotFound(string what) => new ApiError(404, "データが見つかりません", what + "が見つかりませんでした");
@@ -57,7 +57,7 @@ namespace ApiServerStandIn
 			events = List(site["lounge_events"]);
 			foreach (var a in List(site["accounts"])) accounts[S(a, "email")] = S(a, "password");
 			foreach (var d in List(site["users"])) {
-				var u = new User { Id = I(d, "id"), Uuid = S(d, "uuid"), HashKey = S(d, "hash_key"), Paid = I(d, "paid_point"), Free = I(d, "free_point") };
+				var u = new User { Id = I(d, "id"), Uuid = S(d, "uuid"), Paid = I(d, "paid_point"), Free = I(d, "free_point") };
 				foreach (var e in d["episodes"].AsArray()) u.Episodes.Add((int)e);
 				foreach (var m in d["magazines"].AsArray()) u.Magazines.Add((int)m);
 				u.Profile["nickname"] = S(d, "nickname");
@@ -77,6 +77,7 @@ namespace ApiServerStandIn
 			return u;
 		}
 
+		/// <summary>A new hash key (hashes are not checked, so none is kept).</summary>
 		static string NewHashKey() => Guid.NewGuid().ToString("N");
 
 		static void AddPoints(User u, int points, bool paid, string name)
@@ -131,17 +132,15 @@ namespace ApiServerStandIn
 				return new JsonObject { ["type"] = type, ["version"] = S(v, "latest"), ["url"] = S(v, "url") };
 			});
 			Post("user/register", r => {
-				var u = new User { Id = ++nextUserId, Uuid = r["uuid"], HashKey = NewHashKey(), Device = r["device"], Platform = r.Int("platform") };
+				var u = new User { Id = ++nextUserId, Uuid = r["uuid"], Device = r["device"], Platform = r.Int("platform") };
 				users[u.Id] = u;
-				return new JsonObject { ["user_id"] = u.Id, ["hash_key"] = u.HashKey };
+				return new JsonObject { ["user_id"] = u.Id, ["hash_key"] = NewHashKey() };
 			});
 			Post("user/hash_key", r => {
-				var u = users.Values.FirstOrDefault(x => x.Id == r.Int("user_id") && x.Id > 0) ?? users.Values.FirstOrDefault(x => x.Uuid != "" && x.Uuid == r["uuid"]);
-				if (u == null) throw NotFound("ユーザー");
-				u.HashKey = NewHashKey();
-				return new JsonObject { ["hash_key"] = u.HashKey };
+				if (r.User.Id <= 0 && !users.Values.Any(x => x.Uuid != "" && x.Uuid == r["uuid"])) throw NotFound("ユーザー");
+				return new JsonObject { ["hash_key"] = NewHashKey() };
 			});
-			Post("user/regid", r => { r.User.Regid = r["regid"]; return new JsonObject(); });
+			Post("user/regid", r => null);
 			Get("user", r => new JsonObject {
 				["is_logged_in"] = r.User.LoggedIn ? 1 : 0, ["email"] = r.User.Email, ["is_subscriber"] = r.User.Subscriber ? 1 : 0,
 				["user_type"] = r.User.LoggedIn ? 1 : 0, ["gender"] = int.TryParse(r.User.Profile.GetValueOrDefault("sex"), out int g) ? g : 0 });
@@ -220,11 +219,11 @@ namespace ApiServerStandIn
 
 			// points, products and payments
 			Get("account/point", r => Points(r.User));
-			Get("point", r => new JsonObject { ["point_assets"] = Arr(List(site["point_assets"]).Select(Clone)) });
-			Get("point/extra", r => new JsonObject { ["sale"] = Clone(site["sale"]) });
-			Get("subscription", r => new JsonObject { ["subscription_assets"] = Arr(List(site["subscription_assets"]).Select(Clone)) });
+			Get("point", r => new JsonObject { ["point_assets"] = site["point_assets"].DeepClone() });
+			Get("point/extra", r => new JsonObject { ["sale"] = site["sale"].DeepClone() });
+			Get("subscription", r => new JsonObject { ["subscription_assets"] = site["subscription_assets"].DeepClone() });
 			Get("account/subscription", r => {
-				var o = new JsonObject { ["tier"] = Clone(site["subscription_assets"][0]["tier"]), ["image_url"] = S(catalog, "subscription_image") };
+				var o = new JsonObject { ["tier"] = site["subscription_assets"][0]["tier"].DeepClone(), ["image_url"] = S(catalog, "subscription_image") };
 				if (r.User.Subscriber) {
 					o["start_time"] = S(r.User.SubscriptionLog[0], "start_time");
 					o["finish_time"] = S(r.User.SubscriptionLog[0], "finish_time");
@@ -241,11 +240,11 @@ namespace ApiServerStandIn
 				var point = List(site["point_assets"]).FirstOrDefault(p => S(p, "product_id") == r["product_id"]);
 				var sub = List(site["subscription_assets"]).FirstOrDefault(p => S(p, "product_id") == r["product_id"]);
 				var product = point ?? sub ?? throw NotFound("商品");
-				u.PaymentLog.Insert(0, new JsonObject { ["date"] = Now(), ["name"] = S(product, "name"), ["tier"] = Clone(product["tier"]) });
+				u.PaymentLog.Insert(0, new JsonObject { ["date"] = Now(), ["name"] = S(product, "name"), ["tier"] = product["tier"].DeepClone() });
 				if (point != null) AddPoints(u, I(point, "point"), true, S(point, "name") + " 購入");
 				else {
 					u.Subscriber = true;
-					u.SubscriptionLog.Insert(0, new JsonObject { ["start_time"] = Now(), ["finish_time"] = DateTime.Now.AddMonths(I(sub, "term")).ToString("yyyy-MM-dd HH:mm:ss"), ["tier"] = Clone(sub["tier"]) });
+					u.SubscriptionLog.Insert(0, new JsonObject { ["start_time"] = Now(), ["finish_time"] = DateTime.Now.AddMonths(I(sub, "term")).ToString(DateFormat), ["tier"] = sub["tier"].DeepClone() });
 				}
 				return new JsonObject();
 			});
@@ -258,15 +257,15 @@ namespace ApiServerStandIn
 			Get("notice/topic", r => {
 				var n = notices.FirstOrDefault(x => I(x, "id") == r.Int("notice_id")) ?? throw NotFound("お知らせ");
 				r.User.NoticesRead.Add(I(n, "id"));
-				return new JsonObject { ["title"] = S(n, "title"), ["description"] = S(n, "description"), ["privilege"] = Clone(n["privilege"]) };
+				return new JsonObject { ["title"] = S(n, "title"), ["description"] = S(n, "description"), ["privilege"] = n["privilege"].DeepClone() };
 			});
 			Post("notice/topic/privilege/point", r => {
 				var n = notices.FirstOrDefault(x => I(x, "id") == r.Int("notice_id")) ?? throw NotFound("お知らせ");
 				Claim(r.User, "notice:" + I(n, "id"), I(n["privilege"], "type") == 1 ? I(n["privilege"], "amount") : 0, S(n, "title"));
-				return Points(r.User);
+				return null;
 			});
 			Get("help", r => new JsonObject { ["help_categories"] = site["help_categories"].DeepClone() });
-			Get("magazine/information", r => new JsonObject { ["information"] = Clone(catalog["information"]) });
+			Get("magazine/information", r => new JsonObject { ["information"] = catalog["information"].DeepClone() });
 		}
 	}
 }

@@ -73,7 +73,6 @@ namespace UnityEngine
 			return f(value, args);
 		}
 		public T Call<T>(string methodName, params object[] args) => (T)Answer(methodName, args);
-		public void Call(string methodName, params object[] args) => Answer(methodName, args);
 		public T CallStatic<T>(string methodName, params object[] args) => (T)Answer(methodName, args);
 		public void CallStatic(string methodName, params object[] args) => Answer(methodName, args);
 		public T Get<T>(string fieldName) => (T)Answer(fieldName, null);

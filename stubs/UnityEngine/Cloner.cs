@@ -63,7 +63,7 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 					var ft = f.FieldType;
-					if (f.GetValue(o) != null || !Serialized(ft) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft)) continue;
+					if (f.GetValue(o) != null || !Serialized(ft) || ft.IsValueType || typeof(Object).IsAssignableFrom(ft) || (ft.IsArray && ft.GetArrayRank() != 1)) continue;
 					if (ft == typeof(string)) f.SetValue(o, "");
 					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
 					else if (!ft.IsAbstract && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
@@ -89,21 +89,6 @@ namespace UnityEngine
 					f.SetValue(dst, CopyValue(f.GetValue(src), map));
 				}
 			}
-		}
-
-		// As Unity's serializer does for a new component: a null serialized field of a [Serializable] class, list,
-		// array or string type gets an empty value.
-		internal static void FillSerialized(object c)
-		{
-			for (var t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				{
-					var ft = f.FieldType;
-					if (f.IsInitOnly || (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
-					if (ft.IsValueType || ft.IsAbstract || (ft.IsArray && ft.GetArrayRank() != 1) || typeof(Object).IsAssignableFrom(ft) || !Serialized(ft) || f.GetValue(c) != null) continue;
-					if (ft.IsClass && !ft.IsArray && ft != typeof(string) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
-					f.SetValue(c, ft == typeof(string) ? "" : ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft, true));
-				}
 		}
 
 		static bool Serialized(Type t) =>

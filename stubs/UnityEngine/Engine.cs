@@ -52,7 +52,6 @@ namespace UnityEngine
 				foreach (var d in Subtree(c.gameObject)) yield return d;
 		}
 		internal static IEnumerable<GameObject> AllGameObjects() => roots.ToArray().SelectMany(Subtree);
-		internal static List<Transform> RootTransforms() => roots.Select(g => g.transform).ToList();
 		internal static List<MonoBehaviour> ActiveBehaviours() =>
 			AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>()).Where(m => m.enabled && m.awoken).ToList();
 
@@ -119,16 +118,18 @@ namespace UnityEngine
 			methods[(type, name, want)] = found;
 			return found;
 		}
-		internal static void Call(MonoBehaviour mb, string name, object arg = null)
+		// Calls the named method (any visibility) if the behaviour has one; a returned IEnumerator runs as a coroutine.
+		internal static bool Call(MonoBehaviour mb, string name, object arg = null)
 		{
 			var m = FindMethod(mb.GetType(), name, arg != null);
-			if (m == null) return;
+			if (m == null) return false;
 			try
 			{
 				var r = m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null);
 				if (r is IEnumerator e && mb.gameObject.activeInHierarchy) mb.StartCoroutine(e);
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+			return true;
 		}
 
 		internal static void Step(float dt)
@@ -166,7 +167,7 @@ namespace UnityEngine
 		public static int frameCount { get; internal set; }
 	}
 
-	public enum LogType { Error = 0, Assert = 1, Warning = 2, Log = 3, Exception = 4 }
+	public enum LogType { Error = 0, Warning = 2, Log = 3, Exception = 4 }
 
 	public static class Debug
 	{

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -25,15 +24,6 @@ namespace UnityEngine
 			if (enableCalled) { enableCalled = false; Engine.Call(this, "OnDisable"); }
 		}
 
-		internal bool CallByName(string methodName, object value)
-		{
-			var m = Engine.FindMethod(GetType(), methodName, value != null);
-			if (m == null) return false;
-			try { m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null); }
-			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-			return true;
-		}
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
@@ -47,29 +37,22 @@ namespace UnityEngine
 			c.Advance(false);
 			return c;
 		}
-		public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName)
 		{
-			var m = Engine.FindMethod(GetType(), methodName, value != null);
+			var m = Engine.FindMethod(GetType(), methodName, false);
 			if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-			var r = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new[] { value } : null);
-			var c = StartCoroutine(r);
-			if (c != null) c.methodName = methodName;
-			return c;
+			var r = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 1 ? new object[] { null } : null);
+			return StartCoroutine(r);
 		}
 		public void StopCoroutine(IEnumerator routine) { foreach (var c in Engine.coroutines) if (c.owner == this && c.root == routine) c.done = true; }
 		public void StopCoroutine(Coroutine routine) { if (routine != null && routine.owner == this) routine.done = true; }
-		public void StopCoroutine(string methodName) { foreach (var c in Engine.coroutines) if (c.owner == this && c.methodName == methodName) c.done = true; }
 		public void StopAllCoroutines() { foreach (var c in Engine.coroutines) if (c.owner == this) c.done = true; }
 	}
 
-	public class YieldInstruction { }
-
-	public sealed class Coroutine : YieldInstruction
+	public sealed class Coroutine
 	{
 		internal readonly MonoBehaviour owner;
 		internal readonly IEnumerator root;
-		internal string methodName;
 		internal bool done;
 		Coroutine waiter;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
@@ -85,7 +68,6 @@ namespace UnityEngine
 				case WaitForSeconds _: return Time.time < waitUntil;
 				case CustomYieldInstruction y: return y.keepWaiting;
 				case Coroutine c: return !c.done;
-				case AsyncOperation a: return !a.isDone;
 				default: return Time.frameCount <= waitFrame;
 			}
 		}
@@ -125,19 +107,16 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
-	public sealed class WaitForEndOfFrame : YieldInstruction { }
+	public sealed class WaitForEndOfFrame { }
 
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-		public object Current => null;
-		public bool MoveNext() => keepWaiting;
-		public void Reset() { }
 	}
 	public sealed class WaitUntil : CustomYieldInstruction
 	{
@@ -151,8 +130,6 @@ namespace UnityEngine
 		public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
 		public override bool keepWaiting => predicate();
 	}
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get; internal set; } = true;
-	}
+	// What Resources.UnloadUnusedAssets returns (the scripts don't wait on it).
+	public class AsyncOperation { }
 }

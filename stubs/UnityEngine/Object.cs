@@ -1,7 +1,6 @@
 // Stand-in for Unity's UnityEngine.Object, Component, Behaviour and GameObject (engine not available here):
 // a real object tree with Unity's null rule, components, activation, Find, messages, Instantiate and Destroy.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -16,7 +15,6 @@ namespace UnityEngine
 		internal bool destroyed;
 
 		public virtual string name { get => objName; set => objName = value; }
-		public int GetInstanceID() => id;
 		public override string ToString() => this == null ? "null" : name + " (" + GetType().FullName + ")";
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && this == null;
 		public override int GetHashCode() => id;
@@ -31,7 +29,6 @@ namespace UnityEngine
 		public static implicit operator bool(Object o) => Alive(o);
 
 		public static Object Instantiate(Object original) => Cloner.Clone(original);
-		public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original);
 
 		public static void Destroy(Object obj) => Destroy(obj, 0f);
 		public static void Destroy(Object obj, float t)
@@ -40,12 +37,10 @@ namespace UnityEngine
 			Engine.ScheduleDestroy(obj, Time.time + t);
 		}
 		public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
 
-		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-		public static Object FindObjectOfType(Type type) =>
-			Engine.AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components)
-				.FirstOrDefault(c => type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled));
+		public static T FindObjectOfType<T>() where T : Object =>
+			Engine.AllGameObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>()
+				.FirstOrDefault(c => !(c is Behaviour b) || b.enabled);
 	}
 
 	public class Component : Object
@@ -61,9 +56,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
 		public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
-
-		public void SendMessage(string methodName) => go.SendMessage(methodName);
-		public void SendMessage(string methodName, object value) => go.SendMessage(methodName, value);
 	}
 
 	public class Behaviour : Component
@@ -154,7 +146,7 @@ namespace UnityEngine
 			foreach (var req in type.GetCustomAttributes<RequireComponent>(true))
 				if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
-			Cloner.FillSerialized(c);
+			Cloner.FillDefaults(c);
 			AttachRaw(c);
 			if (c is MonoBehaviour mb && activeInHierarchy) mb.Activate();
 			return c;
@@ -175,13 +167,12 @@ namespace UnityEngine
 		}
 
 		// Calls the named method (any visibility) on every MonoBehaviour of an active object, as Unity does.
-		public void SendMessage(string methodName) => SendMessage(methodName, null);
 		public void SendMessage(string methodName, object value)
 		{
 			if (!activeInHierarchy) return;
 			bool received = false;
 			foreach (var c in components.ToArray())
-				if (c is MonoBehaviour mb && !mb.destroyed) received |= mb.CallByName(methodName, value);
+				if (c is MonoBehaviour mb && !mb.destroyed) received |= Engine.Call(mb, methodName, value);
 			if (!received) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 

@@ -51,8 +51,6 @@ namespace UnityEngine
 		}
 		static float Div(float a, float b) => b == 0f ? a : a / b;
 
-		List<Transform> Siblings => parentT != null ? parentT.children : Engine.RootTransforms();
-		public int GetSiblingIndex() => Siblings.IndexOf(this);
 		public void SetSiblingIndex(int index)
 		{
 			if (parentT == null) { Engine.roots.Remove(gameObject); Engine.roots.Insert(Mathf.Clamp(index, 0, Engine.roots.Count), gameObject); return; }

@@ -20,7 +20,6 @@ namespace UnityEngine
 		public WWW(string url, WWWForm form) : this(url, form.data) { }
 		WWW(string url, byte[] postData)
 		{
-			this.url = url;
 			if (!Uri.TryCreate(Redirect(url), UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
 			{
 				request = Task.FromResult((new byte[0], "Malformed URL"));
@@ -61,10 +60,8 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get; }
 		public bool isDone => request.IsCompleted;
 		public override bool keepWaiting => !isDone;
-		public float progress => isDone ? 1f : 0f;
 		public byte[] bytes => isDone ? request.Result.body : new byte[0];
 		public string text => isDone ? Encoding.UTF8.GetString(request.Result.body) : "";
 		public string error => isDone ? request.Result.error : null;
@@ -80,7 +77,6 @@ namespace UnityEngine
 		public void Dispose() { }
 
 		public static string EscapeURL(string s) => HttpUtility.UrlEncode(s, Encoding.UTF8);
-		public static string UnEscapeURL(string s) => HttpUtility.UrlDecode(s, Encoding.UTF8);
 	}
 
 	public class WWWForm

@@ -10,13 +10,13 @@ public static class ColorExtensions {
     /// 不透明度だけを変えた色を返す
     /// </summary>
     public static Color Alpha(this Color self, float alpha) {
-        return new Color(self.r, self.g, self.b, alpha);
+        return Colors.Alpha(self, alpha);
     }
 
     /// <summary>
     /// グラフィックの不透明度だけを設定
     /// </summary>
     public static void SetColorA(this Graphic self, float alpha) {
-        self.color = self.color.Alpha(alpha);
+        self.color = Colors.Alpha(self.color, alpha);
     }
 }

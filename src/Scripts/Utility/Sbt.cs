@@ -30,7 +30,8 @@ namespace StringBufferTemporary
 		{
 			Sbt _Sbt = m_Frees[_Size].Count > 0 ? m_Frees[_Size].Pop() : new Sbt(_Size);
 			_Sbt.m_IsFree = false;
-			return _Sbt.Clear();
+			_Sbt.m_Builder.Length = 0;
+			return _Sbt;
 		}
 
 		public int Length { get { return m_Builder.Length; } }
@@ -47,21 +48,9 @@ namespace StringBufferTemporary
 			return this;
 		}
 
-		private Sbt Clear()
-		{
-			m_Builder.Length = 0;
-			return this;
-		}
-
 		public static Sbt operator +(Sbt _Sbt, string _Value)
 		{
 			return _Sbt.Add(_Value);
-		}
-
-		public static Sbt operator +(Sbt _Sbt, int _Value)
-		{
-			_Sbt.m_Builder.Append(_Value);
-			return _Sbt;
 		}
 
 		public static Sbt operator +(Sbt _Sbt, object _Value)

@@ -76,16 +76,6 @@ public class ViewerActivity : MonoBehaviour
 		});
 	}
 
-	public void nextPage()
-	{
-		m_Carousel.JumpToPageIndex(m_PageIndex + 1);
-	}
-
-	public void prevPage()
-	{
-		m_Carousel.JumpToPageIndex(m_PageIndex - 1);
-	}
-
 	// 購入後にビューアへ移らなかった場合
 	public void setPurchasedEpisodeId(int episodeId)
 	{

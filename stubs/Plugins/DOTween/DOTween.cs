@@ -43,26 +43,14 @@ namespace DG.Tweening
 		}
 
 		// Kills (optionally completing first) the running tweens of a target; returns how many.
-		internal static int Kill(object target, bool complete)
+		// keepEndless: infinite loops, which have no end, are left running.
+		internal static int Kill(object target, bool complete, bool keepEndless = false)
 		{
 			int n = 0;
 			foreach (Tween t in tweens.ToArray())
 			{
-				if (!t.active || t.target == null || !ReferenceEquals(t.target, target)) continue;
+				if (!t.active || t.target == null || !ReferenceEquals(t.target, target) || (keepEndless && t.loops < 0)) continue;
 				if (complete) t.Complete();
-				t.active = false;
-				n++;
-			}
-			return n;
-		}
-
-		internal static int Complete(object target)
-		{
-			int n = 0;
-			foreach (Tween t in tweens.ToArray())
-			{
-				if (!t.active || t.target == null || !ReferenceEquals(t.target, target) || t.loops < 0) continue;
-				t.Complete();
 				t.active = false;
 				n++;
 			}

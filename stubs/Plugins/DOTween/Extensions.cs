@@ -29,8 +29,6 @@ namespace DG.Tweening
 
 	public static class ShortcutExtensions
 	{
-		static float Snap(float v, bool snapping) { return snapping ? Mathf.Round(v) : v; }
-
 		public static Tweener DOScale(this Transform target, Vector3 endValue, float duration)
 		{
 			return Tweener.Make(target, () => target.localScale, v => target.localScale = v, duration,
@@ -45,7 +43,7 @@ namespace DG.Tweening
 		public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false)
 		{
 			return Tweener.Make(target, () => target.anchoredPosition, v => target.anchoredPosition = v, duration,
-				(a, p) => new Vector2(Snap(Tweener.Lerp(a.x, endValue.x, p), snapping), Snap(Tweener.Lerp(a.y, endValue.y, p), snapping)));
+				(a, p) => new Vector2(Tweener.Lerp(a.x, endValue.x, p), Tweener.Lerp(a.y, endValue.y, p)));
 		}
 
 		// Moves only x (y is left to whatever else changes it).
@@ -53,14 +51,14 @@ namespace DG.Tweening
 		{
 			return Tweener.Make(target, () => target.anchoredPosition.x,
 				x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y), duration,
-				(a, p) => Snap(Tweener.Lerp(a, endValue, p), snapping));
+				(a, p) => Tweener.Lerp(a, endValue, p));
 		}
 
 		public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false)
 		{
 			return Tweener.Make(target, () => target.anchoredPosition.y,
 				y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y), duration,
-				(a, p) => Snap(Tweener.Lerp(a, endValue, p), snapping));
+				(a, p) => Tweener.Lerp(a, endValue, p));
 		}
 
 		public static Tweener DOFade(this Graphic target, float endValue, float duration)
@@ -80,6 +78,6 @@ namespace DG.Tweening
 		public static int DOKill(this Component target, bool complete = false) { return DOTween.Kill(target, complete); }
 
 		// Sends the component's running tweens to their end (OnComplete called) and kills them.
-		public static int DOComplete(this Component target) { return DOTween.Complete(target); }
+		public static int DOComplete(this Component target) { return DOTween.Kill(target, true, true); }
 	}
 }

@@ -64,30 +64,22 @@ namespace UnityEngine.Purchasing
 
 	public class StandardPurchasingModule
 	{
-		static string allowedReceipt;
+		internal static string allowedReceipt;
 		public static readonly List<string> Calls = new List<string>();
 
 		public static StandardPurchasingModule Instance() { return new StandardPurchasingModule(); }
 
 		// Stand-in only (tests): the next purchase succeeds and its product carries this receipt.
 		public static void AllowNextPurchase(string receipt) { allowedReceipt = receipt; }
-
-		internal static string TakeAllowedReceipt()
-		{
-			string r = allowedReceipt;
-			allowedReceipt = null;
-			return r;
-		}
 	}
 
 	public class ConfigurationBuilder : IGooglePlayConfiguration
 	{
 		internal readonly List<ProductDefinition> definitions = new List<ProductDefinition>();
-		internal string publicKey;
 
 		public static ConfigurationBuilder Instance(StandardPurchasingModule module) { return new ConfigurationBuilder(); }
 		public T Configure<T>() where T : IStoreConfiguration { return (T)(IStoreConfiguration)this; }
-		public void SetPublicKey(string key) { publicKey = key; }
+		public void SetPublicKey(string key) { }
 		public ConfigurationBuilder AddProduct(string id, ProductType type)
 		{
 			definitions.Add(new ProductDefinition(id));
@@ -117,7 +109,8 @@ namespace UnityEngine.Purchasing
 			public void InitiatePurchase(Product product)
 			{
 				StandardPurchasingModule.Calls.Add("InitiatePurchase " + product.definition.id);
-				string receipt = StandardPurchasingModule.TakeAllowedReceipt();
+				string receipt = StandardPurchasingModule.allowedReceipt;
+				StandardPurchasingModule.allowedReceipt = null;
 				if (receipt == null)
 				{
 					listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);

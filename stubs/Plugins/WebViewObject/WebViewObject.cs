@@ -1,6 +1,6 @@
 // Stand-in for the unity-webview plugin's WebViewObject (no web view here): nothing is shown; it keeps the
 // URLs it was told to load (LoadedUrls, with a back/forward history) and reports each page finished at once.
-// WriteImageToGallary records the path in SavedImages (no device gallery here); EvaluateJS records the script.
+// WriteImageToGallary saves nothing (no device gallery here); EvaluateJS runs nothing.
 // Test-only: NeverFinishes (set on a test-made view) makes its pages never finish, as a page that hangs.
 using System;
 using System.Collections.Generic;
@@ -8,9 +8,7 @@ using UnityEngine;
 
 public class WebViewObject : MonoBehaviour
 {
-	public static readonly List<string> SavedImages = new List<string>();
 	public readonly List<string> LoadedUrls = new List<string>();
-	public readonly List<string> EvaluatedScripts = new List<string>();
 	public bool Visible { get; private set; }
 	public bool NeverFinishes;
 
@@ -40,7 +38,7 @@ public class WebViewObject : MonoBehaviour
 	public void SetCenterPositionWithScale(Vector2 center, Vector2 scale) { }
 	public void SetHardwareAccelerated(bool accelerated) { }
 	public void SetApplicationPause(bool paused) { }
-	public void EvaluateJS(string js) { EvaluatedScripts.Add(js); }
+	public void EvaluateJS(string js) { }
 
-	public static void WriteImageToGallary(string path, byte[] image) { SavedImages.Add(path); }
+	public static void WriteImageToGallary(string path, byte[] image) { }
 }

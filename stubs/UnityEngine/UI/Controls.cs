@@ -7,30 +7,22 @@ namespace UnityEngine.UI
 {
 	public class Selectable : UIBehaviour
 	{
-		public enum Transition { None, ColorTint, SpriteSwap, Animation }
+		public enum Transition { None, ColorTint }
 
 		public Transition transition { get; set; } = Transition.ColorTint;
 		public bool interactable { get; set; } = true;
-		public virtual bool IsInteractable() { return interactable; }
 	}
 
-	// A click (OnPointerClick with the left button) on an active, interactable button invokes onClick.
-	public class Button : Selectable, IPointerClickHandler
+	// No pointer input here: onClick runs its listeners when the host invokes it.
+	public class Button : Selectable
 	{
 		public class ButtonClickedEvent : UnityEvent { }
 
-		ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
-			onClick.Invoke();
-		}
+		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
 	}
 
-	// isOn fires onValueChanged when it changes; a click flips it.
-	public class Toggle : Selectable, IPointerClickHandler
+	// isOn fires onValueChanged when it changes.
+	public class Toggle : Selectable
 	{
 		public class ToggleEvent : UnityEvent<bool> { }
 
@@ -41,25 +33,16 @@ namespace UnityEngine.UI
 			get { return m_IsOn; }
 			set { if (m_IsOn == value) return; m_IsOn = value; onValueChanged.Invoke(value); }
 		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable()) return;
-			isOn = !isOn;
-		}
 	}
 
-	// value stays within minValue..maxValue and fires onValueChanged when it changes.
+	// value stays within 0..1 and fires onValueChanged when it changes.
 	public class Slider : Selectable
 	{
 		public class SliderEvent : UnityEvent<float> { }
 
-		SliderEvent m_OnValueChanged = new SliderEvent();
-		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 		public RectTransform handleRect { get; set; }
 		public RectTransform fillRect { get; set; }
-		public float minValue { get; set; } = 0f;
-		public float maxValue { get; set; } = 1f;
 
 		float m_Value;
 		public virtual float value
@@ -67,7 +50,7 @@ namespace UnityEngine.UI
 			get { return m_Value; }
 			set
 			{
-				float v = Mathf.Clamp(value, minValue, maxValue);
+				float v = Mathf.Clamp01(value);
 				if (m_Value == v) return;
 				m_Value = v;
 				onValueChanged.Invoke(v);
@@ -76,18 +59,15 @@ namespace UnityEngine.UI
 	}
 
 	// text keeps to characterLimit (0 = none), shows in textComponent and fires onValueChanged when it changes.
-	// ActivateInputField starts editing; DeactivateInputField ends it and fires onEndEdit.
+	// No keyboard here: ActivateInputField starts no editing, so onEndEdit only holds its listeners.
 	public class InputField : Selectable
 	{
 		public class OnChangeEvent : UnityEvent<string> { }
 		public class SubmitEvent : UnityEvent<string> { }
 
-		OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		SubmitEvent m_OnEndEdit = new SubmitEvent();
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
+		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public Text textComponent { get; set; }
-		public bool isFocused { get; private set; }
 
 		string m_Text = "";
 		public string text
@@ -111,13 +91,7 @@ namespace UnityEngine.UI
 			set { m_CharacterLimit = Mathf.Max(0, value); text = m_Text; }
 		}
 
-		public void ActivateInputField() { if (IsActive() && IsInteractable()) isFocused = true; }
-		public void DeactivateInputField()
-		{
-			if (!isFocused) return;
-			isFocused = false;
-			onEndEdit.Invoke(m_Text);
-		}
+		public void ActivateInputField() { }
 	}
 
 	// Scroll position is the content's anchoredPosition, taken as an offset from its rest place at the top left of the
@@ -125,81 +99,47 @@ namespace UnityEngine.UI
 	// OnDrag moves the content by the pointer's delta; LateUpdate moves it on by velocity (inertia) and, unless
 	// Unrestricted, puts it back within range at once (no elastic animation).
 	[RequireComponent(typeof(RectTransform))]
-	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
+	public class ScrollRect : UIBehaviour
 	{
 		public enum MovementType { Unrestricted, Elastic, Clamped }
-		public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		public RectTransform content { get; set; }
-		public RectTransform viewport { get; set; }
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
 		public MovementType movementType { get; set; } = MovementType.Elastic;
 		public float elasticity { get; set; } = 0.1f;
-		public bool inertia { get; set; } = true;
-		public float decelerationRate { get; set; } = 0.135f;
 		public Vector2 velocity { get; set; }
-		ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
-		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
 		bool m_Dragging;
-		Vector2 m_Normalized = new Vector2(0f, 1f);    // held while there is no content
+		float m_Vertical = 1f;    // verticalNormalizedPosition, held while there is no content
 
-		RectTransform viewRect { get { return viewport != null ? viewport : transform as RectTransform; } }
 		// How far the content can scroll on an axis (content size - view size).
 		float Range(int axis)
 		{
-			float view = viewRect == null ? 0f : (axis == 0 ? viewRect.rect.width : viewRect.rect.height);
-			return (axis == 0 ? content.rect.width : content.rect.height) - view;
+			Rect view = ((RectTransform)transform).rect;
+			return axis == 0 ? content.rect.width - view.width : content.rect.height - view.height;
 		}
 
-		public float horizontalNormalizedPosition
-		{
-			get
-			{
-				if (content == null) return m_Normalized.x;
-				float range = Range(0), x = -content.anchoredPosition.x;
-				return range > 0 ? x / range : (x > range ? 1f : 0f);
-			}
-			set { SetNormalizedPosition(value, 0); }
-		}
 		public float verticalNormalizedPosition
 		{
 			get
 			{
-				if (content == null) return m_Normalized.y;
+				if (content == null) return m_Vertical;
 				float range = Range(1), y = content.anchoredPosition.y;
 				return range > 0 ? 1f - y / range : (y < range ? 1f : 0f);
 			}
-			set { SetNormalizedPosition(value, 1); }
-		}
-		public Vector2 normalizedPosition
-		{
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
-			set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
-		}
-
-		protected virtual void SetNormalizedPosition(float value, int axis)
-		{
-			if (content == null)
+			set
 			{
-				if (m_Normalized[axis] == value) return;
-				m_Normalized[axis] = value;
-				onValueChanged.Invoke(m_Normalized);
-				return;
+				if (content == null) m_Vertical = value;
+				else SetContentAnchoredPosition(new Vector2(content.anchoredPosition.x, (1f - value) * Range(1)));
 			}
-			Vector2 pos = content.anchoredPosition;
-			if (axis == 0) pos.x = -value * Range(0); else pos.y = (1f - value) * Range(1);
-			SetContentAnchoredPosition(pos);
 		}
 
-		protected virtual void SetContentAnchoredPosition(Vector2 position)
+		void SetContentAnchoredPosition(Vector2 position)
 		{
 			if (!horizontal) position.x = content.anchoredPosition.x;
 			if (!vertical) position.y = content.anchoredPosition.y;
-			if (position == content.anchoredPosition) return;
 			content.anchoredPosition = position;
-			onValueChanged.Invoke(normalizedPosition);
 		}
 
 		Vector2 Clamp(Vector2 pos)
@@ -213,37 +153,31 @@ namespace UnityEngine.UI
 
 		public virtual void OnBeginDrag(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
-			m_Dragging = true;
+			if (isActiveAndEnabled) m_Dragging = true;
 		}
 
 		public virtual void OnDrag(PointerEventData eventData)
 		{
-			if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive() || content == null) return;
+			if (!m_Dragging || !isActiveAndEnabled || content == null) return;
 			Vector2 delta = eventData.delta;
 			if (!horizontal) delta.x = 0;
 			if (!vertical) delta.y = 0;
 			Vector2 pos = content.anchoredPosition + delta;
 			if (movementType == MovementType.Clamped) pos = Clamp(pos);
 			SetContentAnchoredPosition(pos);
-			if (inertia) velocity = delta / Mathf.Max(Time.deltaTime, 0.001f);
+			velocity = delta / Mathf.Max(Time.deltaTime, 0.001f);
 		}
 
-		public virtual void OnEndDrag(PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			m_Dragging = false;
-		}
+		public virtual void OnEndDrag(PointerEventData eventData) { m_Dragging = false; }
 
 		protected virtual void LateUpdate()
 		{
 			if (content == null || m_Dragging) return;
 			Vector2 pos = content.anchoredPosition, v = velocity;
-			if (!inertia) v = Vector2.zero;
 			if (v != Vector2.zero)
 			{
 				pos += v * Time.deltaTime;
-				v *= Mathf.Pow(decelerationRate, Time.deltaTime);
+				v *= Mathf.Pow(0.135f, Time.deltaTime);    // Unity's default deceleration rate
 				if (v.magnitude < 1f) v = Vector2.zero;
 			}
 			if (movementType != MovementType.Unrestricted)

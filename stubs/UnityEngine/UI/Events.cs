@@ -9,8 +9,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
 	// Listeners added in code are kept outside the event's fields, so that Instantiate does not copy them (as in Unity).
 	public abstract class UnityEventBase
@@ -19,7 +17,6 @@ namespace UnityEngine.Events
 		List<Delegate> Listeners { get { return s_Listeners.GetOrCreateValue(this); } }
 
 		protected void Add(Delegate call) { if (call != null) Listeners.Add(call); }
-		protected void Remove(Delegate call) { Listeners.Remove(call); }
 		public void RemoveAllListeners() { Listeners.Clear(); }
 		// A copy, so listeners may add or remove listeners while the event runs.
 		protected Delegate[] Calls() { return Listeners.ToArray(); }
@@ -28,35 +25,12 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { Add(call); }
-		public void RemoveListener(UnityAction call) { Remove(call); }
 		public void Invoke() { foreach (UnityAction call in Calls()) call(); }
 	}
 
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 		public void Invoke(T0 arg0) { foreach (UnityAction<T0> call in Calls()) call(arg0); }
-	}
-
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1) { foreach (UnityAction<T0, T1> call in Calls()) call(arg0, arg1); }
-	}
-
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2) { foreach (UnityAction<T0, T1, T2> call in Calls()) call(arg0, arg1, arg2); }
-	}
-
-	public class UnityEvent<T0, T1, T2, T3> : UnityEventBase
-	{
-		public void AddListener(UnityAction<T0, T1, T2, T3> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1, T2, T3> call) { Remove(call); }
-		public void Invoke(T0 arg0, T1 arg1, T2 arg2, T3 arg3) { foreach (UnityAction<T0, T1, T2, T3> call in Calls()) call(arg0, arg1, arg2, arg3); }
 	}
 }

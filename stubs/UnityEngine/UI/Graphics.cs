@@ -1,14 +1,11 @@
 // Stand-in for Unity's UI (UnityEngine.UI/Events/EventSystems), engine not available here: values held, nothing drawn.
-// This file: Graphic, MaskableGraphic, VertexHelper, Text, Image, RawImage, Mask.
+// This file: Graphic, VertexHelper, Text, Image, RawImage, Mask.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
 	// The mesh a Graphic would draw: nothing is drawn here, so it keeps nothing.
-	public class VertexHelper
-	{
-		public void Clear() { }
-	}
+	public class VertexHelper { }
 
 	// A Graphic whose vertices changed calls its OnPopulateMesh once in the frame's LateUpdate (nothing is drawn).
 	[RequireComponent(typeof(RectTransform))]
@@ -20,12 +17,11 @@ namespace UnityEngine.UI
 		public virtual bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
 
-		public virtual void SetAllDirty() { SetVerticesDirty(); }
-		public virtual void SetVerticesDirty() { m_VertsDirty = true; }
+		internal void SetVerticesDirty() { m_VertsDirty = true; }
 		public virtual void SetNativeSize() { }
 
-		protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
-		protected virtual void OnPopulateMesh(VertexHelper vh) { vh.Clear(); }
+		protected override void OnEnable() { base.OnEnable(); SetVerticesDirty(); }
+		protected virtual void OnPopulateMesh(VertexHelper vh) { }
 
 		void LateUpdate()
 		{
@@ -35,11 +31,9 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public abstract class MaskableGraphic : Graphic { }
-
 	// Text size is a plain estimate (no font is read): a character is 0.6 x fontSize wide (1 x fontSize if not ASCII),
 	// a line is 1.2 x fontSize high; with Wrap the lines break at the rect's width.
-	public class Text : MaskableGraphic
+	public class Text : Graphic
 	{
 		string m_Text = "";
 		TextGenerator m_Generator;
@@ -56,10 +50,7 @@ namespace UnityEngine.UI
 		public HorizontalWrapMode horizontalOverflow { get; set; } = HorizontalWrapMode.Wrap;
 		public TextGenerator cachedTextGenerator { get { return m_Generator ?? (m_Generator = new TextGenerator()); } }
 
-		public TextGenerationSettings GetGenerationSettings(Vector2 extents)
-		{
-			return new TextGenerationSettings { font = font, fontSize = fontSize, fontStyle = fontStyle, textAnchor = alignment, horizontalOverflow = horizontalOverflow, generationExtents = extents };
-		}
+		public TextGenerationSettings GetGenerationSettings(Vector2 extents) { return new TextGenerationSettings(); }
 
 		float CharWidth(char c) { return fontSize * (c < 0x80 ? 0.6f : 1f); }
 		float LineWidth(string line) { float w = 0; foreach (char c in line) w += CharWidth(c); return w; }
@@ -80,14 +71,12 @@ namespace UnityEngine.UI
 				return lines * fontSize * 1.2f;
 			}
 		}
-
-		protected override void OnPopulateMesh(VertexHelper toFill) { toFill.Clear(); }
 	}
 
-	public class Image : MaskableGraphic
+	public class Image : Graphic
 	{
 		Sprite m_Sprite;
-		public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
+		public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value) return; m_Sprite = value; SetVerticesDirty(); } }
 
 		// The rect takes the sprite's size in pixels.
 		public override void SetNativeSize()
@@ -97,10 +86,10 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class RawImage : MaskableGraphic
+	public class RawImage : Graphic
 	{
 		Texture m_Texture;
-		public Texture texture { get { return m_Texture; } set { if (m_Texture == value) return; m_Texture = value; SetAllDirty(); } }
+		public Texture texture { get { return m_Texture; } set { if (m_Texture == value) return; m_Texture = value; SetVerticesDirty(); } }
 
 		// The rect takes the texture's size in pixels.
 		public override void SetNativeSize()

@@ -2,19 +2,11 @@
 // values held, nothing is laid out or drawn.
 namespace UnityEngine
 {
-	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+	public enum TextAnchor { UpperLeft = 0, MiddleCenter = 4, MiddleRight = 5 }
 	public enum HorizontalWrapMode { Wrap, Overflow }
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal = 0, Italic = 2 }
 
-	public struct TextGenerationSettings
-	{
-		public Font font;
-		public int fontSize;
-		public FontStyle fontStyle;
-		public TextAnchor textAnchor;
-		public HorizontalWrapMode horizontalOverflow;
-		public Vector2 generationExtents;
-	}
+	public struct TextGenerationSettings { }
 
 	// Nothing is laid out: Populate only answers that it could.
 	public sealed class TextGenerator

@@ -83,9 +83,7 @@ public partial class PointPayment : MonoBehaviour {
 		List<PointConnection.Asset> _Assets2 = IAPManager.instance.pointAsset;
 		for( int index = 0; index < _Assets2.Count; ++index ){
 			PointConnection.Asset _Asset = _Assets2[index];
-			int _FreePoint = 0;
-			_FreePoints.TryGetValue(_Asset.ProductId, out _FreePoint);
-			PaymentDesc _PaymentDesc = new PaymentDesc(_Asset.ProductId,_Asset.Point,_Asset.Tier.Jpy,_FreePoint);
+			PaymentDesc _PaymentDesc = new PaymentDesc(_Asset.ProductId,_Asset.Point,_Asset.Tier.Jpy,_FreePoints.TryGetValueEx(_Asset.ProductId,0));
 			m_PaymentDescs.Add(_PaymentDesc);
 
 			Transform _Row = PrefabUtil.Create(_Item,_Content,false);

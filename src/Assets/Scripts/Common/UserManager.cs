@@ -60,7 +60,7 @@ public static class UserManager
 	/// </summary>
 	public static void generateUUID() {
 		if (string.IsNullOrEmpty(getUUID())) {
-			setString(KEY_UUID, System.Guid.NewGuid().ToString());
+			setString(KEY_UUID, Util.randomUUID());
 		}
 	}
 

@@ -5,13 +5,10 @@ using SWorker;
 public class TwitterManager : MonoBehaviour {
 
 	#region シェアボタン
-	private static int episodeID;
 	private string m_NoAccountTwitterMessage = "Twitterのアカウントが設定画面で登録されていません";
 
 	public void PushTwitterButton(int _EpisodeID)
 	{
-		episodeID = _EpisodeID;
-
 		SocialWorker.PostTwitter(ViewerLastPageAdapter.getShareMessage(), string.Empty, string.Empty, (SocialWorkerResult result) => {
 			if (result == SocialWorkerResult.NotAvailable) {
 				ModalDialog.ShowDialogOk(new ModalDialog.DialogOk{ Text = m_NoAccountTwitterMessage });
@@ -19,7 +16,7 @@ public class TwitterManager : MonoBehaviour {
 			}
 			ViewerLastPageAdapter viewerLastAdapter = new ViewerLastPageAdapter();
 			StartCoroutine(viewerLastAdapter.SharePostApi(1));
-			StartCoroutine(CheckAfterShareInfo(viewerLastAdapter, episodeID));
+			StartCoroutine(CheckAfterShareInfo(viewerLastAdapter, _EpisodeID));
 		});
 	}
 
