@@ -12,13 +12,8 @@ static class Program
 		if (Environment.GetEnvironmentVariable("UNITY_WWW_BASE") == null)
 			Console.Error.WriteLine("UNITY_WWW_BASE is not set: requests go where the scripts say (no network here).");
 		new GameObject("Boot").AddComponent<Boot>();
-		int frame = 0;
-		while (!EngineHost.QuitRequested && frame < frames) {
-			EngineHost.Step();
-			System.Threading.Thread.Sleep(1);
-			frame++;
-		}
-		Console.WriteLine(EngineHost.QuitRequested ? $"The app quit after {frame} frames." : $"Stopped after {frame} frames.");
+		bool quit = EngineHost.RunUntil(() => EngineHost.QuitRequested, frames);
+		Console.WriteLine(quit ? $"The app quit after {Time.frameCount} frames." : $"Stopped after {frames} frames.");
 		return 0;
 	}
 }

@@ -107,8 +107,9 @@ public class Job05SideMenuTests
 			Scene.PlainActivity(a);
 		OpenMenu();
 		TestApp.Tap(Menu.Find("view_side_menu/bottom/MenuBtn" + no.ToString("00")));
-		var shown = activity == "Settings" ? GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset").transform.Find("Settings") : Top.Find(activity);
-		Assert.True(TestApp.Run(() => shown != null && shown.gameObject.activeSelf && LinkManager.instance.getNowScene() == scene, 300), activity + " not shown");
+		Transform shown = null;
+		Assert.True(TestApp.Run(() => (shown = activity == "Settings" ? GameObject.Find("/Main Camera/SettingsCanvas/SettingsOffset").transform.Find("Settings") : Top.Find(activity)) != null
+			&& shown.gameObject.activeSelf && LinkManager.instance.getNowScene() == scene, 300), activity + " not shown");
 		if (no == 3) {		// the settings opened on their subscription page
 			var info = shown.Find("Mask/SubscriptionPage/ScrollView/Content/InfoText").GetComponent<Text>();
 			Assert.True(TestApp.Run(() => info.text == "定期購読されていません", 600), TestApp.Log);

@@ -30,7 +30,6 @@ public class Job25WebViewTests
 
 	static Transform PurchasePage => Constant.Static.RtrsCanvasTop.Find("activity_purchaseweb");
 	static WebViewObject View(Transform page) => page.Find("WebViewPage/WebViewObject").GetComponent<WebViewObject>();
-	static void Wait(float seconds) { float end = Time.time + seconds; TestApp.Run(() => Time.time >= end, (int)(seconds * 60) + 60); }
 	static string Hex(byte[] b) => Convert.ToHexString(b).ToLowerInvariant();
 	static string Md5(string s) => Hex(MD5.HashData(Encoding.UTF8.GetBytes(s)));
 
@@ -41,7 +40,7 @@ public class Job25WebViewTests
 		PurchaseWebPrefab(false);
 		ModalDialog.OpenWebviewRule();
 		Assert.True(ModalLoadingSign.m_IsShow);
-		Wait(1f);
+		TestApp.Wait(1f);
 		// hash = sha256 of the md5s of the values sorted by key (hash_key, user_id)
 		string hash = Hex(SHA256.HashData(Encoding.UTF8.GetBytes(Md5("demo-hash-key") + Md5("1"))));
 		Assert.Equal("https://api.reader-service.example/v1/rule?user_id=1&hash=" + hash + "&platform=2&version=" + Util.getVersionName(),
@@ -64,7 +63,7 @@ public class Job25WebViewTests
 		CALLEVEL.NoahManager.instance.connectAndCommit();
 		PurchaseWebPrefab(false);
 		ModalDialog.OpenWebviewPoint();
-		Wait(1f);
+		TestApp.Wait(1f);
 		// sorted keys: hash_key, noah_id, user_id
 		string hash = Hex(SHA256.HashData(Encoding.UTF8.GetBytes(Md5("demo-hash-key") + Md5("noah-7") + Md5("1"))));
 		Assert.StartsWith("https://api.reader-service.example/v1/about/subscription?user_id=1&noah_id=noah-7&hash=" + hash + "&platform=2&",
@@ -78,9 +77,9 @@ public class Job25WebViewTests
 		using var app = Start();
 		PurchaseWebPrefab(true);
 		ModalDialog.OpenWebviewRule();
-		Wait(20f);
+		TestApp.Wait(20f);
 		Assert.True(ModalLoadingSign.m_IsShow);
-		Wait(1.5f);
+		TestApp.Wait(1.5f);
 		Assert.False(ModalLoadingSign.m_IsShow);
 		Assert.False(View(PurchasePage).Visible);
 		Assert.Single(View(PurchasePage).LoadedUrls);
@@ -107,7 +106,7 @@ public class Job25WebViewTests
 		using var app = Start();
 		var main = MainActivityPage(hangs);
 		LinkManager.instance.LoadEventAndLaunch(1);
-		Wait(hangs ? 21.5f : 1.5f);
+		TestApp.Wait(hangs ? 21.5f : 1.5f);
 		var page = main.transform.Find("WebViewPage");
 		Assert.Equal("https://example.invalid/event/1", View(main.transform).LoadedUrls.Single());
 		Assert.Equal(!hangs, page.gameObject.activeSelf);
@@ -134,9 +133,9 @@ public class Job25WebViewTests
 		var lounge = Scene.Top("activity_Lounge");
 		Assert.True(TestApp.Run(() => View(lounge)?.LoadedUrls.Count > 0, 600), TestApp.Log);
 		Assert.Equal("https://example.invalid/event/3?user_id=1&platform=2&version=" + Uri.EscapeDataString(Util.getVersionName()), View(lounge).LoadedUrls.Single());
-		Wait(hangs ? 20f : 1f);
+		TestApp.Wait(hangs ? 20f : 1f);
 		Assert.Equal(hangs, ModalLoadingSign.m_IsShow);
-		Wait(1f);
+		TestApp.Wait(1f);
 		Assert.False(ModalLoadingSign.m_IsShow);
 		Assert.Equal(!hangs, lounge.Find("WebViewPage").gameObject.activeSelf);
 		Assert.Equal(!hangs, View(lounge).Visible);

@@ -32,6 +32,16 @@ namespace UnityEngine
 				msg.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 			}
 			request = Send(msg);
+			lock (inFlight) inFlight.Add(request);
+		}
+
+		// The host's side: waits up to the given time for a request in flight to answer (HTTP runs in real time, frames don't).
+		static readonly List<Task> inFlight = new List<Task>();
+		internal static bool WaitForAnswer(int milliseconds)
+		{
+			Task[] open;
+			lock (inFlight) { inFlight.RemoveAll(t => t.IsCompleted); open = inFlight.ToArray(); }
+			return open.Length > 0 && Task.WaitAny(open, milliseconds) >= 0;
 		}
 
 		static string Redirect(string url)
