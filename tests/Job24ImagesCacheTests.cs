@@ -66,7 +66,7 @@ public class Job24ImagesCacheTests
 
 	static string CachedPng()
 	{
-		string path = Path.Combine(Path.GetTempPath(), "job24.png");
+		string path = Path.Combine(Path.GetTempPath(), "job24-" + Environment.ProcessId + ".png");
 		File.WriteAllBytes(path, Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg=="));
 		return path;
 	}

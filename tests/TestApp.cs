@@ -27,7 +27,8 @@ public sealed class TestApp : IDisposable
 	/// <summary>A fresh start; dataDir: the API stand-in's data (default: its own Data folder).</summary>
 	public TestApp(string dataDir = null)
 	{
-		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(Path.GetTempPath(), "MagazinePocketTests"));
+		// per process: suites running at once must not read each other's PlayerPrefs file on a restart
+		Environment.SetEnvironmentVariable("UNITY_DATA_PATH", Path.Combine(Path.GetTempPath(), "MagazinePocketTests-" + Environment.ProcessId));
 		EngineHost.Reset();
 		PlayerPrefs.DeleteAll();
 		Api = dataDir == null ? ApiServerStandIn.ApiServer.Start() : ApiServerStandIn.ApiServer.Start(0, dataDir);

@@ -13,10 +13,10 @@ namespace UnityEngine
 	{
 		public static bool QuitRequested { get; internal set; }
 		public static void Step(float deltaTime = 1f / 60f) => Engine.Step(deltaTime);
-		// Steps frames until done() or maxFrames; between frames a request in flight gets up to 20 ms of real time to answer.
+		// Steps frames until done() or maxFrames; between frames the requests in flight get to answer (up to 5 s of real time each).
 		public static bool RunUntil(Func<bool> done, int maxFrames = 3000, float deltaTime = 1f / 60f)
 		{
-			for (int i = 0; i < maxFrames && !done(); i++) { Step(deltaTime); if (!WWW.WaitForAnswer(20)) Thread.Sleep(1); }
+			for (int i = 0; i < maxFrames && !done(); i++) { Step(deltaTime); if (!WWW.WaitForAnswer()) Thread.Sleep(1); }
 			return done();
 		}
 		public static void Pause(bool paused)

@@ -32,16 +32,19 @@ namespace UnityEngine
 				msg.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
 			}
 			request = Send(msg);
-			lock (inFlight) inFlight.Add(request);
+			lock (inFlight) inFlight.Add((request, DateTime.UtcNow.AddMilliseconds(HoldMs)));
 		}
 
-		// The host's side: waits up to the given time for a request in flight to answer (HTTP runs in real time, frames don't).
-		static readonly List<Task> inFlight = new List<Task>();
-		internal static bool WaitForAnswer(int milliseconds)
+		// The host's side (HTTP runs in real time, frames don't): waits until every request in flight has answered, each for
+		// at most HoldMs of real time from its start (then it counts as unanswered and frames go on); false if none was open.
+		const int HoldMs = 5000;
+		static readonly List<(Task task, DateTime until)> inFlight = new List<(Task, DateTime)>();
+		internal static bool WaitForAnswer()
 		{
-			Task[] open;
-			lock (inFlight) { inFlight.RemoveAll(t => t.IsCompleted); open = inFlight.ToArray(); }
-			return open.Length > 0 && Task.WaitAny(open, milliseconds) >= 0;
+			(Task task, DateTime until)[] open;
+			lock (inFlight) { inFlight.RemoveAll(r => r.task.IsCompleted || r.until <= DateTime.UtcNow); open = inFlight.ToArray(); }
+			foreach (var r in open) Task.WaitAny(new[] { r.task }, Math.Max(0, (int)(r.until - DateTime.UtcNow).TotalMilliseconds));
+			return open.Length > 0;
 		}
 
 		static string Redirect(string url)
