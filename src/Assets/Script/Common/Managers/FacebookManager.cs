@@ -139,7 +139,7 @@ public class FacebookManager : MonoBehaviour {
 		}
 	}
 
-	private IEnumerator CheckAfterShareInfo(ViewerLastPageAdapter _ViewerLastPageAdapter,int _EpisodeID)
+	internal static IEnumerator CheckAfterShareInfo(ViewerLastPageAdapter _ViewerLastPageAdapter,int _EpisodeID)
 	{
 		using(var con = new ViewerFinishConnection(_EpisodeID)){
 			yield return con;

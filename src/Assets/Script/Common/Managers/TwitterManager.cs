@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections;
 using SWorker;
 
 public class TwitterManager : MonoBehaviour {
@@ -16,24 +15,9 @@ public class TwitterManager : MonoBehaviour {
 			}
 			ViewerLastPageAdapter viewerLastAdapter = new ViewerLastPageAdapter();
 			StartCoroutine(viewerLastAdapter.SharePostApi(1));
-			StartCoroutine(CheckAfterShareInfo(viewerLastAdapter, _EpisodeID));
+			StartCoroutine(FacebookManager.CheckAfterShareInfo(viewerLastAdapter, _EpisodeID));
 		});
 	}
 
-	private IEnumerator CheckAfterShareInfo(ViewerLastPageAdapter _ViewerLastPageAdapter, int _EpisodeID)
-	{
-		using(var con = new ViewerFinishConnection(_EpisodeID)){
-			yield return con;
-			if (con.IsError()) {
-				yield break;
-			}
-
-			//シェア情報更新
-			_ViewerLastPageAdapter.setIsShareInfo(con.res.Share);
-			// シェアボタンタップ可能化
-			var _ShareButton = GameObject.Find ("view_share_button").GetComponent<RectTransform> ();
-			_ViewerLastPageAdapter.changeShareButton (_ShareButton);
-		}
-	}
 	#endregion
 }
