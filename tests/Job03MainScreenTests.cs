@@ -131,6 +131,24 @@ public class Job03MainScreenTests
 		Assert.Equal(LinkManager.Scene.VIEWER, LinkManager.instance.getNowScene());
 	}
 
+	// Back from a banner's campaign link (which deletes the main screen), a second MainActivity is made and loads as the first did.
+	[Fact]
+	public void MainScreenMadeAgainLoads()
+	{
+		using var app = new TestApp();
+		MainScreen.Build();
+		Scene.PlainActivity("activity_campaign");
+		Demo(true);
+		var first = MainScreen.Open();
+		LinkManager.instance.launchActivity("magazinepocket://campaign", true);	// as a banner's "#magazinepocket://campaign" does
+		Assert.True(first == null);
+		TestApp.Run(() => false, 40);
+		EngineHost.PressKey(KeyCode.Escape);
+		MainActivity main = null;
+		Assert.True(TestApp.Run(() => (main = Constant.Static.RtrsCanvasTop.Find("activity_main")?.GetComponent<MainActivity>()) != null && MainScreen.Loaded(main), 600), TestApp.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
+	}
+
 	// A pull down of the shown issue past 200 reloads magazine/all; a shorter one does not.
 	[Theory]
 	[InlineData(150f, false)]

@@ -144,10 +144,24 @@ public class Job18CommunityTests
 		// 4-byte characters and a character Shift_JIS can't hold are removed
 		input.text = ">>2 剣士😀é";
 		Assert.Equal(">>2 剣士", input.text);
+		Assert.Equal("6/255", Write.Find("Count/Text").GetComponent<Text>().text);	// the counter counts what is left
 		TestApp.Tap(Write.Find("SubmitButton"));
 		TestApp.Press("ButtonYes");
 		Assert.True(TestApp.Run(() => Comments().Count == 4, 600), "after writing: " + Comments().Count);
 		Assert.Equal("4 デモ読者: <color=#0080ffff>>>2</color> 剣士 (my)", Comments()[0]);
+	}
+
+	[Fact]
+	public void CommunityLinkWhileAThreadIsOpenShowsThatThread()
+	{
+		using var app = new TestApp();
+		CommunityPrefabs();
+		OpenCommunityTab();
+		OpenThread("銀河の剣士 ファンの集い", 3);
+		SplashActivity.isEnableUrlScheme = true;
+		LinkManager.instance.onOpenURL("magazinepocket://lounge/community?community_id=12");
+		Assert.True(TestApp.Run(() => TestApp.Text(Top, "activity_community_comment/Panel/CaptionText") == "放課後ベーカリー 部室" && !ModalLoadingSign.m_IsShow, 600), TestApp.Log);
+		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 	}
 
 	[Fact]

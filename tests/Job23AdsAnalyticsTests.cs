@@ -96,6 +96,20 @@ public class Job23AdsAnalyticsTests
 		Assert.StartsWith("noah/view_episode user=1 noah_id=noah-9&episode_id=6&", app.Api.Logs.Single());
 	}
 
+	// A server that answers each post with an error: each is tried ten more times, 5 s apart, then given up.
+	[Fact]
+	public void PostsAnsweredWithErrorsAreGivenUpAfterTenRetries()
+	{
+		using var app = Start();
+		using var raw = new RawServer(n => "{\"status\":\"error\",\"response_code\":500,\"error_title\":\"T\",\"error_message\":\"M\"}");
+		Noah.AllowNextConnection("noah-9");
+		NoahManager.instance.connectAndCommit();
+		NoahManager.instance.commitViewEpisode(5);
+		NoahManager.instance.commitSubscribed();
+		EngineHost.RunUntil(() => false, 300, 0.5f); // 150 s
+		Assert.Equal(22, raw.Requests);
+	}
+
 	[Theory]
 	[InlineData(1, 1, "screen name=012_dokuryo cd1=nonmember cd2=male")]
 	[InlineData(2, 2, "screen name=012_dokuryo cd1=teikiuser cd2=female")]

@@ -118,6 +118,9 @@ public class Job24ImagesCacheTests
 			Assert.False(StringUtil.IsMailAddress(bad), bad);
 
 		Assert.Equal("bold and red, sized", StringUtil.TruncateHtmlTag("<b>bold</b> and <color=#ff0000ff>red</color>, <size=20>sized</size>"));
+		// two tags of a kind are each removed, not taken as one from the first opening to the last closing
+		Assert.Equal("A x B", StringUtil.TruncateHtmlTag("<b>A</b> x <b>B</b>"));
+		Assert.Equal("赤と緑です", StringUtil.TruncateHtmlTag("<color=#ff0000>赤</color>と<color=#00ff00>緑</color>です"));
 		Assert.Null(StringUtil.TruncateHtmlTag(""));
 		Assert.Equal("顔文字", StringUtil.Truncate4byteUTF("顔😀文字"));
 	}

@@ -243,12 +243,12 @@ public class StringUtil {
   /// ローカライズ対象を囲う<l></l>は削除しない
   public static string RemoveBBCode( string str ) {
     const RegexOptions regOption = RegexOptions.IgnoreCase;
-    str = Regex.Replace( str, @"<b>(.*)<\/b>", "$1", regOption );
-    str = Regex.Replace( str, @"<i>(.*)<\/i>", "$1", regOption );
-    str = Regex.Replace( str, @"<size(.*)>(.*)<\/size>", "$2", regOption );
-    str = Regex.Replace( str, @"<color(.*)>(.*)<\/color>", "$2", regOption );
-    str = Regex.Replace( str, @"<material(.*)>(.*)<\/material>", "$2", regOption );
-    str = Regex.Replace( str, @"<quad(.*)\/>", "$1", regOption );
+    str = Regex.Replace( str, @"<b>(.*?)<\/b>", "$1", regOption );
+    str = Regex.Replace( str, @"<i>(.*?)<\/i>", "$1", regOption );
+    str = Regex.Replace( str, @"<size([^>]*)>(.*?)<\/size>", "$2", regOption );
+    str = Regex.Replace( str, @"<color([^>]*)>(.*?)<\/color>", "$2", regOption );
+    str = Regex.Replace( str, @"<material([^>]*)>(.*?)<\/material>", "$2", regOption );
+    str = Regex.Replace( str, @"<quad(.*?)\/>", "$1", regOption );
     return str;
   }
 

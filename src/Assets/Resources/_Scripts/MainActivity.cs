@@ -1897,7 +1897,8 @@ public class MainActivity : MonoBehaviour
 		// デバッグ情報を非表示
 		//
 		var _DebugInfo = GameObject.Find("Main Camera/Canvas/Top/DebugInfo");
-		_DebugInfo.SetActive(false);
+		if (_DebugInfo != null)
+			_DebugInfo.SetActive(false);
 	}
 
 	public IEnumerator ShowWebView(string _Url)

@@ -84,7 +84,7 @@ public class CommunityCommentWrite : MonoBehaviour
 		StringUtil.isRunningTextCalueChanged = false;
 		var inputfield = rtrs.Find<InputField>("InputField");
 		inputfield.onValueChanged.RemoveAllListeners();
-		inputfield.onValueChanged.AddListener((str) => { StringUtil.OnInputFieldValueChanged(str, inputfield); showCounter(str); });
+		inputfield.onValueChanged.AddListener((str) => { StringUtil.OnInputFieldValueChanged(str, inputfield); showCounter(inputfield.text); });
 		inputfield.characterLimit = MAX_COMMENT;
 		rtrs.Find<Text>("Count/Text").text = "0" + "/" + MAX_COMMENT;
 	}

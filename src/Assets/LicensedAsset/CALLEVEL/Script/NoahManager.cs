@@ -141,7 +141,7 @@ namespace CALLEVEL
 
 			using (NoahViewEpisodeConnection con = new NoahViewEpisodeConnection (noahId,episodeId)) {
 				yield return con;
-				if (con.IsError()) {
+				if (con.IsError() && retryCount > 0) {
 					yield return new WaitForSeconds(5f);
 					routineCommitViewEpisode = crCommitViewEpisode(episodeId,retryCount - 1);
 					StartCoroutine(routineCommitViewEpisode);
@@ -183,7 +183,7 @@ namespace CALLEVEL
 			
 			using (NoahSubscriptionConnection con = new NoahSubscriptionConnection (noahId)) {
 				yield return con;
-				if (con.IsError()) {
+				if (con.IsError() && retryCount > 0) {
 					yield return new WaitForSeconds(5f);
 					routineCommitSubscribed = crCommitSubscribed(retryCount - 1);
 					StartCoroutine(routineCommitSubscribed);

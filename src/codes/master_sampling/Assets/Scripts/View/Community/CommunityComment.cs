@@ -17,7 +17,7 @@ public class CommunityComment : MonoBehaviour
 	public static void Create()
 	{
 		if (CommunityComment.instance != null)
-			GameObject.DestroyImmediate(CommunityComment.instance);
+			GameObject.DestroyImmediate(CommunityComment.instance.gameObject);
         Transform topObject = GameObject.Find("Main Camera/Canvas/Top").GetComponent<Transform>();
 		CommunityComment.instance = PrefabUtil.FindOrCreate<CommunityComment>("prefab/activity_community_comment", topObject, false);
 	}
