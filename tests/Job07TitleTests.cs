@@ -49,9 +49,10 @@ public class Job07TitleTests
 		Assert.Equal("毎週月曜更新", TestApp.Text(content, "Comment/Text"));
 		Assert.Equal("540", TestApp.Text(a.transform, "view_title/Header/Right/Text"));
 		Assert.Equal(new[] { "1話目を試し読みする", "序章", "第1話 旅立ち", "第2話 星の海", "第3話 決闘" }, Titles(a));
-		// badge 0: free with points to gain, 3: bought, 1: paid with its price
+		// badge 2: free, with the points it gives beside it; 3: bought; 1: paid with its price
 		var badges = Cells(a).Select(c => c.Find("view_episode_cell/intent/badge/view_badge")).ToArray();
-		Assert.Equal("+5p", TestApp.Text(badges[2], "Text"));
+		Assert.Equal("bdg_free2@3x", badges[2].GetComponent<Image>().sprite.name);
+		Assert.Equal("+5p", TestApp.Text(Cells(a)[2], "view_episode_cell/intent/badge_p/view_badge/Text"));
 		Assert.Equal("bdg_buy@3x", badges[3].GetComponent<Image>().sprite.name);
 		Assert.Null(badges[3].Find("Text"));
 		Assert.Equal("30p", TestApp.Text(badges[4], "Text"));
@@ -109,6 +110,20 @@ public class Job07TitleTests
 		TestApp.Tap(cells[2]);   // 第2話: bought
 		Assert.NotNull(Scene.Top("activity_viewer"));
 		Assert.Equal(LinkManager.Scene.VIEWER, LinkManager.instance.getNowScene());
+	}
+
+	[Fact]
+	public void FreeEpisodeWithPointsOpensTheViewerWhichGivesThem()
+	{
+		using var app = new TestApp();
+		Scene.Build();
+		TestApp.User();
+		TitlePrefabs();
+		ViewerStage.Build();
+		var a = Open(1, 1);
+		TestApp.Tap(Cells(a)[2]);   // 第1話 旅立ち: free, +5p
+		Assert.True(TestApp.Run(() => ViewerStage.Page() == 0 && ViewerStage.Idle(), 900), "the viewer did not open\n" + TestApp.Log);
+		Assert.Equal(545, app.Points());
 	}
 
 	[Fact]

@@ -15,6 +15,7 @@ public class Job16SubscriptionTests
 		TestApp.Add<CALLEVEL.NoahManager>("Noah");
 		Noah.AllowNextConnection("noah-1");
 		CALLEVEL.NoahManager.instance.connectAndCommit();
+		ViewerStage.Build();
 		IAPManager.instance.CheckInitSystem();
 		Assert.True(TestApp.Run(() => IAPManager.instance.initResult == IAPManager.InitResult.END, 600), "the store did not start");
 		LinkManager.instance.LaunchViewer(0, 1302, false);
@@ -48,6 +49,10 @@ public class Job16SubscriptionTests
 		TestApp.Await("Confirm", "<size=100>自動ダウンロード設定");
 		TestApp.Press("ButtonNo");
 		TestApp.Await("Confirm", "購入手続きが完了しました。\nすぐに読みますか？");
+		// the weekly plan covers 1302 (weekly 102): it opens in the viewer
+		TestApp.Press("ButtonYes");
+		Assert.True(TestApp.Run(() => ViewerStage.Page() == 0 && ViewerStage.Idle(), 900), "the subscriber cannot read 1302\n" + TestApp.Log);
+		Assert.Equal((102, 1302, 0), ViewerStage.Bookmark());
 	}
 
 	[Fact]

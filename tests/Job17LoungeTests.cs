@@ -115,6 +115,19 @@ public class Job17LoungeTests
 		Directory.Delete(dir, true);
 	}
 
+	// flow 1 with an in-app link ("#magazinepocket://..."): its scene opens
+	[Fact]
+	public void EventWithAnAppLinkOpensItsScene()
+	{
+		using var app = new TestApp();
+		LoungePrefabs();
+		Scene.PlainActivity("activity_backnumber");
+		OpenLounge(4);
+		TapItem("読者アンケート");
+		Assert.Equal(LinkManager.Scene.BACK_NUMBER3, LinkManager.instance.getNowScene());
+		Assert.NotNull(Top.Find("activity_backnumber"));
+	}
+
 	[Fact]
 	public void EventFollowsItsFlowAndPrivilegePointsAreClaimedOnce()
 	{

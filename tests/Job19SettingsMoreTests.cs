@@ -99,7 +99,7 @@ public class Job19SettingsMoreTests
 		Go(s, Settings.BUTTON.SUBSCRIPTION);
 		Assert.Equal("定期購読されていません", Text(s, Sub + "InfoText"));
 		Assert.True(s.transform.Find(Sub + "NoSubscribedPanel").gameObject.activeSelf && !s.transform.Find(Sub + "SubscribedPanel").gameObject.activeSelf);
-		Receipt(app, "com.magazinepocket.subscription.weekly");   // bought in the store meanwhile
+		Receipt(app, "com.magazinepocket.subscription.monthly");   // bought in the store meanwhile
 		T19.Push(s, Settings.BUTTON.SUBSCRIPTION_BACK_TO_TOP);   // the top page, rebuilt, now has the subscriber's toggles
 		var top = T19.Page(s, "TopPage/ScrollView/Content");
 		Assert.True(TestApp.Run(() => T19.Idle(s) && top.Find("Button_18/SettingsToggle") != null, 600));
@@ -110,7 +110,7 @@ public class Job19SettingsMoreTests
 		var log = app.Call("account/subscription?user_id=1");
 		Assert.Equal("定期購入を継続中です", Text(s, Sub + "InfoText"));
 		Assert.Equal((string)log["data"]["start_time"], Text(s, Sub + "SubscribedPanel/StartTimeText"));
-		Assert.Equal("￥800", Text(s, Sub + "SubscribedPanel/TierYenText"));
+		Assert.Equal("￥1000", Text(s, Sub + "SubscribedPanel/TierYenText"));   // the price of the user's own plan
 		T19.Push(s, Settings.BUTTON.SUBSCRIPTION_BACK_TO_TOP);   // rebuilt again from what was kept
 		Assert.True(TestApp.Run(() => T19.Idle(s) && top.Find("Button_17/SettingsToggle") != null, 600));
 		Assert.False(top.Find("Button_17/SettingsToggle").GetComponent<Toggle>().isOn);

@@ -14,12 +14,13 @@ namespace ApiServerStandIn
 		IEnumerable<JsonObject> EpsOfMag(JsonObject m) => episodes.Where(e => I(e, "magazine_id") == I(m, "id"));
 		IEnumerable<JsonObject> EpsOfTitle(int titleId) => episodes.Where(e => I(e, "title_id") == titleId).OrderBy(e => I(e, "index"));
 
-		static bool Bought(User u, JsonObject e) => u.Episodes.Contains(I(e, "id")) || u.Magazines.Contains(I(e, "magazine_id"));
-		static bool Available(User u, JsonObject e) => I(e, "point") == 0 || Bought(u, e);
+		/// <summary>Bought on its own, with its magazine, or covered by a subscription to its magazine's type.</summary>
+		bool Bought(User u, JsonObject e) => u.Episodes.Contains(I(e, "id")) || u.Magazines.Contains(I(e, "magazine_id")) || u.Plans.Contains(I(Mag(I(e, "magazine_id")), "type"));
+		bool Available(User u, JsonObject e) => I(e, "point") == 0 || Bought(u, e);
 		/// <summary>Points reading the episode still grants this user.</summary>
 		static int Gain(User u, JsonObject e) => u.Gained.Contains(I(e, "id")) ? 0 : I(e, "gain_point");
-		/// <summary>0 free with points to gain, 1 paid, 2 free, 3 bought.</summary>
-		static int Badge(User u, JsonObject e) => Bought(u, e) ? 3 : I(e, "point") > 0 ? 1 : Gain(u, e) > 0 ? 0 : 2;
+		/// <summary>1 paid, 2 free (its points to gain answered beside it), 3 bought.</summary>
+		int Badge(User u, JsonObject e) => Bought(u, e) ? 3 : I(e, "point") > 0 ? 1 : 2;
 		int MagBadge(User u, JsonObject m) => u.Magazines.Contains(I(m, "id")) ? 3 : EpsOfMag(m).All(e => I(e, "point") == 0) ? 2 : 1;
 		int MagIndex(JsonObject e) => EpsOfMag(Mag(I(e, "magazine_id"))).ToList().IndexOf(e) + 1;
 		bool Newest(JsonObject m) => magazines.First(x => I(x, "type") == I(m, "type")) == m;
@@ -226,7 +227,7 @@ namespace ApiServerStandIn
 			var payments = new JsonArray();
 			if (!u.Magazines.Contains(I(m, "id"))) {
 				payments.Add(new JsonObject { ["type"] = 1, ["point"] = I(m, "point") });
-				payments.Add(new JsonObject { ["type"] = 5, ["point"] = 0 });
+				if (!u.Subscriber) payments.Add(new JsonObject { ["type"] = 5, ["point"] = 0 });
 			}
 			return new JsonObject { ["payments"] = payments, ["magazine"] = new JsonObject {
 				["id"] = I(m, "id"), ["year"] = I(m, "year"), ["issue"] = S(m, "issue"), ["type"] = I(m, "type"),

@@ -13,7 +13,10 @@ namespace ApiServerStandIn
 	{
 		public int Id, Platform, Paid, Free, PushNotice = 1, PushVersion = 1;
 		public string Uuid = "", Email = "", Device = "";
-		public bool LoggedIn, Subscriber;
+		public bool LoggedIn;
+		/// <summary>The magazine types (1 weekly, 2 monthly) of the subscriptions bought.</summary>
+		public HashSet<int> Plans = new HashSet<int>();
+		public bool Subscriber => Plans.Count > 0;
 		public HashSet<int> Episodes = new HashSet<int>(), Magazines = new HashSet<int>(), Events = new HashSet<int>();
 		public HashSet<int> Viewed = new HashSet<int>(), Gained = new HashSet<int>(), Shared = new HashSet<int>(), NoticesRead = new HashSet<int>();
 		public HashSet<string> Claims = new HashSet<string>();
@@ -223,7 +226,7 @@ namespace ApiServerStandIn
 			Get("point/extra", r => new JsonObject { ["sale"] = site["sale"].DeepClone() });
 			Get("subscription", r => new JsonObject { ["subscription_assets"] = site["subscription_assets"].DeepClone() });
 			Get("account/subscription", r => {
-				var o = new JsonObject { ["tier"] = site["subscription_assets"][0]["tier"].DeepClone(), ["image_url"] = S(catalog, "subscription_image") };
+				var o = new JsonObject { ["tier"] = (r.User.Subscriber ? r.User.SubscriptionLog[0] : site["subscription_assets"][0])["tier"].DeepClone(), ["image_url"] = S(catalog, "subscription_image") };
 				if (r.User.Subscriber) {
 					o["start_time"] = S(r.User.SubscriptionLog[0], "start_time");
 					o["finish_time"] = S(r.User.SubscriptionLog[0], "finish_time");
@@ -243,7 +246,7 @@ namespace ApiServerStandIn
 				u.PaymentLog.Insert(0, new JsonObject { ["date"] = Now(), ["name"] = S(product, "name"), ["tier"] = product["tier"].DeepClone() });
 				if (point != null) AddPoints(u, I(point, "point"), true, S(point, "name") + " 購入");
 				else {
-					u.Subscriber = true;
+					u.Plans.Add(I(sub, "type"));
 					u.SubscriptionLog.Insert(0, new JsonObject { ["start_time"] = Now(), ["finish_time"] = DateTime.Now.AddMonths(I(sub, "term")).ToString(DateFormat), ["tier"] = sub["tier"].DeepClone() });
 				}
 				return new JsonObject();
