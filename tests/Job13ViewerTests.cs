@@ -43,6 +43,31 @@ public class Job13ViewerTests
 		Assert.Equal((0, 0, 0), ViewerStage.Bookmark());
 	}
 
+	// The menu's side view button opens the title's side panel (SideView): no "read the magazine" for an episode alone in its
+	// magazine (100 holds only 1100), "buy" for a magazine not bought; "choose an episode" lands on the title's episode list.
+	[Fact]
+	public void SideViewOpensForTheTitleAndGoesToItsEpisodes()
+	{
+		using var app = new TestApp();
+		PurchaseStage.Build(1);
+		Job07TitleTests.TitlePrefabs();
+		ViewerStage.Build();
+		TestApp.Prefab("prefab/activity_SideView", ":SideView,Canvas", "GrayImage:Image", "SidePanel/BrightnessPanel/Slider:Slider",
+			"SidePanel/RelativeReadButton", "SidePanel/RelativeBuyButton", "SidePanel/RelativeIcon", "SidePanel/RelativeText");
+		ViewerStage.Open(100, 1100);
+		TestApp.Tap(ViewerStage.Viewer.Find("Menu/ButtonSideView"));
+		Assert.Equal(LinkManager.Scene.VIEWER_SIDE_VIEW, LinkManager.instance.getNowScene());
+		var panel = Scene.Top("activity_SideView");
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.False(panel.Find("SidePanel/RelativeReadButton").gameObject.activeSelf);
+		Assert.True(panel.Find("SidePanel/RelativeBuyButton").gameObject.activeSelf);
+
+		panel.GetComponent<SideView>().PushButton(20);	// "choose an episode", as the prefab's button calls it
+		var title = Scene.Top("activity_title");
+		Assert.True(TestApp.Run(() => title != null && TestApp.Text(title, "view_title/ScrollView/ScrollContent/Title") == "銀河の剣士", 600), "no episode list\n" + TestApp.Log);
+		Assert.Equal(LinkManager.Scene.STORE_EPISODE, LinkManager.instance.getNowScene());
+	}
+
 	[Fact]
 	public void EpisodesChangeFromFooterAndLastPage()
 	{

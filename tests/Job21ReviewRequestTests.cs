@@ -24,7 +24,6 @@ public class Job21ReviewRequestTests
 	{
 		Scene.Build();
 		TestApp.User();
-		TestApp.Add<ReviewRequester>("System");
 	}
 
 	// "Write a review now" (1) also opens the store page through LinkManager; "don't show again" (3) only answers.
@@ -49,6 +48,22 @@ public class Job21ReviewRequestTests
 		Assert.True(TestApp.Errors.Count == 0, TestApp.Log);
 		Assert.True(UserManager.getReviewRequesterReviewed());
 		Assert.False(ReviewRequester.shouldRequestReview());
+	}
+
+	// The viewer's close asks once the launches qualify; a fresh install is not asked.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void ClosingTheViewerAsksOnceTheLaunchesQualify(bool qualifying)
+	{
+		using var app = new TestApp();
+		if (qualifying) Saved(DateTime.Today.AddDays(-1).AddHours(12), 2, 1);
+		PurchaseStage.Build(1);
+		ViewerStage.Build();
+		ViewerStage.Open(102, 1102);
+		TestApp.Tap(ViewerStage.Viewer.Find("Menu/ButtonBack"));
+		Assert.True(TestApp.Run(() => ViewerStage.Viewer == null, 300), "the viewer did not close");
+		Assert.Equal(qualifying, Dialog().gameObject.activeSelf);
 	}
 
 	[Fact]

@@ -15,7 +15,7 @@ using static TestApp;
 public static class Scene
 {
 	/// <summary>The Main scene: /GAv3, Main Camera (GaltaZa) with Canvas/Top and SettingsCanvas/SettingsOffset, the system
-	/// dialog, the loading sign, the closed side menu, /System's managers; and the message cell activities show.</summary>
+	/// dialog, the loading sign, the closed side menu, /System's managers (ReviewRequester counting this launch); and the message cell activities show.</summary>
 	public static void Build()
 	{
 		Add<GoogleAnalyticsV3>("GAv3");
@@ -33,7 +33,7 @@ public static class Scene
 			c + "DialogOk!", c + "DialogConfirm!", c + "Dialog3Button!", "Border/Body/ScrollView!", "!");
 		Tree(Node("Main Camera/Canvas/Top/ModalLoadingSign"), ":Canvas", "Indicator", "BgImage:Image", "PanelImage", ":ModalLoadingSign");
 		Tree(Node("Main Camera/Canvas/Top/activity_sidemenu"), "!:SideMenuFragment");	// made and closed (job 5's own set-up is its test's)
-		Tree(Node("System"), ":LinkManager,TutorialManager,GAManager,PopupManager,IAPManager");
+		Tree(Node("System"), ":LinkManager,TutorialManager,GAManager,PopupManager,IAPManager,ReviewRequester");
 		Prefab("prefab/view_content_base", ":ViewCell", "base/text:Text", "base/button");
 	}
 
@@ -137,7 +137,7 @@ public static class ViewerStage
 		if (CALLEVEL.NoahManager.instance == null) Add<CALLEVEL.NoahManager>("Noah");
 		foreach (var n in new[] { "Twitter", "Facebook", "SocialWorker" }) Node(n);
 		TutorialManager.instance.hideViewer(); // the first-viewer tutorial has been seen
-		Prefab("prefab/activity_viewer", "MagazineCarousel:Carousel", "Menu/ButtonBack:Button", "Menu/Footer/ScrollView:ScrollRectExt",
+		Prefab("prefab/activity_viewer", "MagazineCarousel:Carousel", "Menu/ButtonBack:Button", "Menu/ButtonSideView:Button", "Menu/Footer/ScrollView:ScrollRectExt",
 			"Menu/Footer/ScrollView/ScrollContent:VisibleController", ":ViewerActivity");
 		Size(Prefab("prefab/view_footer_episode", ":ViewCell,Button"), 200, 200);
 		Prefab("prefab/view_footer_episode_contents", ":ViewCell", "ImageView:RawImage", "Title:Text", "UnRead", "Frame");

@@ -143,7 +143,7 @@ namespace ApiServerStandIn
 				o["badge"] = Badge(r.User, e);
 				o["magazine_badge"] = MagBadge(r.User, m);
 				o["point"] = Gain(r.User, e);
-				o["is_alone"] = 0;
+				o["is_alone"] = eps.Count == 1 ? 1 : 0;
 				o["noah_offered"] = 0;
 				o["before_episode"] = at > 0 ? new JsonObject { ["id"] = I(eps[at - 1], "id") } : new JsonObject();
 				o["after_episode"] = at < eps.Count - 1 ? new JsonObject { ["id"] = I(eps[at + 1], "id") } : new JsonObject();

@@ -39,6 +39,7 @@ public class ViewerActivity : MonoBehaviour
 		m_Menu = transform.Find("Menu");
 		m_ScrollView = m_Menu.Find("Footer/ScrollView");
 		m_Menu.Find("ButtonBack").GetComponent<Button>().onClick.AddListener(OnClickBack);
+		m_Menu.Find("ButtonSideView").GetComponent<Button>().onClick.AddListener(OnClickSideView);
 	}
 
 	//----------------------------------------------------
@@ -73,6 +74,14 @@ public class ViewerActivity : MonoBehaviour
 		LinkManager.DoubleClickCheck(() => {
 			Close();
 			LinkManager.instance.SetActivityEnd(false, false);
+		});
+	}
+
+	// 作品のサイドビューボタン
+	public void OnClickSideView()
+	{
+		LinkManager.DoubleClickCheck(() => {
+			LinkManager.instance.execActivity(LinkManager.Scene.VIEWER_SIDE_VIEW, m_Episode != null ? m_Episode.titleId : 0, null, m_MagazineId, m_Res.magazineBadge, m_Res.isAlone ? 1 : 0);
 		});
 	}
 
@@ -290,5 +299,6 @@ public class ViewerActivity : MonoBehaviour
 		GetComponent<RectTransform>().DOAnchorPosY(-Constant.Static.RtrsCanvas.sizeDelta.y, createEasingNum).SetEase(Ease.InOutExpo).OnComplete(() => {
 			Destroy(gameObject);
 		});
+		ReviewRequester.showDialogRequestReview();
 	}
 }
