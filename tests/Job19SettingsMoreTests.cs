@@ -1,6 +1,6 @@
 // Job 19, the rest of Settings: help, user id and inquiry, subscription info, payment/point history and breakdown, account
 // changes (forgotten password, e-mail, password, resign), logout of another device, the auto-download toggles, the terms/privacy
-// web views and a refused second privilege claim; opened and driven by Job19SettingsTests' helpers, with the nodes these pages use.
+// web views; opened and driven by Job19SettingsTests' helpers, with the nodes these pages use.
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -13,7 +13,7 @@ public class Job19SettingsMoreTests
 {
 	const string Sub = "Mask/SubscriptionPage/ScrollView/Content/";
 
-	static Settings Open()
+	internal static Settings Open()
 	{
 		TestApp.Prefab("prefab/SettingsHelpButton", ":Image,Button", "Image:Image", "Text:Text"); TestApp.Prefab("prefab/SettingsHelpText", ":Text");
 		TestApp.Prefab("prefab/SettingPaymentSubscribedPanel", "Line/StartTimeText:Text", "Line/FinishTimeText:Text", "Line/TierYenText:Text");
@@ -204,27 +204,5 @@ public class Job19SettingsMoreTests
 			Assert.True(TestApp.Run(() => T19.Idle(s) && !T19.Page(s, page).gameObject.activeSelf, 100));
 			Assert.False(web.gameObject.activeSelf);
 		}
-	}
-
-	[Fact]
-	public void ASecondNoticePrivilegeClaimIsRefused()
-	{
-		using var app = new TestApp();
-		var s = Open();
-		T19.Push(s, Settings.BUTTON.NOTIFY);
-		for (int claim = 1; claim <= 2; claim++) {   // after the first claim the app reopens the notice list itself
-			Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "NotifyPage/ScrollView/Content/Button_0") != null, 600));
-			T19.Push(s, 3000);
-			Assert.True(TestApp.Run(() => T19.Idle(s) && T19.Page(s, "NotifyInfo/ScrollView/Content/InfoButton").gameObject.activeSelf, 600));
-			T19.Push(s, Settings.BUTTON.NOTIFY_RECEIVE);
-			if (claim == 1) Said(s, "ポイントを受け取りました");
-		}
-		Assert.True(TestApp.Run(() => TestApp.Dialog("Ok") != null, 600));
-		Assert.EndsWith("この特典はすでに受け取っています\n[エラーコード:409]", TestApp.Dialog("Ok"));
-		Assert.Equal(570, app.Points());
-		TestApp.Prefab("prefab/activity_main");   // a place holder: the magazine top the error returns to is job 3's
-		TestApp.Press("Button");   // the error's OK closes the settings and goes to the magazine top
-		Assert.True(s == null);
-		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
 	}
 }

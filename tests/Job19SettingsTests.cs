@@ -74,7 +74,7 @@ public class Job19SettingsTests
 	public void MenuShowsUnreadNoticesAndANoticePrivilegeIsClaimedOnce()
 	{
 		using var app = new TestApp();
-		var s = Open();
+		var s = Job19SettingsMoreTests.Open();   // with the pages that closing the settings empties
 		var content = Page(s, "TopPage/ScrollView/Content");
 		Assert.Equal("運営からのお知らせ", content.Find("Button_1/Text").GetComponent<Text>().text);
 		Assert.Equal("3", content.Find("Button_1/RedCircle/NotifyCountText").GetComponent<Text>().text);
@@ -93,6 +93,19 @@ public class Job19SettingsTests
 		Ok(s);
 		Assert.True(TestApp.Run(() => Idle(s), 600));
 		Assert.Equal(570, app.Points());
+
+		// a second claim (the app has reopened the notice list itself) is refused; the error's OK closes the settings and goes to the magazine top
+		Assert.True(TestApp.Run(() => Idle(s) && Page(s, "NotifyPage/ScrollView/Content/Button_0") != null, 600));
+		Push(s, 3000);
+		Assert.True(TestApp.Run(() => Idle(s) && Page(s, "NotifyInfo/ScrollView/Content/InfoButton").gameObject.activeSelf, 600));
+		Push(s, Settings.BUTTON.NOTIFY_RECEIVE);
+		Assert.True(TestApp.Run(() => TestApp.Dialog("Ok") != null, 600));
+		Assert.EndsWith("この特典はすでに受け取っています\n[エラーコード:409]", TestApp.Dialog("Ok"));
+		Assert.Equal(570, app.Points());
+		TestApp.Prefab("prefab/activity_main");   // a place holder: the magazine top the error returns to is job 3's
+		TestApp.Press("Button");
+		Assert.True(s == null);
+		Assert.Equal(LinkManager.Scene.MAGAZINE, LinkManager.instance.getNowScene());
 	}
 
 	[Theory]

@@ -1,4 +1,4 @@
-// Job 20 (rest): the first-run page's buttons, and the TutorialManagerEx overlays (lounge, first episode, free point,
+// Job 20 (rest): the first-run page's buttons, and the TutorialManagerEx overlays (campaign, lounge, first episode, free point,
 // first viewer) made and shown as their callers do, run step by step to their end.
 using System.Linq;
 using UnityEngine;
@@ -21,7 +21,8 @@ public class Job20TutorialOverlayTests
 	/// <summary>The overlay prefab with every part the animations look up; the parts and their touch signs start hidden.</summary>
 	static void OverlayPrefab()
 	{
-		var nodes = Images("FirstLounge", "Gray", "SpotImage1", "SpotImage2", "ArrowImage1", "ArrowImage2", "TextImage1", "TextImage2", "CircleImage", "InfoImage", "TouchImage")
+		var nodes = Images("FirstCampaign", "Gray", "CircleImage", "TextImage", "InfoImage", "TouchImage")
+			.Concat(Images("FirstLounge", "Gray", "SpotImage1", "SpotImage2", "ArrowImage1", "ArrowImage2", "TextImage1", "TextImage2", "CircleImage", "InfoImage", "TouchImage"))
 			.Concat(Images("FirstEpisode", "Gray", "CircleImage", "TextImage", "InfoImage", "TouchImage", "ArrowImage1", "ArrowImage2", "ArrowImage3", "ArrowImage4", "ArrowImage5", "ArrowImage6"))
 			.Concat(Images("FreePointGet", "Gray", "SpotImage", "ArrowImage", "CircleImage", "TextImage", "EffectImage", "BoxImage", "TouchImage")).Append("FreePointGet/TextImage/PointText:Text")
 			.Concat(Images("FirstViewer1", "Gray1", "Gray2", "CircleImage", "TextImage", "InfoImage", "FingerImage", "SwipeSign"))
@@ -65,6 +66,7 @@ public class Job20TutorialOverlayTests
 	// Each step shows its part, waits for a tap after its sign appears, and hands on; after the last the overlay goes
 	// and the back key is the app's again.
 	[Theory]
+	[InlineData(TutorialManagerEx.TutorialType.FIRST_CAMPAIGN, "FirstCampaign/TextImage", "FirstCampaign/TouchImage")]
 	[InlineData(TutorialManagerEx.TutorialType.FIRST_LOUNGE, "FirstLounge/TextImage1", "FirstLounge/TouchImage", "FirstLounge/TextImage2", "FirstLounge/TouchImage")]
 	[InlineData(TutorialManagerEx.TutorialType.FIRST_EPISODE, "FirstEpisode/TextImage", "FirstEpisode/TouchImage")]
 	[InlineData(TutorialManagerEx.TutorialType.FIRST_VIEWER, "FirstViewer1", "FirstViewer1/InfoImage", "FirstViewer2", "FirstViewer2/InfoImage")]

@@ -1,5 +1,5 @@
 // Job 20: tutorials. TutorialSelect as MainActivity's tutorial carousel holds it (birth year and sex to tutorial/recommend),
-// a TutorialManagerEx overlay made and shown as CampaignActivity does, TutorialManager's top tutorial under its conditions.
+// TutorialManager's top tutorial under its conditions. The TutorialManagerEx overlays are in Job20TutorialOverlayTests.
 using System;
 using System.Linq;
 using UnityEngine;
@@ -43,29 +43,6 @@ public class Job20TutorialTests
 		var profile = LitJson.JsonMapper.ToObject(http.GetStringAsync(app.Api.BaseUrl + "/v1/account/profile?user_id=1").Result)["data"];
 		Assert.Equal(DateTime.Now.Year - years.m_SelectedIndex, (int)profile["birthyear"]);
 		Assert.Equal(1, (int)profile["sex"]);
-	}
-
-	[Fact]
-	public void CampaignOverlayRunsItsStepsToTheEnd()
-	{
-		using var app = new TestApp();
-		Scene();
-		var nodes = new[] { "Gray", "CircleImage", "TextImage", "InfoImage", "TouchImage" }.Select(n => "FirstCampaign/" + n + ":Image").ToArray();
-		var prefab = TestApp.Prefab("prefab/activity_tutorial_ex", nodes);
-		prefab.transform.Find("FirstCampaign").gameObject.SetActive(false);
-		prefab.transform.Find("FirstCampaign/TouchImage").gameObject.SetActive(false);
-		prefab.AddComponent<TutorialManagerEx>();
-
-		PrefabUtil.Create<TutorialManagerEx>("prefab/activity_tutorial_ex", Constant.Static.RtrsCanvasTop, false);
-		TutorialManagerEx.Instance.Show(TutorialManagerEx.TutorialType.FIRST_CAMPAIGN);
-		var overlay = Constant.Static.RtrsCanvasTop.Find("activity_tutorial_ex");
-		EngineHost.Step();
-		Assert.True(overlay.Find("FirstCampaign").gameObject.activeSelf);
-		Assert.True(TutorialManagerEx.IsExec());
-		Assert.True(TestApp.Run(() => overlay.Find("FirstCampaign/TouchImage").gameObject.activeSelf, 200));   // after 1.3 s: tap to go on
-		TutorialManagerEx.Instance.PushButton(0);
-		Assert.True(TestApp.Run(() => overlay == null, 10));
-		Assert.False(TutorialManagerEx.IsExec());
 	}
 
 	// The top tutorial shows once the viewer and its tutorial were seen, on the listed scenes, until tapped away.

@@ -42,18 +42,19 @@ public class Job22SharingTests
 		Assert.Equal("Twitterのアカウントが設定画面で登録されていません", ModalOk());
 		Assert.Equal(0, Hits("012_dokuryo_share_pget"));
 
-		// shared: `share` gives 5 points, shown on the viewer; the buttons then offer LINE and mail too
+		// shared: `share` gives 5 points, shown on the viewer
 		SocialWorker.AllowNextPost();
 		TestApp.Tap(Share(last, "Twitter"));
 		Assert.True(TestApp.Run(() => ViewerStage.Viewer.Find("view_privilegepoint") != null, 300), "no points shown");
 		Assert.Equal("+5ポイント獲得しました", TestApp.Text(ViewerStage.Viewer, "view_privilegepoint/Label"));
-		Assert.True(TestApp.Run(() => Share(last, "Line").gameObject.activeSelf && Share(last, "Mail").gameObject.activeSelf, 300), "LINE and mail not offered");
 		Assert.Equal(1, Hits("012_dokuryo_share_pget"));
 
-		// a second share of the same episode earns nothing more
+		// a second share of the same episode earns nothing more; its refresh (viewer/finish), sent once the first share is
+		// recorded, has the buttons offer LINE and mail too (the first share's refresh runs beside its post, and may answer first)
 		SocialWorker.AllowNextPost();
 		TestApp.Tap(Share(last, "Twitter"));
 		Assert.True(TestApp.Run(() => Hits("012_dokuryo_share") == 1, 300), "second share not posted");
+		Assert.True(TestApp.Run(() => Share(last, "Line").gameObject.activeSelf && Share(last, "Mail").gameObject.activeSelf, 300), "LINE and mail not offered");
 		Assert.Equal(1, Hits("012_dokuryo_share_pget"));
 	}
 

@@ -37,7 +37,6 @@ namespace UnityEngine
 				return dir;
 			}
 		}
-		public static string temporaryCachePath => persistentDataPath;
 		public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static RuntimePlatform platform => RuntimePlatform.Android;
 		public static string version => Environment.GetEnvironmentVariable("UNITY_APP_VERSION") ?? "1.0.0";
