@@ -52,8 +52,6 @@ public class Job13ViewerTests
 		PurchaseStage.Build(1);
 		Job07TitleTests.TitlePrefabs();
 		ViewerStage.Build();
-		TestApp.Prefab("prefab/activity_SideView", ":SideView,Canvas", "GrayImage:Image", "SidePanel/BrightnessPanel/Slider:Slider",
-			"SidePanel/RelativeReadButton", "SidePanel/RelativeBuyButton", "SidePanel/RelativeIcon", "SidePanel/RelativeText");
 		ViewerStage.Open(100, 1100);
 		TestApp.Tap(ViewerStage.Viewer.Find("Menu/ButtonSideView"));
 		Assert.Equal(LinkManager.Scene.VIEWER_SIDE_VIEW, LinkManager.instance.getNowScene());

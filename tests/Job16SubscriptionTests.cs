@@ -53,6 +53,12 @@ public class Job16SubscriptionTests
 		TestApp.Press("ButtonYes");
 		Assert.True(TestApp.Run(() => ViewerStage.Page() == 0 && ViewerStage.Idle(), 900), "the subscriber cannot read 1302\n" + TestApp.Log);
 		Assert.Equal((102, 1302, 0), ViewerStage.Bookmark());
+		// it covers weekly 102 itself: the side view offers no purchase of it, while monthly 202 keeps its price
+		TestApp.Tap(ViewerStage.Viewer.Find("Menu/ButtonSideView"));
+		Assert.False(Scene.Top("activity_SideView/SidePanel/RelativeBuyButton").gameObject.activeSelf);
+		LinkManager.instance.LaunchViewerMagazine(202, false);
+		Assert.True(TestApp.Run(() => PurchaseStage.Shown("DialogPurchaseEpisode") != null, 600), "no purchase dialog for 202");
+		Assert.Equal("300", TestApp.Text(PurchaseStage.Shown("DialogPurchaseEpisode"), "MagazinePointButton/Point"));
 	}
 
 	[Fact]

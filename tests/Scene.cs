@@ -148,6 +148,8 @@ public static class ViewerStage
 		Prefab("prefab/view_share_button", "Base/Title:Text", "Base/SubTitle:Text", "Base/ButtonBase/Twitter:Button",
 			"Base/ButtonBase/Facebook:Button", "Base/ButtonBase/Line:Button", "Base/ButtonBase/Mail:Button");
 		Prefab("prefab/view_privilegepoint", "Label:Text");
+		Prefab("prefab/activity_SideView", ":SideView,Canvas", "GrayImage:Image", "SidePanel/BrightnessPanel/Slider:Slider",
+			"SidePanel/RelativeReadButton", "SidePanel/RelativeBuyButton", "SidePanel/RelativeIcon", "SidePanel/RelativeText");
 		Tree(Node("Main Camera/Canvas/Top/ModalDialog/Border/Body/ScrollView/ScrollContent/DialogViewerBookmarker"), "!", "Button:Button");
 		Tree(Node("Main Camera/Canvas/Top/ModalDialog/Border/Body/ScrollView/ScrollContent/DialogOk"), "!", "Text:Text", "Button:Button");
 	}

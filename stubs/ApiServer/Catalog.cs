@@ -15,13 +15,15 @@ namespace ApiServerStandIn
 		IEnumerable<JsonObject> EpsOfTitle(int titleId) => episodes.Where(e => I(e, "title_id") == titleId).OrderBy(e => I(e, "index"));
 
 		/// <summary>Bought on its own, with its magazine, or covered by a subscription to its magazine's type.</summary>
-		bool Bought(User u, JsonObject e) => u.Episodes.Contains(I(e, "id")) || u.Magazines.Contains(I(e, "magazine_id")) || u.Plans.Contains(I(Mag(I(e, "magazine_id")), "type"));
+		bool Bought(User u, JsonObject e) => u.Episodes.Contains(I(e, "id")) || MagBought(u, Mag(I(e, "magazine_id")));
+		/// <summary>Bought with points, or covered by a subscription to its type.</summary>
+		bool MagBought(User u, JsonObject m) => u.Magazines.Contains(I(m, "id")) || u.Plans.Contains(I(m, "type"));
 		bool Available(User u, JsonObject e) => I(e, "point") == 0 || Bought(u, e);
 		/// <summary>Points reading the episode still grants this user.</summary>
 		static int Gain(User u, JsonObject e) => u.Gained.Contains(I(e, "id")) ? 0 : I(e, "gain_point");
 		/// <summary>1 paid, 2 free (its points to gain answered beside it), 3 bought.</summary>
 		int Badge(User u, JsonObject e) => Bought(u, e) ? 3 : I(e, "point") > 0 ? 1 : 2;
-		int MagBadge(User u, JsonObject m) => u.Magazines.Contains(I(m, "id")) ? 3 : EpsOfMag(m).All(e => I(e, "point") == 0) ? 2 : 1;
+		int MagBadge(User u, JsonObject m) => MagBought(u, m) ? 3 : EpsOfMag(m).All(e => I(e, "point") == 0) ? 2 : 1;
 		int MagIndex(JsonObject e) => EpsOfMag(Mag(I(e, "magazine_id"))).ToList().IndexOf(e) + 1;
 		bool Newest(JsonObject m) => magazines.First(x => I(x, "type") == I(m, "type")) == m;
 		string MagName(int type) => S(catalog["magazine_names"], type.ToString());
@@ -225,7 +227,7 @@ namespace ApiServerStandIn
 		JsonObject PaymentMagazine(User u, JsonObject m)
 		{
 			var payments = new JsonArray();
-			if (!u.Magazines.Contains(I(m, "id"))) {
+			if (!MagBought(u, m)) {
 				payments.Add(new JsonObject { ["type"] = 1, ["point"] = I(m, "point") });
 				if (!u.Subscriber) payments.Add(new JsonObject { ["type"] = 5, ["point"] = 0 });
 			}
