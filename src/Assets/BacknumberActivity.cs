@@ -676,7 +676,7 @@ public class BacknumberActivity : MonoBehaviour
             ModalLoadingSign.Hide(false);
         }
 
-        string _Word = m_SearchHeaderTransform.Find("SearchBox/searchview/innerview/InputField").GetComponent<InputField>().textComponent.text;
+        string _Word = m_SearchHeaderTransform.Find("SearchBox/searchview/innerview/InputField").GetComponent<InputField>().text;
         _Word = StringUtil.Truncate4byteUTF(_Word).ToHiragana();
 
         m_SearchedTitles = new List<StoreTitleConnection.Title>();

@@ -311,7 +311,7 @@ public class Community : MonoBehaviour {
 			ModalLoadingSign.Hide();
 		}
 		
-		string word = TrsCommunityList.Find<InputField>("searchbox/searchview/innerview/InputField").textComponent.text;
+		string word = TrsCommunityList.Find<InputField>("searchbox/searchview/innerview/InputField").text;
 		word = StringUtil.Truncate4byteUTF(word);
 		
 		ProcessCoroutine( RenderViewCommunityList(word) );
