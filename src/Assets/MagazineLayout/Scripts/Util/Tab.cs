@@ -134,14 +134,14 @@ public class Tab {
 
 		TextRectTransformOn.anchoredPosition = _AnchoredPosition;
 		TextRectTransformOn.pivot = _Pivot;
-		TextRectTransformOn.anchorMax = _AnchorMin;
-		TextRectTransformOn.anchorMin = _AnchorMax;
+		TextRectTransformOn.anchorMax = _AnchorMax;
+		TextRectTransformOn.anchorMin = _AnchorMin;
 		TextRectTransformOn.sizeDelta = _SizeDelta;
 
 		TextRectTransformOff.anchoredPosition = _AnchoredPosition;
 		TextRectTransformOff.pivot = _Pivot;
-		TextRectTransformOff.anchorMax = _AnchorMin;
-		TextRectTransformOff.anchorMin = _AnchorMax;
+		TextRectTransformOff.anchorMax = _AnchorMax;
+		TextRectTransformOff.anchorMin = _AnchorMin;
 		TextRectTransformOff.sizeDelta = _SizeDelta;
 	}
 
