@@ -26,6 +26,7 @@ namespace LitJson
 		internal JsonData(JsonType container) { if (container == JsonType.Object) Obj(); else List(); }
 
 		public JsonType GetJsonType() { return type; }
+		public bool IsObject { get { return type == JsonType.Object; } }
 
 		OrderedDictionary<string, JsonData> Obj()
 		{

@@ -137,11 +137,28 @@ public class ApiConnectionBase : CustomYieldInstruction, System.IDisposable
 					m_ErrorTitle = "通信エラーが発生しました";
 					m_ErrorMessage = (_Desc.m_WWW != null) ? _Desc.m_WWW.error : string.Empty;					
 				}else{
-					JsonData Data = JsonMapper.ToObject(ErrorText);
+					JsonData Data = null;
+					try
+					{
+						Data = JsonMapper.ToObject(ErrorText);
+					}
+					catch (System.Exception)
+					{
+						Data = null;
+					}
 					m_IsError = true;
-					m_ErrorCode = Data.GetInt("response_code");
-					m_ErrorTitle = Data.GetString("error_title");
-					m_ErrorMessage = Data.GetString("error_message", (_Desc.m_WWW != null) ? _Desc.m_WWW.error : string.Empty);				
+					if (Data != null && Data.IsObject)
+					{
+						m_ErrorCode = Data.GetInt("response_code");
+						m_ErrorTitle = Data.GetString("error_title");
+						m_ErrorMessage = Data.GetString("error_message", (_Desc.m_WWW != null) ? _Desc.m_WWW.error : string.Empty);
+					}
+					else
+					{
+						m_ErrorCode = 0;
+						m_ErrorTitle = "通信エラーが発生しました";
+						m_ErrorMessage = (_Desc.m_WWW != null) ? _Desc.m_WWW.error : string.Empty;
+					}
 				}
 			}
 			else
