@@ -198,7 +198,7 @@ public class Job19SettingsMoreTests
 			(Settings.BUTTON.PRIVACY, Settings.BUTTON.PRIVACY_BACK_TO_TOP, "PrivacyPolicyPage", "privacy") }) {
 			Go(s, open);
 			var web = s.transform.Find("WebViewObject").GetComponent<WebViewObject>();
-			Assert.Matches("^https://api\\.reader-service\\.example/v1/" + path + "\\?user_id=1&hash=[0-9a-f]{64}&platform=2&version=", web.LoadedUrls.Last());
+			Assert.Matches("^https://api\\.reader-service\\.example/v1/" + path + "\\?user_id=1&hash=[0-9a-f]{64}&platform=1&version=", web.LoadedUrls.Last());
 			Assert.True(T19.Page(s, page).gameObject.activeSelf);
 			T19.Push(s, back);
 			Assert.True(TestApp.Run(() => T19.Idle(s) && !T19.Page(s, page).gameObject.activeSelf, 100));

@@ -43,7 +43,7 @@ public class Job25WebViewTests
 		TestApp.Wait(1f);
 		// hash = sha256 of the md5s of the values sorted by key (hash_key, user_id)
 		string hash = Hex(SHA256.HashData(Encoding.UTF8.GetBytes(Md5("demo-hash-key") + Md5("1"))));
-		Assert.Equal("https://api.reader-service.example/v1/rule?user_id=1&hash=" + hash + "&platform=2&version=" + Util.getVersionName(),
+		Assert.Equal("https://api.reader-service.example/v1/rule?user_id=1&hash=" + hash + "&platform=1&version=" + Util.getVersionName(),
 			View(PurchasePage).LoadedUrls.Single());
 		Assert.Equal("利用規約", PurchasePage.Find("WebViewPage/CaptionText").GetComponent<Text>().text);
 		Assert.True(View(PurchasePage).Visible);
@@ -66,7 +66,7 @@ public class Job25WebViewTests
 		TestApp.Wait(1f);
 		// sorted keys: hash_key, noah_id, user_id
 		string hash = Hex(SHA256.HashData(Encoding.UTF8.GetBytes(Md5("demo-hash-key") + Md5("noah-7") + Md5("1"))));
-		Assert.StartsWith("https://api.reader-service.example/v1/about/subscription?user_id=1&noah_id=noah-7&hash=" + hash + "&platform=2&",
+		Assert.StartsWith("https://api.reader-service.example/v1/about/subscription?user_id=1&noah_id=noah-7&hash=" + hash + "&platform=1&",
 			View(PurchasePage).LoadedUrls.Single());
 		Assert.Equal("定期購読・ポイントについて", PurchasePage.Find("WebViewPage/CaptionText").GetComponent<Text>().text);
 	}
@@ -132,7 +132,7 @@ public class Job25WebViewTests
 		LinkManager.instance.launchActivity("magazinepocket://lounge/event?event_id=3");
 		var lounge = Scene.Top("activity_Lounge");
 		Assert.True(TestApp.Run(() => View(lounge)?.LoadedUrls.Count > 0, 600), TestApp.Log);
-		Assert.Equal("https://example.invalid/event/3?user_id=1&platform=2&version=" + Uri.EscapeDataString(Util.getVersionName()), View(lounge).LoadedUrls.Single());
+		Assert.Equal("https://example.invalid/event/3?user_id=1&platform=1&version=" + Uri.EscapeDataString(Util.getVersionName()), View(lounge).LoadedUrls.Single());
 		TestApp.Wait(hangs ? 20f : 1f);
 		Assert.Equal(hangs, ModalLoadingSign.m_IsShow);
 		TestApp.Wait(1f);

@@ -397,7 +397,7 @@ public class Util {
      * @return 0=不明 1=Android 2=iOS 3=Windows 4=Amazon
      */
     public static int GetPlatform(){
-        return 2;
+        return 1;
     }
 
 
