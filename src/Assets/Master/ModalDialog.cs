@@ -1007,7 +1007,7 @@ public class ModalDialog : MonoBehaviour
 			LinkManager.instance.SetActivityEnd (false, false);
 		}
 		TrsButton.GetComponent<Button> ().onClick.RemoveAllListeners ();
-		foreach (Button button in TrsDialog.GetComponentsInChildren<Button>()) {
+		foreach (Button button in TrsDialog.GetComponentsInChildren<Button>(true)) {
 			button.onClick.RemoveAllListeners ();
 		}
 		
