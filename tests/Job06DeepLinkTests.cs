@@ -117,6 +117,9 @@ public class Job06DeepLinkTests
 	[Theory]
 	[InlineData("magazinepocket://magazine?magazine_id=201", "tabs_monthly", "check_201_3")]
 	[InlineData("magazinepocket://magazine?magazine_type=1&magazine_id=101", "tabs_weekly", "check_101_10")]
+	[InlineData("magazinepocket://magazine?magazine_type=3&magazine_id=101", "tabs_weekly", "check_101_10")]	// no such type: weekly
+	[InlineData("magazinepocket://magazine?magazine_type=2&magazine_id=999", "tabs_monthly", "check_202_4")]	// no such issue: the first
+	[InlineData("magazinepocket://magazine?magazine_id=999", "tabs_weekly", "check_103_12,13")]
 	public void MagazineLinkShowsThatIssue(string url, string tab, string issue)
 	{
 		using var app = new TestApp();

@@ -54,7 +54,11 @@ public class MainActivity : MonoBehaviour
 		// 戻るボタンでなく、spotlight指定だったらそちらに合わせる
 		if (LinkManager.instance.hasParam("magazine_type"))
 		{
-			_TabNo = LinkManager.instance.getParam("magazine_type");
+			int _LinkTabNo = LinkManager.instance.getParam("magazine_type");
+			if ((_LinkTabNo == MAGAZINE_TYPE_WEEKLY) || (_LinkTabNo == MAGAZINE_TYPE_MONTHLY))
+			{
+				_TabNo = _LinkTabNo;
+			}
 		}
 
 
@@ -1069,14 +1073,15 @@ public class MainActivity : MonoBehaviour
 						_Type = MAGAZINE_TYPE_WEEKLY;
 						break;
 					}
-					int _MagazineNo = LinkManager.instance.getParam("magazine_id", 0);
+					int _MagazineId = LinkManager.instance.getParam("magazine_id", 0);
+					int _MagazineNo = 0;
 					int max = m_MagazineConnectRes.magazines.Count;
 					int tab = 0;
 					for (int i = 0; i < max; i ++)
 					{
 						if (m_MagazineConnectRes.magazines[i].type == _Type)
 						{
-							if (m_MagazineConnectRes.magazines[i].id == _MagazineNo)
+							if (m_MagazineConnectRes.magazines[i].id == _MagazineId)
 							{
 								_MagazineNo = tab;
 								break;
@@ -1090,13 +1095,14 @@ public class MainActivity : MonoBehaviour
 				}
 				else if (LinkManager.instance.hasParam("magazine_id"))
 				{
-					int _MagazineNo = LinkManager.instance.getParam("magazine_id", 0);
+					int _MagazineId = LinkManager.instance.getParam("magazine_id", 0);
+					int _MagazineNo = 0;
 					int _Type = MAGAZINE_TYPE_WEEKLY;
 					{
 						int max = m_MagazineConnectRes.magazines.Count;
 						for (int i = 0; i < max; i ++)
 						{
-							if (m_MagazineConnectRes.magazines[i].id == _MagazineNo)
+							if (m_MagazineConnectRes.magazines[i].id == _MagazineId)
 							{
 								_Type = m_MagazineConnectRes.magazines[i].type;
 								break;
@@ -1111,7 +1117,7 @@ public class MainActivity : MonoBehaviour
 						{
 							if (m_MagazineConnectRes.magazines[i].type == _Type)
 							{
-								if (m_MagazineConnectRes.magazines[i].id == _MagazineNo)
+								if (m_MagazineConnectRes.magazines[i].id == _MagazineId)
 								{
 									_MagazineNo = tab;
 									break;
@@ -1162,6 +1168,12 @@ public class MainActivity : MonoBehaviour
 						break;
 					case MAGAZINE_TYPE_MONTHLY:
 						_MagazineNo = 2;
+
+						break;
+					default:
+						//無効な値
+						_Type = MAGAZINE_TYPE_WEEKLY;
+						_MagazineNo = 3;
 
 						break;
 					}
