@@ -17,11 +17,13 @@ public class ViewerFinishConnection : ApiConnectionBase {
 		mRes = new Response();
 		
 		// next_episode
-		JsonData jsonDataNextEpisode = jsonData["next_episode"];
+		JsonData jsonDataNextEpisode = jsonData.Contains("next_episode") ? jsonData["next_episode"] : null;
 		mRes.NextEpisode = new NextEpisode();
-		mRes.NextEpisode.Id = jsonDataNextEpisode.GetInt("id");
-		mRes.NextEpisode.Name = jsonDataNextEpisode.GetString("name");
-		mRes.NextEpisode.ImageUrl = jsonDataNextEpisode.GetString("image_url");
+		if (jsonDataNextEpisode != null) {
+			mRes.NextEpisode.Id = jsonDataNextEpisode.GetInt("id");
+			mRes.NextEpisode.Name = jsonDataNextEpisode.GetString("name");
+			mRes.NextEpisode.ImageUrl = jsonDataNextEpisode.GetString("image_url");
+		}
 		
 		mRes.Badge = jsonData.GetInt("badge");
 		mRes.Point = jsonData.GetInt("point");
