@@ -139,11 +139,15 @@ public class ApiConnection
                     }
                 }
 
-                JsonData JD = JsonMapper.ToObject(response_string);
                 m_IsError = true;
-                m_ErrorCode = JD.GetInt("response_code");
-                m_ErrorTitle = JD.GetString("error_title");
-                m_ErrorMessage = JD.GetString("error_message");
+                try {
+                    JsonData JD = JsonMapper.ToObject(response_string);
+                    m_ErrorCode = JD.GetInt("response_code");
+                    m_ErrorTitle = JD.GetString("error_title");
+                    m_ErrorMessage = JD.GetString("error_message");
+                } catch(System.Exception) {
+                    m_ErrorMessage = string.Empty;
+                }
             } else if(_Desc.m_Result == NetworkRequest.RESULT.HTML) {
                 m_IsError = true;
                 m_ErrorCode = -200;
