@@ -153,20 +153,36 @@ public class Job02NetworkTests
 		Assert.False(Scene.DialogShown);
 	}
 
+	// An answer that is not JSON at all ends the request as an error with the general dialog.
+	[Fact]
+	public void AnswerThatIsNotJsonEndsInAnErrorDialog()
+	{
+		using var app = new TestApp();
+		Scene.Build();
+		using var raw = new RawServer(n => "Service Unavailable");
+		using (var con = new UserConnection()) {
+			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), TestApp.Log);
+			Assert.True(con.IsError());
+			Assert.Equal(-300, con.GetErrorCode());
+		}
+		Assert.Equal("通信エラーが発生しました\n\nしばらく経ってからお試し頂くか\nアプリを再起動してください。\n[エラーコード:-300]", TestApp.Dialog());
+	}
+
 	[Fact]
 	public void UnansweredRequestTimesOutIntoItsDialogAndOkSendsAgain()
 	{
 		using var app = new TestApp();
 		Scene.Build();
-		using var raw = new RawServer(n => n == 1 ? null : "{\"status\":\"success\",\"data\":{\"point\":3}}");
+		using var raw = new RawServer(n => n <= 2 ? null : "{\"status\":\"success\",\"data\":{\"point\":3}}");
 		using (var con = new AccountPointConnection()) {
 			Assert.False(EngineHost.RunUntil(() => Scene.DialogShown, 20, 1f));	// 20 s: still waiting
 			Assert.True(EngineHost.RunUntil(() => Scene.DialogShown, 100, 1f), TestApp.Log);
+			Assert.Equal(2, raw.Requests);		// sent once more before the dialog
 			Assert.Equal("通信エラーが発生しました\n\nしばらく経ってからお試し頂くか\nアプリを再起動してください。\n[エラーコード:-100]", TestApp.Dialog());
 			Assert.True(con.keepWaiting);
 			TestApp.Press("Button");
 			Assert.True(TestApp.Run(() => !con.keepWaiting, 600), TestApp.Log);
-			Assert.Equal(2, raw.Requests);
+			Assert.Equal(3, raw.Requests);
 			Assert.Equal(3, con.res.point);
 		}
 	}

@@ -442,7 +442,6 @@ public class NetworkRequest : MonoBehaviour {
 			ProcessCoroutine(_CreateDesc, ProcessRequest(_CreateDesc));
 		}
 
-        _CreateDesc.m_RetryCount++;
     }
 
 	private void RecreateRequest(bool _WithCoroutine, RequestDesc _Desc) {
@@ -607,6 +606,8 @@ public class NetworkRequest : MonoBehaviour {
 			_JsonData = JsonMapper.ToObject(_Text);
 		}
 		catch(Exception) {
+			_Desc.m_ErrorMessage = "ValidateError: invalid response.";
+			return false;
 		}
 		
 		if(!_JsonData.Contains("status")) {
@@ -652,10 +653,7 @@ public class NetworkRequest : MonoBehaviour {
 				//hash_keyがある場合は明示的にそちらを使う
 				_WithHashKey = true;
 			}
-			_Desc.m_Params.Add("hash", GenerateHash(_Desc.m_Params, _HashKey));
-			if(_WithHashKey) {
-				_Desc.m_Params.Add("hash_key", _HashKey);
-			}
+			_Desc.m_Params.Add("hash", GenerateHash(_Desc.m_Params, _WithHashKey ? null : _HashKey));
 		}
 		
 		_Desc.m_Params.Add("platform", "" + Util.GetPlatform());
