@@ -272,7 +272,9 @@ public partial class SplashActivity : MonoBehaviour {
 
 	public void OnPostExecute(string id)
 	{
-		isCallRegisterId = 1;
+		if( isCallRegisterId == 0 ) {
+			isCallRegisterId = 1;
+		}
 
 		UserManager.setGCMRegistrationID( id );
 	}
