@@ -237,6 +237,19 @@ public class Carousel : MonoBehaviour
 	public void refleshObjects(string[] ObjectList, string TexGroupName = "")
 	{
 		m_AddObjectOffset = 0;
+		for (int i = 0; i < m_Objects.Count; i++)
+		{
+			if (m_Objects[i] != null && m_Objects[i].name.IndexOf("instance") == -1)
+			{
+				Object.Destroy(m_Objects[i]);
+			}
+		}
+		for (int i = 0; i < m_ReleaseHandles.Count; i++)
+		{
+			TextureManager.Unload(m_ReleaseHandles[i], true);
+		}
+		m_ReleaseHandles.Clear();
+		m_FadeImages.Clear();
 		m_ObjectList = new List<string>(ObjectList);
 		m_Objects = new List<GameObject>();
 		m_Setuped = false;
@@ -385,7 +398,7 @@ public class Carousel : MonoBehaviour
 		m_IndicatorSelectedColor = new Color(1f, 0f, 0f, 1f);
 		m_CursorColor = new Color(0.5f, 0.5f, 0.5f, 0.25f);
 		m_DefaultIndex = -1;
-		m_SelectedIndex = 1;
+		m_SelectedIndex = 0;
 		m_PropagateCarousel = null;
 		m_State = STATE.IDLE;
 		m_DragStartPosition = Vector2.zero;
@@ -405,6 +418,20 @@ public class Carousel : MonoBehaviour
 		m_MoveAngleState = 0;
 		m_ObjectList = new List<string>();
 		m_Objects = new List<GameObject>();
+		for (int i = 0; i < m_Indicators.Count; i++)
+		{
+			if (m_Indicators[i] != null)
+			{
+				Object.Destroy(m_Indicators[i]);
+			}
+		}
+		for (int i = 0; i < m_CursorLines.Length; i++)
+		{
+			if (m_CursorLines[i] != null)
+			{
+				Object.Destroy(m_CursorLines[i]);
+			}
+		}
 		m_Indicators = new List<GameObject>();
 		m_FadeImages = new List<RawImage>();
 		m_CursorLines = new GameObject[2];
@@ -417,7 +444,7 @@ public class Carousel : MonoBehaviour
 		m_AddObjectOffset = 0;
 	}
 
-	private void OnDestry()
+	private void OnDestroy()
 	{
 		DestoryObjects();
 		for (int i = 0; i < m_Indicators.Count; i++)
@@ -541,7 +568,7 @@ public class Carousel : MonoBehaviour
 		{
 			m_Stride = IsHorizontal() ? m_ObjectSize.x : m_ObjectSize.y;
 		}
-		SetupIndictors(m_ObjectList.Count);
+		SetupIndictors(m_ObjectList.Count - m_Indicators.Count);
 		m_TargetPosition = Vector2.zero;
 		m_OffsetPosition = Vector2.zero;
 		if (m_Mode == MODE.NOLOOP_LEFTSIDE || m_Mode == MODE.LOOP_HORIZONTAL)
@@ -780,6 +807,7 @@ public class Carousel : MonoBehaviour
 		float pageRate = 1f;
 		if (IsHorizontal())
 		{
+			direction = direction > 0f ? 1f : 0f;
 			m_OffsetIndex = (int)((m_OffsetPosition.x + direction * m_Stride * pageRate + flick + margin) / m_Stride);
 		}
 		else
@@ -852,7 +880,14 @@ public class Carousel : MonoBehaviour
 				if (m_PagingWait <= 0f)
 				{
 					m_PagingWait = m_AutoPagingWait;
-					m_TargetPosition.x -= m_Stride;
+					if (IsHorizontal())
+					{
+						m_TargetPosition.x -= m_Stride;
+					}
+					else
+					{
+						m_TargetPosition.y -= m_Stride;
+					}
 					m_LoopOffsetIndex--;
 					m_State = STATE.MOVE;
 				}

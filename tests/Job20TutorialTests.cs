@@ -34,6 +34,7 @@ public class Job20TutorialTests
 		Assert.Equal(DateTime.Now.Year - 1900 + 1, years.getObjects().Count);
 
 		male.isOn = true;
+		int year = DateTime.Now.Year - years.m_SelectedIndex;	// the year shown; the carousel is reset when it goes
 		select.CompleteButton();
 		Assert.True(offset.Find("TutorialSplash").gameObject.activeSelf);
 		Assert.True(TestApp.Run(() => UserManager.getTutorialViewed(), 600), "the recommend call did not end");
@@ -41,7 +42,7 @@ public class Job20TutorialTests
 		Assert.NotNull(Constant.Static.RtrsCanvasTop.Find("activity_firstepisode"));
 		using var http = new System.Net.Http.HttpClient();
 		var profile = LitJson.JsonMapper.ToObject(http.GetStringAsync(app.Api.BaseUrl + "/v1/account/profile?user_id=1").Result)["data"];
-		Assert.Equal(DateTime.Now.Year - years.m_SelectedIndex, (int)profile["birthyear"]);
+		Assert.Equal(year, (int)profile["birthyear"]);
 		Assert.Equal(1, (int)profile["sex"]);
 	}
 
