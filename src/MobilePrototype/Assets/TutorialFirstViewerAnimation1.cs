@@ -168,7 +168,7 @@ internal class TutorialFirstViewerAnimation1 : TutorialAnimation
 		var _Pos1 = m_ViewerPages [m_PageIndex1].GetComponent<RectTransform> ().anchoredPosition;
 		var _Pos2 = m_ViewerPages [m_PageIndex2].GetComponent<RectTransform> ().anchoredPosition;
 
-		var _pos = _PosmNew.x + GetFingerPositionX();
+		var _pos = _DeltaMove;
 		_pos *= (Util.isTablet () ? 2592 : 1080) / (GetFingerPositionX()* 2); 
 
 		_Pos1.x += _pos;
