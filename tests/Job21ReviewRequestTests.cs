@@ -80,6 +80,22 @@ public class Job21ReviewRequestTests
 		Assert.False(ReviewRequester.shouldRequestReview());
 	}
 
+	// The back key closes the dialog unanswered: no store page, and it asks again later.
+	[Fact]
+	public void BackKeyClosesTheDialogUnanswered()
+	{
+		using var app = new TestApp();
+		Saved(DateTime.Today.AddDays(-1).AddHours(12), 2, 1);
+		Launch();
+		ReviewRequester.showDialogRequestReview();
+		TestApp.Wait(0.5f);
+		EngineHost.PressKey(KeyCode.Escape);
+		Assert.True(TestApp.Run(() => !Dialog().gameObject.activeSelf, 60));
+		TestApp.Wait(0.5f);
+		Assert.Empty(Application.OpenedUrls);
+		Assert.False(UserManager.getReviewRequesterReviewed());
+	}
+
 	// How one launch counts: days back of the last launch (-1: none), the saved counts, the same version or not.
 	[Theory]
 	[InlineData(-1, 0, 0, true, 1, 1)]      // first launch

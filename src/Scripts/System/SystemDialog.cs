@@ -150,7 +150,7 @@ public class SystemDialog : MonoBehaviour {
 			return;
 		}
 
-		BackKeyAction = dialog.Action1;
+		BackKeyAction = SystemDialog.Hide;
 
 		LinkManager.instance.SetOtherActivity(LinkManager.Scene.SYSTEM_DIALOG, BackKeyCallback, IsDisableBackKeyCallback);
 
