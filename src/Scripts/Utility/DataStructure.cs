@@ -15,7 +15,9 @@ public class SerializableDictionary<T, U>
 
   void IXmlSerializable.ReadXml( XmlReader reader ) {
     var serializer = new XmlSerializer( typeof( KeyValueItem ) );
+    var isEmpty = reader.IsEmptyElement;
     reader.ReadStartElement();
+    if ( isEmpty ) return;
     try {
       while ( reader.NodeType != XmlNodeType.EndElement ) {
         var kv = ( KeyValueItem )serializer.Deserialize( reader );
