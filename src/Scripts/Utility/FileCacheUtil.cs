@@ -123,7 +123,7 @@ public class FileCacheUtil {
     /// <param name="data">Data.</param>
     public static bool getCacheFile( string fileFullname, ref byte[] data ) {
         string dirPath = System.IO.Path.GetDirectoryName( fileFullname );
-        if ( !System.IO.Directory.Exists( dirPath ) ) {
+        if ( !System.IO.Directory.Exists( dirPath ) || !System.IO.File.Exists( fileFullname ) ) {
             return false;
         }
         using ( System.IO.FileStream file = new System.IO.FileStream( fileFullname, System.IO.FileMode.Open, System.IO.FileAccess.Read ) ) {
