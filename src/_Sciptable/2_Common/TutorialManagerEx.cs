@@ -121,6 +121,11 @@ public class TutorialManagerEx : MonoBehaviour
 	//シーンが切り替わったら
 	void OnDisable()
 	{
+		if ( m_Sequence != null )
+		{
+			TutotialSequence.IsExec = false;
+			LinkManager.instance.SetEnableExternalControlBackKey(false);
+		}
 		m_Sequence = null;
 	}
 
@@ -178,6 +183,8 @@ public class TutorialManagerEx : MonoBehaviour
 
 		m_Sequence.Dispose();
 		m_Sequence = null;
+		TutotialSequence.IsExec = false;
+		LinkManager.instance.SetEnableExternalControlBackKey(false);
 	}
 
 	public void	PushButton( int Id )
