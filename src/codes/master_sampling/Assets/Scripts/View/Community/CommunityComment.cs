@@ -466,6 +466,7 @@ public class CommunityComment : MonoBehaviour
 						isIllegalError = true;
 						break;
 					}
+					this.autoLoadedCommentId.Add(item.Id);
 					using( CommunityCommentConnection con2 = new CommunityCommentConnection(this.nowCommunityId, item.Id ) )
 					{
 						yield return con2;
