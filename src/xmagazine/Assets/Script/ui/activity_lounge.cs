@@ -138,7 +138,7 @@ public class Lounge : MonoBehaviour
 		}
 	}
 
-	void OnDestry()
+	void OnDestroy()
 	{
 		for( var i = 0; i < m_ReleaseImages.Count; i++ )
 		{
@@ -848,6 +848,12 @@ public class Lounge : MonoBehaviour
 				var _Events = _Api.GetJsonData()["events"];
 				if( _Events.Count == 0 )
 				{
+					if( m_SelectedTopTab == 1 )
+					{
+						_Container.gameObject.SetActive( true );
+						_Transform.Find( "CategoryTabPanel" ).gameObject.SetActive( true );
+						_Transform.Find( "Panel2" ).gameObject.SetActive( true );
+					}
 					InvalidCoroutine();
 					yield break;
 				}
