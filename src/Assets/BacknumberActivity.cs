@@ -281,10 +281,10 @@ public class BacknumberActivity : MonoBehaviour
 			if (((bool)entry.Value) == true) {
 				switch ((int)entry.Key) {
 					case 1:
-						checked_index = checked_index | (int)1;
+						checked_index = checked_index | 1;
 						break;
 					case 2:
-						checked_index = checked_index | (int)2;
+						checked_index = checked_index | 2;
 						break;
 				}
 			}
@@ -348,10 +348,10 @@ public class BacknumberActivity : MonoBehaviour
 			if (((bool)entry.Value) == true) {
 				switch ((int)entry.Key) {
 					case 1:
-						checked_index = checked_index | (int)1;
+						checked_index = checked_index | 1;
 						break;
 					case 2:
-						checked_index = checked_index | (int)2;
+						checked_index = checked_index | 2;
 						break;
 				}
 			}

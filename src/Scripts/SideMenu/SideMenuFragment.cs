@@ -441,7 +441,7 @@ public class SideMenuFragment : MonoBehaviour {
 		CreateSetting(false);
 
 		float setupedtimeout = 0f;
-		Settings settings = (Settings)PrefabUtil.FindOrCreate<Settings>("prefab/Settings", GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform);
+		Settings settings = PrefabUtil.FindOrCreate<Settings>("prefab/Settings", GameObject.Find("Main Camera/SettingsCanvas/SettingsOffset").transform);
 		while (settings.IsSetupedTop() == false)
 		{
 			if ((setupedtimeout += Time.deltaTime) > 60f)

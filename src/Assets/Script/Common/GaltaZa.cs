@@ -150,8 +150,8 @@ public class GaltaZa : MonoBehaviour
                     string mpath = this.path + "/" + id; 
                     if(FileCacheUtil.isExistDir(mpath)) {
                         long size = FileCacheUtil.getCacheSize(mpath);
-                        this.listKey.Add((string)id);
-                        this.listSize.Add((string)id, size);
+                        this.listKey.Add(id);
+                        this.listSize.Add(id, size);
                         this.totalSize += size;
                     }
 
@@ -168,8 +168,8 @@ public class GaltaZa : MonoBehaviour
                 string icon_path = this.path + "/icon";
                 if(FileCacheUtil.isExistDir(icon_path)) {
                     long icon_size = FileCacheUtil.getCacheSize(icon_path);
-                    this.listKey.Add((string)"icon");
-                    this.listSize.Add((string)"icon", icon_size);
+                    this.listKey.Add("icon");
+                    this.listSize.Add("icon", icon_size);
                     this.totalSize += icon_size;
                 }
             }

@@ -210,7 +210,7 @@ public class LinkManager : MonoBehaviour
             if (instance_ == null) {
                 GameObject go = GameObject.Find("/System");
                 if (go != null) {
-                    instance_ = (LinkManager)go.GetComponent<LinkManager>();
+                    instance_ = go.GetComponent<LinkManager>();
                 }
             }
             return instance_;

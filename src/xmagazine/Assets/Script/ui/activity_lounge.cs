@@ -56,10 +56,10 @@ public class Lounge : MonoBehaviour
 	{
 		this.isTablet = Util.isTablet();
 
-		m_Icons[0] = Resources.Load<Sprite>( "res/icon_event_white@3x" ) as Sprite;
-		m_Icons[1] = Resources.Load<Sprite>( "res/icon_event_glay@3x" ) as Sprite;
-		m_Icons[2] = Resources.Load<Sprite>( "res/icon_commu_white@3x" ) as Sprite;
-		m_Icons[3] = Resources.Load<Sprite>( "res/icon_commu_glay@3x" ) as Sprite;
+		m_Icons[0] = Resources.Load<Sprite>( "res/icon_event_white@3x" );
+		m_Icons[1] = Resources.Load<Sprite>( "res/icon_event_glay@3x" );
+		m_Icons[2] = Resources.Load<Sprite>( "res/icon_commu_white@3x" );
+		m_Icons[3] = Resources.Load<Sprite>( "res/icon_commu_glay@3x" );
 
 		var _TopTabPanel = transform.Find( "TopTabPanel" );
 		var _EventButtonTransform = PrefabUtil.Create( "prefab/LoungeEventToggle", _TopTabPanel, false );
@@ -448,23 +448,23 @@ public class Lounge : MonoBehaviour
 
 			if( _WebViewObject.CanGoBack() )
 			{
-				_BackButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright@3x" ) as Sprite;
+				_BackButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright@3x" );
 				_BackButton.GetComponent<Button>().interactable = true;
 			}
 			else
 			{
-				_BackButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright2@3x" ) as Sprite;
+				_BackButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright2@3x" );
 				_BackButton.GetComponent<Button>().interactable = false;
 			}
 
 			if( _WebViewObject.CanGoForward() )
 			{
-				_ForwardButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright@3x" ) as Sprite;
+				_ForwardButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright@3x" );
 				_ForwardButton.GetComponent<Button>().interactable = true;
 			}
 			else
 			{
-				_ForwardButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright2@3x" ) as Sprite;
+				_ForwardButton.GetComponent<Image>().sprite = Resources.Load<Sprite>( "res/btn_arrowright2@3x" );
 				_ForwardButton.GetComponent<Button>().interactable = false;
 			}
 
@@ -980,14 +980,14 @@ public class Lounge : MonoBehaviour
 				_ItemTransform.Find( "ThumbnailImage" ).GetComponent<RawImage>().color = new Color( 255.0f / 255.0f, 220.0f / 255.0f, 186.0f / 255.0f );
 				_ItemTransform.Find( "FrameImage" ).GetComponent<Image>().color = new Color( 230.0f / 255.0f, 0.0f, 18.0f / 255.0f );
 				_ItemTransform.Find( "CategoryPanel" ).GetComponent<Image>().color = new Color( 230.0f / 255.0f, 0.0f, 18.0f / 255.0f );
-				_ItemTransform.Find( "InfoBadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_obi_new3@3x~ipad" : "res/bdg_obi_new3@3x" ) as Sprite;
+				_ItemTransform.Find( "InfoBadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_obi_new3@3x~ipad" : "res/bdg_obi_new3@3x" );
 				_ItemTransform.Find( "InfoBadgeImage" ).gameObject.SetActive( true );
 			} else if( _EventData.IsOld == 1 ) {
 				_ItemTransform.GetComponent<Image>().color = Color.white;
 				_ItemTransform.Find( "ThumbnailImage" ).GetComponent<RawImage>().color = Color.white;
 				_ItemTransform.Find( "FrameImage" ).GetComponent<Image>().color = new Color( 160.0f / 255.0f, 160.0f / 255.0f, 160.0f / 255.0f );
 				_ItemTransform.Find( "CategoryPanel" ).GetComponent<Image>().color = new Color( 128.0f / 255.0f, 128.0f / 255.0f, 128.0f / 255.0f );
-				_ItemTransform.Find( "InfoBadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_obi_end3@2x~ipad" : "res/bdg_obi_end3@3x" ) as Sprite;
+				_ItemTransform.Find( "InfoBadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_obi_end3@2x~ipad" : "res/bdg_obi_end3@3x" );
 				_ItemTransform.Find( "InfoBadgeImage" ).gameObject.SetActive( true );
 			} else {
 				_ItemTransform.GetComponent<Image>().color = Color.white;
@@ -1008,14 +1008,14 @@ public class Lounge : MonoBehaviour
 			}
 
 			if( _EventData.PriviligePoint > 0 ) {
-				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_pointbase2@3x~ipad" : "res/bdg_pointbase2@3x" ) as Sprite;
+				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_pointbase2@3x~ipad" : "res/bdg_pointbase2@3x" );
 			}
 			else if( _EventData.Badge == 1 ) {
-				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_point@3x~ipad" : "res/bdg_point@3x" ) as Sprite;
+				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_point@3x~ipad" : "res/bdg_point@3x" );
 			} else if( _EventData.Badge == 2 ) {
-				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_free2@3x~ipad" : "res/bdg_free2@3x" ) as Sprite;
+				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_free2@3x~ipad" : "res/bdg_free2@3x" );
 			} else {
-				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_buy@3x~ipad" : "res/bdg_buy@3x" ) as Sprite;
+				_ItemTransform.Find( "BadgeImage" ).GetComponent<Image>().sprite = Resources.Load<Sprite>( isTablet ? "res/bdg_buy@3x~ipad" : "res/bdg_buy@3x" );
 			}
 
 			if( _EventData.PriviligePoint > 0 ) { // ポイント還元キャンペーン

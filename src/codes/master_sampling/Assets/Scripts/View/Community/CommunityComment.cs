@@ -258,18 +258,18 @@ public class CommunityComment : MonoBehaviour
 		this.communityListCellViewData.ScrollAdjustSize  = 0.0f;
 		
 		this.isSetScrollContent = true;
-		this.communityListCellViewData.OnClickMenu = (UnityAction<CommunityCommentConnection.Comment>)((CommunityCommentConnection.Comment item) =>
+		this.communityListCellViewData.OnClickMenu = (CommunityCommentConnection.Comment item) =>
 		                                                                                              {
 			this.OnClickSelectMenu( item );
-		});
-		this.communityListCellViewData.OnClickResNo = (UnityAction<int>)((int resNo) =>
+		};
+		this.communityListCellViewData.OnClickResNo = (int resNo) =>
 		                                                                                              {
 			OnClickFooter(resNo);
-		});
-		this.communityListCellViewData.OnClickComment = (UnityAction<CommunityCommentConnection.Comment>)((CommunityCommentConnection.Comment item) =>
+		};
+		this.communityListCellViewData.OnClickComment = (CommunityCommentConnection.Comment item) =>
 		                                                                                              {
 			OnClickComment( item );
-		});
+		};
 		this.TrsScrollContent.gameObject.SetActive( true );
 		this.transform.Find<Text>("Panel/CommunityInfo/Title").text 	 = this.communityRes.TitleName;
 		this.transform.Find<Text>("Panel/CommunityInfo/Introduction").text 	 = this.communityRes.Introduction;
