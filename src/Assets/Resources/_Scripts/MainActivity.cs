@@ -63,7 +63,7 @@ public class MainActivity : MonoBehaviour
 
 
 		GameObject _TabGameObject = null;
-		if (_TabNo == 1)
+		if (_TabNo == MAGAZINE_TYPE_WEEKLY)
 		{
 			_TabGameObject = GameObject.Find((string)(StringBufferTemporary.Sbt.medium + "Main Camera/Canvas/Top" + @"/activity_main/Panel/tabs_weekly"));
 		}
@@ -1313,13 +1313,13 @@ public class MainActivity : MonoBehaviour
 	/// <param name="_TabNo"></param>
 	private void OnClickTab(int _TabNo)
 	{
-		if (_TabNo == 1)
+		if (_TabNo == MAGAZINE_TYPE_WEEKLY)
 		{
 			CALLEVEL.GAManager.instance.sendEvent("003_gotop_syumaga");
 
 			rtrsTabsWeekly.SetAsLastSibling();
 		}
-		else if (_TabNo == 2)
+		else if (_TabNo == MAGAZINE_TYPE_MONTHLY)
 		{
 			CALLEVEL.GAManager.instance.sendEvent("003_gotop_betsumaga");
 
