@@ -47,6 +47,19 @@ public class Job24ImagesCacheTests
 		Assert.Throws<System.Collections.Generic.KeyNotFoundException>(() => TextureManager.CheckLoaded(id));
 	}
 
+	// a cache-only download still on its way when the loads are cleared is saved all the same
+	[Fact]
+	public void CacheOnlyDownloadIsSavedAfterLoadsAreCleared()
+	{
+		using var app = new TestApp();
+		Scene.Build();
+		string url = NewUrl();
+		TextureManager.LoadOnlyCache(url, 5, 7);
+		Assert.True(TestApp.Run(() => NetworkRequest.Image.GetRequestCount() > 0, 300));
+		TextureManager.ClearLoads();
+		Assert.True(TestApp.Run(() => FileCacheUtil.IsExist(url, 5, 7), 300), TestApp.Log);
+	}
+
 	[Theory]
 	[InlineData(14, false)]
 	[InlineData(16, true)]

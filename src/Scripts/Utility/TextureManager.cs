@@ -172,7 +172,7 @@ public class TextureManager
 					if( !FileCacheUtil.IsExist( request.m_Url, request.m_MagazineId, request.m_EpisodeId ) )
 					{
 						if (NetworkRequest.Api.GetRequestCount() <= 0 && NetworkRequest.Image.GetRequestCount() <= 0) {
-							NetworkRequest.Image.Request(NetworkRequest.SCHEME.NONE, NetworkRequest.METHOD.GET, NetworkRequest.RESULT.IMAGE, request.m_Url, null, false, RequestSaveCacheCallback, request.m_UniqueId, "TexMan2", NetworkRequest.APITYPE.IMAGE, request.m_TexGroupName);
+							NetworkRequest.Image.Request(NetworkRequest.SCHEME.NONE, NetworkRequest.METHOD.GET, NetworkRequest.RESULT.IMAGE, request.m_Url, null, false, RequestSaveCacheCallback, request, "TexMan2", NetworkRequest.APITYPE.IMAGE, request.m_TexGroupName);
 							request.m_State = STATE.REQUESTED;
 						}
 					}
@@ -293,13 +293,12 @@ public class TextureManager
 			return false;
 		}
 		
-		ulong	uniqueId = (ulong)_Desc.m_UserData;
-		Request	request = m_Requests[uniqueId];
+		Request	request = (Request)_Desc.m_UserData;
 		request.m_State = STATE.LOADED;
 
 		FileCacheUtil.Save( _Desc.m_Url, _Desc.m_WWW.bytes , request.m_MagazineId, request.m_EpisodeId );
 
-		m_Requests.Remove (uniqueId);
+		m_Requests.Remove (request.m_UniqueId);
 
 		return true;
 	}
