@@ -54,6 +54,11 @@ public class Job02NetworkTests
 		Assert.Matches("^[0-9a-f]{64}$", post.m_Params["hash"]);
 		Assert.False(post.m_Params.ContainsKey("hash_key"));	// the key itself is not sent
 		Assert.Equal(Util.getVersionName(), post.m_Params["version"]);
+
+		// an empty hash_key of the caller's own is signed with the user's key, as if it were not there
+		var own = NetworkRequest.Api.Request(NetworkRequest.SCHEME.HTTPS, NetworkRequest.METHOD.POST, NetworkRequest.RESULT.JSON, "api.service.example/v1/user/regid", new Dictionary<string, string> { { "regid", "r" }, { "hash_key", "" } });
+		Assert.True(TestApp.Run(() => own.m_Disposed, 600), TestApp.Log);
+		Assert.Equal(post.m_Params["hash"], own.m_Params["hash"]);
 	}
 
 	// An error answer (user/hash_key for an unknown device) fills the connection's error fields, then acts by its mode.

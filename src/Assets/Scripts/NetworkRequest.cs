@@ -663,7 +663,7 @@ public class NetworkRequest : MonoBehaviour {
 	private string GenerateHash(Dictionary<string, string> _Params, string _HashKey) {
 		SortedDictionary<string, string> _SortedDictionary = new SortedDictionary<string, string>(_Params);
 		if(_HashKey != null) {
-			_SortedDictionary.Add("hash_key", _HashKey);
+			_SortedDictionary["hash_key"] = _HashKey;
 		}
 		
 		StringBuilder _Builder = new StringBuilder();
